@@ -1,0 +1,17 @@
+using Obtanix.ObjectFile.ELF.ELF32.ProgramHeaders;
+using Obtanix.ObjectFile.ELF.ELF64.ProgramHeaders;
+using Obtanix.ObjectFile.ELF.ELF32.SectionHeaders;
+using Obtanix.ObjectFile.ELF.ELF64.SectionHeaders;
+using Obtanix.ObjectFile.ELF.Dwarf.Compilation;
+
+namespace Obtanix.ObjectFile.ELF {
+    /// <summary>
+    /// Reads values from the object file's memory image so that type entries can render a
+    /// variable's current value.
+    /// </summary>
+    internal interface IElfHeader {
+        
+        string ValueAt(uint address, Dwarf.DataType dataType);
+
+    }
+}
