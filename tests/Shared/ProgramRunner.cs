@@ -1,0 +1,55 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace DeveloperTools.Tests
+{
+    /// <summary>
+    /// Runs a program of the suite under Mono in a working folder, as a user would from the README.
+    /// </summary>
+    public class ProgramResult
+    {
+        public int ExitCode;
+        public string Output;
+        public string Error;
+    }
+
+    public static class ProgramRunner
+    {
+        /// <summary>Finds an exe that the test project references; it is copied beside the tests.</summary>
+        public static string Exe(string fileName)
+        {
+            return Path.Combine(Path.GetDirectoryName(typeof(ProgramRunner).Assembly.Location), fileName);
+        }
+
+        public static ProgramResult Run(string exePath, string arguments, string workingDirectory, params string[] environment)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exePath + "\" " + arguments);
+            info.WorkingDirectory = workingDirectory;
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            foreach (string pair in environment)
+            {
+                int split = pair.IndexOf('=');
+                info.EnvironmentVariables[pair.Substring(0, split)] = pair.Substring(split + 1);
+            }
+            using (Process process = Process.Start(info))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return new ProgramResult { ExitCode = process.ExitCode, Output = output, Error = error.Result };
+            }
+        }
+
+        /// <summary>A new empty folder under the system temp folder.</summary>
+        public static string NewFolder()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "devtools-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+    }
+}
