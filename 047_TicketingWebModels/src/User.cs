@@ -1,0 +1,6 @@
+namespace Ticketing.Web.Models
+{
+    public class User
+    {
+    }
+}
