@@ -56,44 +56,44 @@ namespace Obtanix.DBCFile
             }
             
             // output parameter setup
-            IntPtr ptr_can_db_sym_list = Marshal.AllocHGlobal(4);
+            IntPtr ptr_can_db_sym_list = Marshal.AllocHGlobal(IntPtr.Size);
             Marshal.WriteIntPtr(ptr_can_db_sym_list, IntPtr.Zero);
             
-            IntPtr ptr_can_msg_list = Marshal.AllocHGlobal(4);
+            IntPtr ptr_can_msg_list = Marshal.AllocHGlobal(IntPtr.Size);
             Marshal.WriteIntPtr(ptr_can_msg_list, IntPtr.Zero);
             
-            IntPtr ptr_can_ev_list = Marshal.AllocHGlobal(4);
+            IntPtr ptr_can_ev_list = Marshal.AllocHGlobal(IntPtr.Size);
             Marshal.WriteIntPtr(ptr_can_ev_list, IntPtr.Zero);
             
-            IntPtr ptr_can_btl_list = Marshal.AllocHGlobal(4);
+            IntPtr ptr_can_btl_list = Marshal.AllocHGlobal(IntPtr.Size);
             Marshal.WriteIntPtr(ptr_can_btl_list, IntPtr.Zero);
             
-            IntPtr ptr_can_db_attr_def_list = Marshal.AllocHGlobal(4);
+            IntPtr ptr_can_db_attr_def_list = Marshal.AllocHGlobal(IntPtr.Size);
             Marshal.WriteIntPtr(ptr_can_db_attr_def_list, IntPtr.Zero);
             
-            IntPtr ptr_can_db_attr_list = Marshal.AllocHGlobal(4);
+            IntPtr ptr_can_db_attr_list = Marshal.AllocHGlobal(IntPtr.Size);
             Marshal.WriteIntPtr(ptr_can_db_attr_list, IntPtr.Zero);
             
-            IntPtr ptr_can_db_category_list = Marshal.AllocHGlobal(4);
+            IntPtr ptr_can_db_category_list = Marshal.AllocHGlobal(IntPtr.Size);
             Marshal.WriteIntPtr(ptr_can_db_category_list, IntPtr.Zero);
             
             // The filter is passed as a null pointer rather than a slot, so the parser receives no
             // filter.
             IntPtr ptr_can_db_filter = IntPtr.Zero;
             
-            IntPtr ptr_can_db_file_comment = Marshal.AllocHGlobal(4);
+            IntPtr ptr_can_db_file_comment = Marshal.AllocHGlobal(IntPtr.Size);
             Marshal.WriteIntPtr(ptr_can_db_file_comment, IntPtr.Zero);
             
-            IntPtr ptr_can_db_user_data = Marshal.AllocHGlobal(4);
+            IntPtr ptr_can_db_user_data = Marshal.AllocHGlobal(IntPtr.Size);
             Marshal.WriteIntPtr(ptr_can_db_user_data, IntPtr.Zero);
             
-            IntPtr ptr_can_db_sigtype_list = Marshal.AllocHGlobal(4);
+            IntPtr ptr_can_db_sigtype_list = Marshal.AllocHGlobal(IntPtr.Size);
             Marshal.WriteIntPtr(ptr_can_db_sigtype_list, IntPtr.Zero);
             
-            IntPtr ptr_can_db_valtable_list = Marshal.AllocHGlobal(4);
+            IntPtr ptr_can_db_valtable_list = Marshal.AllocHGlobal(IntPtr.Size);
             Marshal.WriteIntPtr(ptr_can_db_valtable_list, IntPtr.Zero);
             
-            IntPtr ptr_can_db_extra_param = Marshal.AllocHGlobal(4);
+            IntPtr ptr_can_db_extra_param = Marshal.AllocHGlobal(IntPtr.Size);
             Marshal.WriteIntPtr(ptr_can_db_extra_param, IntPtr.Zero);
             
             cdbError_t result;

@@ -69,5 +69,19 @@ namespace Obtanix.Utility.Tests
             Assert.AreSame(context, inside);
             Assert.AreSame(before, SynchronizationContext.Current);
         }
+
+        [Test]
+        public void HiResTimerMeasuresASleep()
+        {
+            HiResTimer timer = new HiResTimer("sleep");
+            timer.Start();
+            Thread.Sleep(50);
+            timer.Stop();
+            string report = timer.ToString();
+            StringAssert.Contains("Samples: 1", report);
+            double seconds = double.Parse(report.Split(new[] { "Max Seconds: " }, StringSplitOptions.None)[1].Split('\n')[0],
+                System.Globalization.CultureInfo.InvariantCulture);
+            Assert.That(seconds, Is.InRange(0.045, 0.5));
+        }
     }
 }
