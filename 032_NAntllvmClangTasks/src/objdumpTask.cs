@@ -123,10 +123,12 @@ namespace NAnt.llvmClang.Tasks {
         #region Override implementation of Task
 
         /// <summary>
-        /// Runs the process with the current arguments and skips the timestamp check.
+        /// Disassembles ObjectFile into OutFile with the options, skipping the timestamp check.
         /// </summary>
         public void ExecuteDisassembleTask()
         {
+            _compilerArgs = "-d " + BuildArguments(ObjectFile.FullName);
+            Output = OutFile;
             base.ExecuteTask();
         }
 
@@ -160,23 +162,7 @@ namespace NAnt.llvmClang.Tasks {
             if (createok)
             {
                 Log(Level.Info, "Generating {0} from {1}", Path.GetFileName(outputfile), Path.GetFileName(inputfile));
-                _compilerArgs = "";
-                foreach (Option option in Options)
-                {
-                    if ((!option.IfDefined) || option.UnlessDefined) continue;
-                    if (option.Value == null)
-                    {
-                        _compilerArgs = _compilerArgs + "-" + option.OptionName + " ";
-
-                    }
-                    else
-                    {
-                        _compilerArgs = _compilerArgs + "-" + option.OptionName + "=" + option.Value + " ";
-
-                    }
-                }
-
-                _compilerArgs = _compilerArgs + "\"" + inputfile + "\" ";
+                _compilerArgs = BuildArguments(inputfile);
                 if (Verbose) Log(Level.Info, "Contents of {0}.", _compilerArgs);
 
                 // The whole OutFile path is used here, but the timestamp check looks at OutputDir
@@ -185,6 +171,30 @@ namespace NAnt.llvmClang.Tasks {
                 // invoke the base EXE task which creates the process
                 base.ExecuteTask();
             }
+        }
+
+        /// <summary>
+        /// The options followed by the quoted input file.
+        /// </summary>
+        private string BuildArguments(string inputfile)
+        {
+            string args = "";
+            foreach (Option option in Options)
+            {
+                if ((!option.IfDefined) || option.UnlessDefined) continue;
+                if (option.Value == null)
+                {
+                    args = args + "-" + option.OptionName + " ";
+
+                }
+                else
+                {
+                    args = args + "-" + option.OptionName + "=" + option.Value + " ";
+
+                }
+            }
+
+            return args + "\"" + inputfile + "\" ";
         }
 
         #endregion Override implementation of Task

@@ -61,7 +61,7 @@ namespace NAnt.Core.Tasks {
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             start.RedirectStandardError = true;
-            Log(Level.Verbose, "Starting '{0} ({1})' in '{2}'", program, start.Arguments, start.WorkingDirectory);
+            Log(Level.Debug, "Starting '{0} ({1})' in '{2}'", program, start.Arguments, start.WorkingDirectory);
 
             TextWriter writer = OutputWriter;
             bool ownWriter = false;

@@ -21,10 +21,9 @@ namespace GeneratorVersionTasks
         private StringBuilder stringBuilduer;
         
         /// <summary>
-        /// The revision must be followed by a carriage return, so output with bare "\n" line
-        /// endings yields no match and the project is skipped.
+        /// The revision number ends its line, with or without a carriage return.
         /// </summary>
-        private const string svnPattern = @"(.*Revision[\s:]*)(?<Rev>\d+)(\r)";
+        private const string svnPattern = @"(.*Revision[\s:]*)(?<Rev>\d+)(\r?)$";
         private Regex svnRegex = new Regex(svnPattern, RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled);
         
         private TextWriter textWriter;
