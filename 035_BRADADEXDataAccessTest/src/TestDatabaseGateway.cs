@@ -15,9 +15,9 @@ namespace BRADADEX.DataAccess.Test
       using(IDatabaseConnection connection = new DatabaseConnection())
       {
         IDbCommand command = connection.CreateCommandFor(expression);
-        // The cast assumes the scalar is a boxed int; a null result or another numeric type throws
-        // here.
-        return (int)command.ExecuteScalar();
+        // The scalar is converted, since PostgreSQL returns Count(*) as a 64-bit number; a null
+        // result reads as 0.
+        return System.Convert.ToInt32(command.ExecuteScalar());
       }
     }
 
