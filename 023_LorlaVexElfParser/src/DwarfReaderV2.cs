@@ -644,7 +644,7 @@ namespace LorlaVex.Elf.Parser
 
             switch (typeReference.Namespace)
             {
-                case TypeReference.TypeNamespace.EnumerationNs:
+                case TypeReference.TypeNamespace.Enumeration:
                     if (!typeDictionary.Enums.ContainsKey(typeReference.Name))
                     {
                         return null;
@@ -656,16 +656,16 @@ namespace LorlaVex.Elf.Parser
                         return null;
                     }
                     return totalSizeOfBytes3.Value;
-                case TypeReference.TypeNamespace.BaseNs:
+                case TypeReference.TypeNamespace.Fundamental:
                     uint? totalSizeOfBytes = (typeReference.SizeInBytesSpecified) ? (uint)(typeReference.SizeInBytes * arrayMultiplier) : (uint?)null;
                     if (totalSizeOfBytes == null)
                     {
                         return null;
                     }
                     return totalSizeOfBytes.Value;
-                case TypeReference.TypeNamespace.SubroutineNs:
+                case TypeReference.TypeNamespace.Subroutine:
                     return null;
-                case TypeReference.TypeNamespace.UnionNs:
+                case TypeReference.TypeNamespace.Union:
                     if (!typeDictionary.Unions.ContainsKey(typeReference.Name))
                     {
                         return null;
@@ -677,7 +677,7 @@ namespace LorlaVex.Elf.Parser
                         return null;
                     }
                     return totalSizeOfBytes2.Value;
-                case TypeReference.TypeNamespace.StructNs:
+                case TypeReference.TypeNamespace.Struct:
                     if (!typeDictionary.Structs.ContainsKey(typeReference.Name))
                     {
                         return null;
@@ -689,7 +689,7 @@ namespace LorlaVex.Elf.Parser
                         return null;
                     }
                     return totalSizeOfBytes4.Value;
-                case TypeReference.TypeNamespace.TypedefNs:
+                case TypeReference.TypeNamespace.TypeDefinition:
                     if (!typeDictionary.TypeDefs.ContainsKey(typeReference.Name))
                     {
                         return null;
@@ -743,7 +743,7 @@ namespace LorlaVex.Elf.Parser
                 if (baseDebugInfoEntry.Attributes.ContainsAttribute(Attribute.DW_AT_name))
                 {
                     typeReference.Name = baseDebugInfoEntry.Attributes.AttributeEntry(Attribute.DW_AT_name).Text;
-                    typeReference.Namespace = TypeReference.TypeNamespace.BaseNs;
+                    typeReference.Namespace = TypeReference.TypeNamespace.Fundamental;
 
                     if (baseDebugInfoEntry.Attributes.ContainsAttribute(Attribute.DW_AT_byte_size))
                     {
@@ -758,12 +758,12 @@ namespace LorlaVex.Elf.Parser
                 if (baseDebugInfoEntry.Attributes.ContainsAttribute(Attribute.DW_AT_name))
                 {
                     typeReference.Name = baseDebugInfoEntry.Attributes.AttributeEntry(Attribute.DW_AT_name).Text;
-                    typeReference.Namespace = TypeReference.TypeNamespace.BaseNs;
+                    typeReference.Namespace = TypeReference.TypeNamespace.Fundamental;
                 }
                 else
                 {
                     typeReference.Name = "void";
-                    typeReference.Namespace = TypeReference.TypeNamespace.BaseNs;
+                    typeReference.Namespace = TypeReference.TypeNamespace.Fundamental;
                 }
             }
 
@@ -782,7 +782,7 @@ namespace LorlaVex.Elf.Parser
 
         private void ProcessSubroutineTag(Dictionary<UInt64, DebugInformationEntry> debugEntryLookup, DebugInformationEntry debugInfoEntry, TypeReference typeReference, TypeDictionary typeDictionary)
         {
-            typeReference.Namespace = TypeReference.TypeNamespace.SubroutineNs;
+            typeReference.Namespace = TypeReference.TypeNamespace.Subroutine;
             if (debugInfoEntry.Attributes.ContainsAttribute(Attribute.DW_AT_name))
             {
                 typeReference.Name = debugInfoEntry.Attributes.AttributeEntry(Attribute.DW_AT_name).Text;
@@ -830,7 +830,7 @@ namespace LorlaVex.Elf.Parser
 
         private void ProcessStructTag(Dictionary<UInt64, DebugInformationEntry> debugEntryLookup, DebugInformationEntry debugInfoEntry, TypeReference typeReference, TypeDictionary typeDictionary)
         {
-            typeReference.Namespace = TypeReference.TypeNamespace.StructNs;
+            typeReference.Namespace = TypeReference.TypeNamespace.Struct;
             if (debugInfoEntry.Attributes.ContainsAttribute(Attribute.DW_AT_name))
             {
                 typeReference.Name = debugInfoEntry.Attributes.AttributeEntry(Attribute.DW_AT_name).Text;
@@ -873,7 +873,7 @@ namespace LorlaVex.Elf.Parser
 
         private void ProcessUnionTag(Dictionary<UInt64, DebugInformationEntry> debugEntryLookup, DebugInformationEntry debugInfoEntry, TypeReference typeReference, TypeDictionary typeDictionary)
         {
-            typeReference.Namespace = TypeReference.TypeNamespace.UnionNs;
+            typeReference.Namespace = TypeReference.TypeNamespace.Union;
             if (debugInfoEntry.Attributes.ContainsAttribute(Attribute.DW_AT_name))
             {
                 typeReference.Name = debugInfoEntry.Attributes.AttributeEntry(Attribute.DW_AT_name).Text;
@@ -1025,7 +1025,7 @@ namespace LorlaVex.Elf.Parser
 
                 // Accumulate the type reference information
                 typeReference.Name = enumeration.Name;
-                typeReference.Namespace = TypeReference.TypeNamespace.EnumerationNs;
+                typeReference.Namespace = TypeReference.TypeNamespace.Enumeration;
 
                 if (!typeDictionary.Enums.ContainsKey(enumeration.Name))
                 {
@@ -1059,7 +1059,7 @@ namespace LorlaVex.Elf.Parser
 
         private Enumerator ProcessEnumeratorTag(DebugInformationEntry debugInfoEntry)
         {
-            if (debugInfoEntry.Attributes.ContainsAttribute(Attribute.DW_AT_name) || debugInfoEntry.Attributes.ContainsAttribute(Attribute.DW_AT_const_value))
+            if (debugInfoEntry.Attributes.ContainsAttribute(Attribute.DW_AT_name) && debugInfoEntry.Attributes.ContainsAttribute(Attribute.DW_AT_const_value))
             {
                 return new Enumerator()
                 {
@@ -1079,7 +1079,7 @@ namespace LorlaVex.Elf.Parser
                 typeDef.Name = debugInfoEntry.Attributes.AttributeEntry(Attribute.DW_AT_name).Text;
 
                 typeReference.Name = typeDef.Name;
-                typeReference.Namespace = TypeReference.TypeNamespace.TypedefNs;
+                typeReference.Namespace = TypeReference.TypeNamespace.TypeDefinition;
   
                 if (!typeDictionary.TypeDefs.ContainsKey(typeDef.Name))
                 {
@@ -1306,7 +1306,7 @@ namespace LorlaVex.Elf.Parser
                 }
             }
 
-            return entryStack.ToArray()[0];
+            return entryStack.ToArray()[entryStack.Count - 1];
         }
 
         private AttributeCollection ProcessAttributes(BinaryReader binaryReader, BinaryReader abbrevReader, BinaryReader strReader, CompilationUnitHeader header, uint compilationHeaderStart)
