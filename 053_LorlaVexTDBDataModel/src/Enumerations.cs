@@ -6,7 +6,8 @@ namespace LorlaVex.TDB.DataModel
     /// <summary>
     /// Class of a VarDec. The tools name the classes in different vocabularies; a name that means
     /// the same class as an earlier one shares its value, so a file may use any of the names. On
-    /// save the first name of a value is written.
+    /// save the first name of a value is written. The ASAP2 generator's two vocabularies pair up by
+    /// the size each gives (e.g. its one-element CURVE is the State of its other switch).
     /// </summary>
     public enum ClassID
     {
@@ -21,10 +22,6 @@ namespace LorlaVex.TDB.DataModel
         Map,
         Virtual,
         VirtualArray,
-        Record,
-        RecordArr,
-        NDArray,
-        CURVE,
 
         // ASAP2 generator vocabulary
         Fixed = Var,
@@ -39,16 +36,20 @@ namespace LorlaVex.TDB.DataModel
         VALUE_STRING = Text,
         VALUE_BLOCK = Array,
         ENUM = EnumArray,
+        CURVE = EnumVar,
         VALUE_ARRAY = OrdArray,
         MAP = Table,
         MAP_SCANNER = Map,
-        RECORD = Record,
-        RECORD_LAYOUT = RecordArr,
+        Record = Virtual,
+        RecordArr = VirtualArray,
+        RECORD = Virtual,
+        RECORD_LAYOUT = VirtualArray,
 
         // parameter-access vocabulary
         Matrix = Array,
         Enum = EnumArray,
         LookupTable = Table,
+        NDArray = Map,
     }
 
     /// <summary>

@@ -27,7 +27,7 @@ namespace LorlaVex.ASAP2
             switcher.AddSwitch("l", (@switch, value) => Options.LogfilePath = value);
             switcher.AddSwitch("t", (@switch, value) => Options.XslTransformPath = value);
             switcher.AddSwitch("asap1b", (@switch, value) => Options.Asap1bCcp = value);
-            switcher.AddSwitch("help", (@switch, value) => ShowUsage());
+            switcher.AddSwitch("help", (string @switch, string value) => ShowUsage());
 
             switcher.Parse();
 
