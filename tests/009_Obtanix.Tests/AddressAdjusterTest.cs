@@ -31,7 +31,7 @@ namespace Obtanix.Tests
             ProgramResult result = ProgramRunner.Run(Exe, "-m VarDecs.xml -padj 0x40001000,0x10,0x100 -nadj 0x00020000,0x100,0x10000 -v", folder);
 
             Assert.AreEqual(0, result.ExitCode, result.Error);
-            StringAssert.Contains("Adjusted 9 VarDecs", result.Output);
+            StringAssert.Contains("Adjusted 11 VarDecs", result.Output);
             MotoTuneDll saved = MotoTuneDll.Load(Path.Combine(folder, "VarDecs.xml"));
             Assert.AreEqual(0x40001100u, Find(saved, "EngineSpeed").OfflineAddress);
             Assert.AreEqual(0x00010000u, Find(saved, "FuelTrim").OfflineAddress);
