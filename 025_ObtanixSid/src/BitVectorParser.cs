@@ -108,8 +108,8 @@ namespace Obtanix.Sid
             // the base initial value, which must then be non-null.
             TextValue initialValue = _access == AccessType.ReadOnly ? null : new TextValue(bitDescriptor.ExtractFieldValue(_baseInitialValue), _baseInitialValue.CultureInfo);
             // Each bit shares the base item's access, security levels and non-volatile group, and
-            // has no address, range, units or description.
-            var parameterDescriptor = new ParameterDescriptor(bitName, new CommunicationProperties(0), null, _access, false, bitDescriptor, _readSecurityLevel, _writeSecurityLevel, initialValue, null, null, null, null, _nonVolatileGroupNumber);
+            // has no address, range, expression, units or description.
+            var parameterDescriptor = new ParameterDescriptor(bitName, new CommunicationProperties(0), null, _access, false, bitDescriptor, _readSecurityLevel, _writeSecurityLevel, initialValue, null, null, null, null, null, _nonVolatileGroupNumber);
             _parameterDescriptors.Add(parameterDescriptor);
         }
     }

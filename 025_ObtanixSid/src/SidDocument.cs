@@ -135,7 +135,7 @@ namespace Obtanix.Sid
 
                 // If the sid version cannot be read then the Sid file is not compressed. Return the
                 // original stream                
-                long format = sidFormattedStream.FormatType;
+                long format = (long)sidFormattedStream.FormatType;
                 // The constant is compared against FormattedStream.FormatType; any other value is
                 // treated as an uncompressed file and the caller's stream is rewound and returned
                 // as is.

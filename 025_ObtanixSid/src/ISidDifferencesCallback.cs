@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace Obtanix.Sid
+{
+    /// <summary>
+    /// Told of each difference SidDocument.Compare finds between a reference and another document.
+    /// </summary>
+    public interface ISidDifferencesCallback
+    {
+        void ParameterRemoved(IParameterDescriptor otherParameterDescriptor);
+
+        void ParameterAdded(IParameterDescriptor referenceParameterDescriptor);
+
+        void ParameterChanged(IParameterDescriptor referenceParameterDescriptor, IParameterDescriptor otherParameterDescriptor, IEnumerable<ParameterDifferenceType> differences);
+    }
+}
