@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
-using MotoCoderHelpers;
 using MotoCoderQuery;
 
 namespace MotoCoderQuery
