@@ -1,7 +1,3 @@
-using Obtanix.ObjectFile.ELF.ELF32.ProgramHeaders;
-using Obtanix.ObjectFile.ELF.ELF64.ProgramHeaders;
-using Obtanix.ObjectFile.ELF.ELF32.SectionHeaders;
-using Obtanix.ObjectFile.ELF.ELF64.SectionHeaders;
 using Obtanix.ObjectFile.ELF.Dwarf.Compilation;
 
 namespace Obtanix.ObjectFile.ELF {

@@ -61,6 +61,10 @@ namespace Obtanix.ObjectFile.ELF.Dwarf.Compilation
 				throw new FormatException("Enumeration " + _name + " is invalid.\nVerify that a valid definition exists.\nThe Code Warrior compiler is known to generate an invalid object file in this case.", e);
 			}
 		}
+		public override bool ConsumesChildren
+		{
+			get { return true; }
+		}
 		public void BuildVariable(string name, uint address, IObjectFileParserListener listener, IElfHeader elfHeader) 
 		{
 			// Nameless enumerations or those without a positive size produce no variable.
