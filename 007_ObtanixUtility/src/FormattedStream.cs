@@ -28,7 +28,8 @@ namespace Obtanix.Utility
             SealedTool = 14004345274117732889ul,
             DataLog = 14004345274117732896ul,
             DataLogRecovery = 14004345274117732897ul,
-            Application = 14004345274117732898ul
+            Application = 14004345274117732898ul,
+            Monarch = Application
         }
 
         private readonly Stream _stream;

@@ -1,0 +1,9 @@
+namespace Obtanix.DataAccess
+{
+	/// <summary>
+	/// The device network a firmware loader talks over.
+	/// </summary>
+	public interface INetwork
+	{
+	}
+}
