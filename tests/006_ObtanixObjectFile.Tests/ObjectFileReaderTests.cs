@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using NUnit.Framework;
+using Obtanix.ObjectFile;
+using Obtanix.ObjectFile.Coff;
+using Obtanix.ObjectFile.ELF;
+using Obtanix.Sid.Descriptors;
+
+namespace Obtanix.ObjectFile.Tests
+{
+    [TestFixture]
+    public class ObjectFileReaderTests
+    {
+        private string _workFolder;
+
+        /// <summary>
+        /// Records each report as one line: "kind name @address = values".
+        /// </summary>
+        private class RecordingListener : IObjectFileParserListener
+        {
+            public readonly List<string> Reports = new List<string>();
+
+            public void OnArray(string name, uint address, IDataType type, int[] dimensionSizes, string[] initialValues)
+            {
+                Reports.Add(string.Format("array {0}[{1}] @{2:X} = {3}", name, string.Join(",", dimensionSizes), address, Join(initialValues)));
+            }
+
+            public void OnDataItem(string name, uint address, IDataType type, string initialValue)
+            {
+                Reports.Add(string.Format("item {0} @{1:X} = {2}", name, address, initialValue));
+            }
+
+            public void OnEnumeration(string name, string enumName, IDataType type, uint address, string initialValue)
+            {
+                Reports.Add(string.Format("enum {0} of {1} @{2:X} = {3}", name, enumName, address, initialValue));
+            }
+
+            public void OnEnumerationDefinition(string name, ListDictionary enumerations)
+            {
+                Reports.Add(string.Format("enumdef {0} = {1}", name, string.Join(" ", enumerations.Keys.Cast<string>().Select(k => k + ":" + enumerations[k]))));
+            }
+
+            public void OnEventsStatusDefinition(EventStatusDescriptor eventStatusDescriptor, uint address)
+            {
+                Reports.Add("events " + eventStatusDescriptor.Name);
+            }
+
+            public void OnPotentialString(string name, uint address, IDataType type, string[] characterInitialValues, int size)
+            {
+                Reports.Add(string.Format("string {0}({1}) @{2:X} = {3}", name, size, address, Join(characterInitialValues)));
+            }
+
+            private static string Join(string[] values)
+            {
+                return values == null ? "null" : string.Join(" ", values.Select(v => v ?? "null"));
+            }
+        }
+
+        [SetUp]
+        public void CreateWorkFolder()
+        {
+            _workFolder = Path.Combine(Path.GetTempPath(), "objfile-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_workFolder);
+        }
+
+        [TearDown]
+        public void DeleteWorkFolder()
+        {
+            Directory.Delete(_workFolder, true);
+        }
+
+        /// <summary>
+        /// Assembles and links the test program in the work folder with gcc (relative paths).
+        /// </summary>
+        private string BuildElf(params string[] extraOptions)
+        {
+            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "application.s"), Path.Combine(_workFolder, "application.s"));
+            var startInfo = new ProcessStartInfo("gcc", "-m32 -nostdlib -no-pie -Wl,--build-id=none " + string.Join(" ", extraOptions) + " application.s -o application.abs")
+            {
+                WorkingDirectory = _workFolder,
+                UseShellExecute = false,
+                RedirectStandardError = true,
+            };
+            using (Process gcc = Process.Start(startInfo))
+            {
+                string errors = gcc.StandardError.ReadToEnd();
+                gcc.WaitForExit();
+                Assert.AreEqual(0, gcc.ExitCode, errors);
+            }
+
+            return Path.Combine(_workFolder, "application.abs");
+        }
+
+        private static List<string> ParseElf(string path)
+        {
+            var listener = new RecordingListener();
+            using (Stream stream = File.OpenRead(path))
+            {
+                new ElfParser(stream).Parse(listener);
+            }
+
+            return listener.Reports;
+        }
+
+        [Test]
+        public void ElfVariablesAreReportedWithTheirInitialValues()
+        {
+            List<string> reports = ParseElf(BuildElf());
+
+            CollectionAssert.AreEqual(new[]
+            {
+                "item ApplicationId[0] @804A000 = 80", "item ApplicationId[1] @804A001 = 85",
+                "item ApplicationId[2] @804A002 = 77", "item ApplicationId[3] @804A003 = 80",
+                "item ApplicationId[4] @804A004 = 45", "item ApplicationId[5] @804A005 = 49",
+                "item ApplicationId[6] @804A006 = 0", "item ApplicationId[7] @804A007 = 0",
+                "string ApplicationId(8) @804A000 = 80 85 77 80 45 49 0 0",
+                "item Counter @804A008 = 1234",
+                "item app..c.LocalCount @804A00C = -7",
+                "item Gains.p @804A010 = 10",
+                "item Gains.i @804A012 = 20",
+            }, reports);
+        }
+
+        [Test]
+        public void ElfReaderAcceptsOnlyExecutables()
+        {
+            string objectFile = BuildElf("-r");
+            Assert.Throws<FormatException>(() => ParseElf(objectFile));
+        }
+
+        /// <summary>
+        /// A TI COFF2 file: .text, then .data at word address 0x8000 holding the 8 16-bit
+        /// characters of "PUMP-1" and a 16-bit local value; symbols .file "app.c", the external
+        /// char array _ApplicationId (long name, in the string table), the static int _local and
+        /// an enum tag with its members and end.
+        /// </summary>
+        private static byte[] BuildTiCoff2(short versionId = 0x00C2)
+        {
+            var data = new List<byte>();
+            foreach (char c in "PUMP-1\0\0")
+            {
+                data.AddRange(BitConverter.GetBytes((ushort)c));
+            }
+
+            data.AddRange(BitConverter.GetBytes((short)-7));
+
+            const int headerSize = 22, sectionHeaderSize = 48;
+            int dataOffset = headerSize + 2 * sectionHeaderSize;
+            int symbolOffset = dataOffset + data.Count;
+            var symbols = new List<byte[]>
+            {
+                Symbol(".file", 0, -2, 0, 0x67, 1), Aux(Encoding.ASCII.GetBytes("app.c")),
+                Symbol(null, 0x8000, 2, 0x32, 0x02, 1), Aux(Words(0, 0, 0, 16, 8)),
+                Symbol("_local", 0x8008, 2, 0x04, 0x03, 1), Aux(new byte[0]),
+                Symbol("_mode", 0, -2, 0x0A, 0x0F, 1), Aux(new byte[0]),
+                Symbol("_OFF", 0, -1, 0x0B, 0x10, 0), Symbol("_ON", 1, -1, 0x0B, 0x10, 0),
+                Symbol(".eos", 2, -1, 0, 0x66, 1), Aux(BitConverter.GetBytes(6)),
+            };
+
+            var file = new List<byte>();
+            file.AddRange(Words(versionId, 2));
+            file.AddRange(BitConverter.GetBytes(0));
+            file.AddRange(BitConverter.GetBytes(symbolOffset));
+            file.AddRange(BitConverter.GetBytes(symbols.Count));
+            file.AddRange(Words(0, 0, 0x0099));
+            file.AddRange(SectionHeader(".text", 0, 0, 0, 0x20));
+            file.AddRange(SectionHeader(".data", 0x8000, data.Count, dataOffset, 0x40));
+            file.AddRange(data);
+            symbols.ForEach(file.AddRange);
+            byte[] strings = Encoding.ASCII.GetBytes("_ApplicationId\0");
+            file.AddRange(BitConverter.GetBytes(4 + strings.Length));
+            file.AddRange(strings);
+            return file.ToArray();
+        }
+
+        private static byte[] Words(params int[] values)
+        {
+            return values.SelectMany(v => BitConverter.GetBytes((short)v)).ToArray();
+        }
+
+        /// <summary>
+        /// An 18-byte symbol; a null name points at offset 4 of the string table.
+        /// </summary>
+        private static byte[] Symbol(string name, int value, short section, short type, byte storageClass, byte auxCount)
+        {
+            var entry = new byte[18];
+            if (name == null)
+            {
+                BitConverter.GetBytes(4).CopyTo(entry, 4);
+            }
+            else
+            {
+                Encoding.ASCII.GetBytes(name).CopyTo(entry, 0);
+            }
+
+            BitConverter.GetBytes(value).CopyTo(entry, 8);
+            BitConverter.GetBytes(section).CopyTo(entry, 12);
+            BitConverter.GetBytes(type).CopyTo(entry, 14);
+            entry[16] = storageClass;
+            entry[17] = auxCount;
+            return entry;
+        }
+
+        private static byte[] Aux(byte[] content)
+        {
+            var entry = new byte[18];
+            content.CopyTo(entry, 0);
+            return entry;
+        }
+
+        private static byte[] SectionHeader(string name, int address, int sizeInWords, int dataOffset, int flags)
+        {
+            var header = new List<byte>();
+            header.AddRange(Encoding.ASCII.GetBytes(name.PadRight(8, '\0')));
+            foreach (int field in new[] { address, address, sizeInWords, dataOffset, 0, 0, 0, 0, flags })
+            {
+                header.AddRange(BitConverter.GetBytes(field));
+            }
+
+            header.AddRange(Words(0, 0));
+            return header.ToArray();
+        }
+
+        private List<string> ParseCoff(byte[] content)
+        {
+            string path = Path.Combine(_workFolder, "application.out");
+            File.WriteAllBytes(path, content);
+            var listener = new RecordingListener();
+            var parser = new CoffFileParser(path, listener);
+            parser.Parse();
+            parser.Close();
+            return listener.Reports;
+        }
+
+        [Test]
+        public void CoffSymbolsAreReportedWithTheirInitialValues()
+        {
+            List<string> reports = ParseCoff(BuildTiCoff2());
+
+            CollectionAssert.AreEqual(new[]
+            {
+                "array _ApplicationId[8] @8000 = 80 85 77 80 45 49 0 0",
+                "string _ApplicationId(8) @8000 = 80 85 77 80 45 49 0 0",
+                "item app..c._local @8008 = -7",
+                "enumdef _mode = _OFF:0 _ON:1",
+            }, reports);
+        }
+
+        [Test]
+        public void CoffReaderRefusesUnknownVersions()
+        {
+            Assert.Throws<FormatException>(() => ParseCoff(BuildTiCoff2(0x014C)));
+        }
+    }
+}
