@@ -32,7 +32,7 @@ namespace Obtanix.ObjectFile.Tests
 
             public void OnDataItem(string name, uint address, IDataType type, string initialValue)
             {
-                Reports.Add(string.Format("item {0} @{1:X} = {2}", name, address, initialValue));
+                Reports.Add(string.Format("item {0} @{1:X} = {2}", name, address, initialValue ?? "null"));
             }
 
             public void OnEnumeration(string name, string enumName, IDataType type, uint address, string initialValue)
@@ -135,9 +135,10 @@ namespace Obtanix.ObjectFile.Tests
 
         /// <summary>
         /// A TI COFF2 file: .text, then .data at word address 0x8000 holding the 8 16-bit
-        /// characters of "PUMP-1" and a 16-bit local value; symbols .file "app.c", the external
-        /// char array _ApplicationId (long name, in the string table), the static int _local and
-        /// an enum tag with its members and end.
+        /// characters of "PUMP-1", a 16-bit local value and a two-member structure; symbols .file
+        /// "app.c", the external char array _ApplicationId (long name, in the string table), the
+        /// static int _local, an enum tag with its members and end, a structure tag with its
+        /// members (offsets in bits) and end, and the structure variable _Gains.
         /// </summary>
         private static byte[] BuildTiCoff2(short versionId = 0x00C2)
         {
@@ -148,6 +149,7 @@ namespace Obtanix.ObjectFile.Tests
             }
 
             data.AddRange(BitConverter.GetBytes((short)-7));
+            data.AddRange(Words(10, 20));
 
             const int headerSize = 22, sectionHeaderSize = 48;
             int dataOffset = headerSize + 2 * sectionHeaderSize;
@@ -160,6 +162,10 @@ namespace Obtanix.ObjectFile.Tests
                 Symbol("_mode", 0, -2, 0x0A, 0x0F, 1), Aux(new byte[0]),
                 Symbol("_OFF", 0, -1, 0x0B, 0x10, 0), Symbol("_ON", 1, -1, 0x0B, 0x10, 0),
                 Symbol(".eos", 2, -1, 0, 0x66, 1), Aux(BitConverter.GetBytes(6)),
+                Symbol("_gains", 0, -2, 0x08, 0x0A, 1), Aux(new byte[0]),
+                Symbol("_p", 0, -1, 0x03, 0x08, 0), Symbol("_i", 16, -1, 0x03, 0x08, 0),
+                Symbol(".eos", 32, -1, 0, 0x66, 1), Aux(BitConverter.GetBytes(12)),
+                Symbol("_Gains", 0x8009, 2, 0x08, 0x02, 1), Aux(BitConverter.GetBytes(12)),
             };
 
             var file = new List<byte>();
@@ -248,6 +254,8 @@ namespace Obtanix.ObjectFile.Tests
                 "string _ApplicationId(8) @8000 = 80 85 77 80 45 49 0 0",
                 "item app..c._local @8008 = -7",
                 "enumdef _mode = _OFF:0 _ON:1",
+                "item _Gains._p @8009 = null",
+                "item _Gains._i @800A = null",
             }, reports);
         }
 
