@@ -40,7 +40,7 @@ namespace selremex
         /// </summary>
         public static void ClearMiroRixAssociation(string matlabRootPath)
         {
-            string mirorixrc = matlabRootPath + "\\toolbox\\local\\motohawkrc.m";
+            string mirorixrc = matlabRootPath + "\\toolbox\\local\\mirorixrc.m";
             string matlabrc = matlabRootPath + "\\toolbox\\local\\matlabrc.m";
 
             if (File.Exists(mirorixrc))
@@ -235,7 +235,7 @@ namespace selremex
         {
             try
             {
-                string mirorixrc = matlabRootPath + "\\toolbox\\local\\motohawkrc.m";
+                string mirorixrc = matlabRootPath + "\\toolbox\\local\\mirorixrc.m";
                 string matlabrc = matlabRootPath + "\\toolbox\\local\\matlabrc.m";
 
                 if (!File.Exists(matlabrc))
@@ -272,7 +272,7 @@ namespace selremex
         /// </summary>
         public static void SetMiroRixAssociation(MiroRixInstall miroRixInstall, MatlabInstall matlabInstall)
         {
-            string mirorixrc = matlabInstall.MatLabRoot + "\\toolbox\\local\\motohawkrc.m";
+            string mirorixrc = matlabInstall.MatLabRoot + "\\toolbox\\local\\mirorixrc.m";
             string matlabrc = matlabInstall.MatLabRoot + "\\toolbox\\local\\matlabrc.m";
 
             if (!File.Exists(matlabrc))

@@ -589,7 +589,7 @@ namespace selremex
             private void SetAllUseSameMH(bool bUse)
             {
                 // Path.Combine joins with a backslash, which is also the registry key separator.
-                string mcsActiveVersionsKey = Path.Combine(InstallationInfo.MCSRegistryRoot, "Active");
+                string mcsActiveVersionsKey = Path.Combine(InstallationInfo.BRANELORRegistryRoot, "Active");
 
                 // Opens under HKLM for writing. If the key does not exist, nothing is saved. An
                 // int is stored as a DWORD of 1 or 0.
@@ -602,7 +602,7 @@ namespace selremex
 
             private bool GetAllUseSameMH()
             {
-                string mcsActiveVersionsKey = Path.Combine(InstallationInfo.MCSRegistryRoot, "Active");
+                string mcsActiveVersionsKey = Path.Combine(InstallationInfo.BRANELORRegistryRoot, "Active");
                 
                 using (RegistryKey mcsregvw = Registry.LocalMachine.OpenSubKey(mcsActiveVersionsKey, RegistryKeyPermissionCheck.ReadWriteSubTree))
                 {
