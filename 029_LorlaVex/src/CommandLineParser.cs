@@ -4,8 +4,6 @@ using System.Text.RegularExpressions;
 
 namespace LorlaVex
 {
-    public delegate void SimpleSwitchHandler(string commandSwitch, string commandValue);
-    public delegate void ListSwitchHandler(string commandSwitch, string[] parameters);
 
     /// <summary>
     /// The class which understands the parsing of the command line parameters.

@@ -268,9 +268,9 @@ namespace LorlaVex
 
                             switch (vardecType.Namespace)
                             {
-                                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.DoublePrecisionFloat:
-                                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.SinglePrecisionFloat:
-                                    // A float can only be addressed whole, so any trailing field
+                                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.Fundamental:
+                                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.Enumeration:
+                                    // A scalar (fundamental or enumeration) is addressed whole, so any trailing field
                                     // path is an error.
                                     if (localStructParts.Count == 1)
                                     {
@@ -285,7 +285,7 @@ namespace LorlaVex
                                         ErrMessageList.Add(String.Format("ERROR: VarDec {0} type error in ELF//CompilationUnit[@Name = '{1}']//Variable[@Name = '{2}'][1]", vard.Name, varCompilationUnits[i].Name, baseSymbol));
                                         continue;
                                     }
-                                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.FunctionPointer:
+                                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.Subroutine:
                                     ErrMessageList.Add(String.Format("ERROR: VarDec {0} invalid function pointer type in ELF//CompilationUnit[@Name = '{1}']//Variable[@Name = '{2}'][1]", vard.Name, varCompilationUnits[i].Name, baseSymbol));
                                     continue;
                                 case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.Union:
@@ -313,7 +313,7 @@ namespace LorlaVex
                                             (ex.Message.Length > 0) ? "\n....Aditional: " + ex.ToString() : ""));
                                     }
                                     continue;
-                                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.TypeDef:
+                                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.TypeDefinition:
                                     try
                                     {
                                         localStructParts.RemoveAt(0);
@@ -445,7 +445,7 @@ namespace LorlaVex
         }
 
         /// <summary>
-        /// Follows typedef chains in the given unit until a float or struct is reached, then
+        /// Follows typedef chains in the given unit until a scalar or struct is reached, then
         /// applies any remaining field path. The typedef must exist in the same unit.
         /// </summary>
         private static ulong AddressFollowingTypedef(ulong baseAddress, List<string> structParts, TypeReference vardecType, 
@@ -461,17 +461,17 @@ namespace LorlaVex
             TypeDefinition typeDef = Array.Find(compilationUnit.TypeDefs, def => def.Name == vardecType.Name);
             switch (typeDef.TypeReference.Namespace)
             {
-                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.DoublePrecisionFloat:
-                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.SinglePrecisionFloat:
+                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.Fundamental:
+                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.Enumeration:
                     if (structParts.Count == 0)
                         return baseAddress;
                     else
                         throw new ApplicationException(string.Format("More fields are required in {0}, but {1} has none", vardecType.Name, typeDef.Name));
-                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.FunctionPointer:
+                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.Subroutine:
                     throw new ApplicationException(string.Format("{0} is a function pointer field, looking up {1}", vardecType.Name, typeDef.Name));
                 case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.Union:
                     throw new ApplicationException(string.Format("{0} is a union field, looking up {1}", vardecType.Name, typeDef.Name));
-                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.TypeDef:
+                case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.TypeDefinition:
                     return AddressFollowingTypedef(baseAddress, structParts, typeDef.TypeReference, compilationUnit, elfDocument);
                 case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.Struct:
                     if (structParts.Count == 0)
@@ -523,7 +523,7 @@ namespace LorlaVex
                 {
                     switch (typeDef.TypeReference.Namespace)
                     {
-                        case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.TypeDef:
+                        case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.TypeDefinition:
                             return SizeInBytesFollowingTypedef(typeDef.TypeReference, compilationUnit);
 
                         case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.Struct:
@@ -843,9 +843,9 @@ namespace LorlaVex
 
                 switch (member.TypeReference.Namespace)
                 {
-                    case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.DoublePrecisionFloat:
-                    case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.SinglePrecisionFloat:
-                    case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.FunctionPointer:
+                    case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.Fundamental:
+                    case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.Enumeration:
+                    case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.Subroutine:
                         throw new ApplicationException(string.Format(
                                 "Member ({0}) in Struct ({1}) of Compilation Unit ({2}) cannot follow subfield {3}",
                                     fieldName,
@@ -860,7 +860,7 @@ namespace LorlaVex
                                 fieldName,
                                 structure.Name,
                                 compilationUnit.Name));
-                    case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.TypeDef:
+                    case LorlaVex.Elf.DataModel.TypeReference.TypeNamespace.TypeDefinition:
                         return AddressFollowingTypedef(baseAddress, structParts, member.TypeReference, compilationUnit, elfDocument);
                 }    
             }
