@@ -263,8 +263,8 @@ namespace LorlaVex.MotoZip
 			// directory to be compressed?
 			if (Directory.Exists(value))
 			{
-				IncludeOnly = '"' + Path.GetFileName(Path.GetFullPath(value)) + "\\*.*" + '"';
-				Options.Source = '"' + Path.GetDirectoryName(Path.GetFullPath(value)) + "\\*.*" + '"';
+				IncludeOnly = '"' + Path.GetFileName(Path.GetFullPath(value)) + Path.DirectorySeparatorChar + "*.*" + '"';
+				Options.Source = '"' + Path.GetDirectoryName(Path.GetFullPath(value)) + Path.DirectorySeparatorChar + "*.*" + '"';
 			}
 			// file?
 			else if (File.Exists(value))
