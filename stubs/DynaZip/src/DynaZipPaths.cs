@@ -71,7 +71,7 @@ internal static class DynaZipPaths
 
 	public static string ToEntryName(string path)
 	{
-		return path.Replace('\\', '/');
+		return path.Replace(Path.DirectorySeparatorChar, '/');
 	}
 
 	/// <summary>The name of a path below root, with '/' between folders.</summary>
