@@ -339,8 +339,8 @@ namespace Obtanix
                         ParameterAccessEntry existing = allranges[index];
 
                         // A stored range that overlaps only partly is stretched to cover the union
-                        // of the two ranges; when the new range lies entirely inside, the stored
-                        // range is left as is.
+                        // of the two ranges, and one that the new range covers takes its bounds;
+                        // when the new range lies entirely inside, the stored range is left as is.
                         if (existing.Start < entry.Start &&
                             existing.Start + existing.Length < entry.Start + entry.Length)
                         {
@@ -352,6 +352,11 @@ namespace Obtanix
                         {
                             existing.Length += existing.Start - entry.Start;
                             existing.Start = entry.Start;
+                        }
+                        else if (entry.Start < existing.Start)
+                        {
+                            existing.Start = entry.Start;
+                            existing.Length = entry.Length;
                         }
 
                         //check the access levels here and use the highest
@@ -494,7 +499,7 @@ namespace Obtanix
                 vardecFill) < 0)
             {
                 Console.Error.Write("ERROR: Failure while writing address 0x{0:X8} in \"{1}\".\n", 
-                    address, Path.GetFileName(Options.ApplicationMemoryPath));
+                    configMaxEntries.OnlineAddress, Path.GetFileName(Options.ApplicationMemoryPath));
                 Environment.ExitCode = 2;
                 return;
             }
