@@ -271,7 +271,7 @@ namespace MotoCoderSaxon
                 // (quote-aware) word are kept as this part; the remainder is handed to
                 // AddAllUnrecognized after the loop. For example "-o out.xml a.xml b.xsl" yields
                 // part "-o out.xml" and leaves "a.xml b.xsl".
-                if (startOfNextSwitch == -1)
+                if (startOfNextSwitch == -1 && endOfSwitchName < workingLine.Length)
                 {
                     // No followup switches - reset the parts
                     endOfSpace = NextNonQuotedSpacePosition(workingLine.Substring(endOfSwitchName+1));

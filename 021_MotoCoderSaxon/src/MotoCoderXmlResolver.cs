@@ -40,7 +40,8 @@ namespace MotoCoderSaxon
                     Assembly myApp = Assembly.GetExecutingAssembly();
                     FileVersionInfo info = FileVersionInfo.GetVersionInfo(myApp.Location);
 
-                    motoCoderUri = new Uri(Path.GetDirectoryName(info.FileName));
+                    // The trailing separator makes the folder itself the base, not its parent.
+                    motoCoderUri = new Uri(Path.GetDirectoryName(info.FileName) + Path.DirectorySeparatorChar);
                 }
                 // Leading slashes are removed so the rest is joined under the folder, for example
                 // "[[motocoder_dir]]/lib/a.xsl" gives "<folder>/lib/a.xsl".
