@@ -13,9 +13,15 @@ using System.Text;
 namespace NMock2
 {
     /// <summary>Thrown for an unexpected call, or for expectations left unmet.</summary>
+    [Serializable]
     public class ExpectationException : Exception
     {
         public ExpectationException(string message) : base(message)
+        {
+        }
+
+        protected ExpectationException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+            : base(info, context)
         {
         }
     }
