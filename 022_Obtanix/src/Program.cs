@@ -223,7 +223,7 @@ namespace Obtanix
             // generate the full compatibility array
             if (second == 0xFF)
             {
-              for (uint j = 0; j < 0xFF - 1; j++)
+              for (uint j = 0; j < 0xFF; j++)
               {
                 compatibilityStrings.Add(string.Format("0x{0:X2},0x{1:X2}", first, j));
               }
