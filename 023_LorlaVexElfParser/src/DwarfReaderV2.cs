@@ -274,13 +274,19 @@ namespace LorlaVex.Elf.Parser
 
                 if (compilationUnit.Attributes.ContainsAttribute(Attribute.DW_AT_high_pc))
                 {
+                    // As for subprograms below, a constant high pc is the length from the low pc
+                    UInt64 highPc = compilationUnit.Attributes.AttributeEntry(Attribute.DW_AT_high_pc).Value;
+                    if (compilationUnit.Attributes.AttributeEntry(Attribute.DW_AT_high_pc).ParsedType == AttributeEntry.Type.Scalar && compilationUnit.Attributes.ContainsAttribute(Attribute.DW_AT_low_pc))
+                    {
+                        highPc += compilationUnit.Attributes.AttributeEntry(Attribute.DW_AT_low_pc).Value;
+                    }
                     if (currentCompilationUnit.EndingAddress == null)
                     {
-                        currentCompilationUnit.EndingAddress = compilationUnit.Attributes.AttributeEntry(Attribute.DW_AT_high_pc).Value;
+                        currentCompilationUnit.EndingAddress = highPc;
                     }
                     else
                     {
-                        currentCompilationUnit.EndingAddress = Math.Max(currentCompilationUnit.EndingAddress.Value, compilationUnit.Attributes.AttributeEntry(Attribute.DW_AT_high_pc).Value);
+                        currentCompilationUnit.EndingAddress = Math.Max(currentCompilationUnit.EndingAddress.Value, highPc);
                     }
                 }
 

@@ -89,6 +89,29 @@ namespace LorlaVex.Elf.Parser.Tests
             Assert.AreEqual(Section.EType.PROGBITS, data.Type);
             Assert.IsNull(data.Contents);
             Assert.AreEqual(Section.EType.NOBITS, document.Sections.Single(s => s.Name == ".bss").Type);
+
+            // DWARF 4 gives the unit's high pc as a length from its low pc
+            CompilationUnit unit = document.CompilationUnits.Single();
+            Assert.AreEqual(unit.Subprograms.Single().EndingAddress, unit.EndingAddress);
+        }
+
+        [Test]
+        public void UnitEndingWithoutClosingEntriesKeepsItsRoot()
+        {
+            // Drop the last two bytes of the unit (the ends of main's and the unit's child lists)
+            Tool(folder, "objcopy", "--dump-section .debug_info=info.bin sample.elf");
+            byte[] info = File.ReadAllBytes(Path.Combine(folder, "info.bin"));
+            byte[] cut = new byte[info.Length - 2];
+            Array.Copy(info, cut, cut.Length);
+            Array.Copy(BitConverter.GetBytes(BitConverter.ToUInt32(info, 0) - 2), cut, 4);
+            File.WriteAllBytes(Path.Combine(folder, "cut.bin"), cut);
+            Tool(folder, "objcopy", "--update-section .debug_info=cut.bin sample.elf cut.elf");
+
+            Document document = Run("-i cut.elf", "cut.elf.xml");
+
+            CompilationUnit unit = document.CompilationUnits.Single();
+            Assert.AreEqual("sample.c", unit.Name);
+            Assert.AreEqual(document.GlobalSymbolDictionary["counter"].Address, Variable(document, "counter").Address);
         }
 
         [Test]

@@ -24,7 +24,8 @@ static int hidden_total;
 
 int main(void)
 {
-    hidden_total += counter + samples[1] + gear_speed[GEAR_SECOND] + *sample_cursor + (&external_only != 0);
+    int local = counter;
+    hidden_total += local + samples[1] + gear_speed[GEAR_SECOND] + *sample_cursor + (&external_only != 0);
     for (;;)
     {
     }
