@@ -13,36 +13,29 @@ namespace Obtanix.Tests
         private static readonly string Exe = ProgramRunner.Exe("XcpParameterAccessGenerator.exe");
 
         private const uint CountAddress = 0x40001FFC;
-        private const uint TableAddress = 0x40002000;
 
-        // Speed and Load are adjacent with equal access (one range); Mode follows with other access;
-        // TrimSecond lies inside Trim and TrimBlock covers Trim, both with other access.
-        private const string VarDecs = @"<?xml version=""1.0"" encoding=""utf-8""?>
-<MotoTuneDll DllName=""Demo.dll"">
-  <VarDecs>
-    <VarDec Name=""XCPSlave_ParameterAccess_Config"" Class=""Array"" Type=""UInt32"" Access=""NA NA"" RowLen=""1"" ColLen=""8"" Struct=""xcp.cfg"" OnlineAddress=""0x40002000"" />
-    <VarDec Name=""XCPSlave_ParameterAccess_Config_Count"" Class=""Var"" Type=""UInt32"" Access=""NA NA"" OnlineAddress=""0x40001FFC"" />
-    <VarDec Name=""Speed"" Class=""Var"" Type=""UInt16"" Access=""RO RO RO RO"" OnlineAddress=""0x40001000"" />
-    <VarDec Name=""Load"" Class=""Var"" Type=""UInt16"" Access=""RO RO RO RO"" OnlineAddress=""0x40001002"" />
-    <VarDec Name=""Mode"" Class=""Var"" Type=""UInt32"" Access=""RW RW RW RW"" OnlineAddress=""0x40001004"" />
-    <VarDec Name=""Trim"" Class=""Array"" Type=""UInt32"" Access=""NA RW RW RW"" RowLen=""1"" ColLen=""4"" Struct=""cal.trim"" OnlineAddress=""0x40001010"" />
-    <VarDec Name=""TrimSecond"" Class=""Var"" Type=""UInt16"" Access=""NA NA RW RW"" OnlineAddress=""0x40001014"" />
-    <VarDec Name=""TrimBlock"" Class=""Array"" Type=""UInt32"" Access=""NA RW RW RW"" RowLen=""1"" ColLen=""8"" Struct=""cal.block"" OnlineAddress=""0x4000100C"" />
-    <VarDec Name=""Secret"" Class=""Var"" Type=""UInt32"" Access=""NA NA NA NA"" OnlineAddress=""0x40001100"" />
-  </VarDecs>
-</MotoTuneDll>";
-
-        /// <summary>A folder with the VarDec XML and app.sr holding the count (capacity) and room for the table.</summary>
-        private static string Setup(uint capacity, bool littleEndian, string varDecs = VarDecs)
+        /// <summary>
+        /// A folder with copies of data/vardecs.xml (Speed and Load adjacent with equal access, Mode
+        /// after them with other access, TrimSecond inside Trim and TrimBlock covering Trim, both with
+        /// other access) and data/app.sr (room for 4 entries, count big-endian). A capacity writes
+        /// app.sr anew with the count in the given byte order.
+        /// </summary>
+        private static string Setup(uint? capacity = null, bool littleEndian = false, string renamed = null)
         {
             string folder = ProgramRunner.NewFolder();
-            File.WriteAllText(Path.Combine(folder, "vardecs.xml"), varDecs);
-            byte[] count = BitConverter.GetBytes(capacity);
-            if (!littleEndian)
+            string data = Path.Combine(Path.GetDirectoryName(typeof(XcpParameterAccessGeneratorTest).Assembly.Location), "data");
+            string xml = File.ReadAllText(Path.Combine(data, "vardecs.xml"));
+            File.WriteAllText(Path.Combine(folder, "vardecs.xml"), renamed == null ? xml : xml.Replace(renamed, "Renamed"));
+            File.Copy(Path.Combine(data, "app.sr"), Path.Combine(folder, "app.sr"));
+            if (capacity.HasValue)
             {
-                Array.Reverse(count);
+                byte[] count = BitConverter.GetBytes(capacity.Value);
+                if (!littleEndian)
+                {
+                    Array.Reverse(count);
+                }
+                SRecordFile.Write(Path.Combine(folder, "app.sr"), SRecordFile.Block(CountAddress, count.Concat(Enumerable.Repeat((byte)0xFF, 36)).ToArray()));
             }
-            SRecordFile.Write(Path.Combine(folder, "app.sr"), SRecordFile.Block(CountAddress, count.Concat(Enumerable.Repeat((byte)0xFF, 36)).ToArray()));
             return folder;
         }
 
@@ -63,7 +56,7 @@ namespace Obtanix.Tests
         [Test]
         public void BigEndianTableHasMergedRangesWithOneBasedLevels()
         {
-            string folder = Setup(4, false);
+            string folder = Setup();
 
             ProgramResult result = ProgramRunner.Run(Exe, "-m vardecs.xml -app app.sr", folder);
 
@@ -88,7 +81,7 @@ namespace Obtanix.Tests
         [Test]
         public void TableTooSmallForTheRangesIsReported()
         {
-            string folder = Setup(2, false);
+            string folder = Setup(2);
             string before = File.ReadAllText(Path.Combine(folder, "app.sr"));
 
             ProgramResult result = ProgramRunner.Run(Exe, "-m vardecs.xml -app app.sr", folder);
@@ -101,7 +94,7 @@ namespace Obtanix.Tests
         [Test]
         public void MissingCountVarDecIsReported()
         {
-            string folder = Setup(4, false, VarDecs.Replace("Config_Count", "Config_Total"));
+            string folder = Setup(renamed: "XCPSlave_ParameterAccess_Config_Count");
 
             ProgramResult result = ProgramRunner.Run(Exe, "-m vardecs.xml -app app.sr", folder);
 
@@ -112,7 +105,7 @@ namespace Obtanix.Tests
         [Test]
         public void ApplicationCrcFailureIsReported()
         {
-            string folder = Setup(4, false);
+            string folder = Setup();
 
             ProgramResult result = ProgramRunner.Run(Exe, "-m vardecs.xml -app app.sr -appcrc", folder);
 

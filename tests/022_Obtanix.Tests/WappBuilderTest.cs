@@ -12,40 +12,29 @@ namespace Obtanix.Tests
         private static readonly string Builder = ProgramRunner.Exe("WappBuilder.exe");
         private static readonly string Extractor = ProgramRunner.Exe("WappExtractor.exe");
 
-        // ApplicationCompatibilityArr (8 bytes) at 0x10001000, OtherIds (4 bytes) at 0x10001008.
-        private const string Sid = @"<?xml version=""1.0"" encoding=""utf-8""?>
-<ServiceInterfaceDefinition xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xsi:noNamespaceSchemaLocation=""Sid22.xsd""
-    Specification=""Demo controller"" Identifier=""DEMO%2F1.0"" IsMostSignificantByteFirst=""true"" Version=""3"">
-  <SecurityProtocols><Authorization><Levels><Level Name=""User"" Number=""0""/></Levels></Authorization></SecurityProtocols>
-  <Namespace Name=""System"">
-    <Namespace Name=""Module"">
-      <DataItem Name=""ApplicationCompatibilityArr"" Access=""ReadOnly"">
-        <Array Length=""8""><Integer Size=""8"" IsSigned=""false""/></Array>
-        <CommunicationProperties><XCP Address=""268439552""/></CommunicationProperties>
-      </DataItem>
-      <DataItem Name=""OtherIds"" Access=""ReadOnly"">
-        <Array Length=""4""><Integer Size=""8"" IsSigned=""false""/></Array>
-        <CommunicationProperties><XCP Address=""268439560""/></CommunicationProperties>
-      </DataItem>
-    </Namespace>
-  </Namespace>
-</ServiceInterfaceDefinition>";
-
         private static readonly byte[] SoftBoot = Enumerable.Range(1, 32).Select(i => (byte)i).ToArray();
         private static readonly byte[] Code = Enumerable.Range(0, 40).Select(i => (byte)(i * 3)).ToArray();
         private static readonly byte[] SecondApp = Enumerable.Repeat((byte)0xAA, 20).ToArray();
 
         /// <summary>
-        /// Pairs 0x12,0x34 and 0x56,0xFF (wildcard), then 0x00 ends the list; OtherIds holds 0x77,0x01.
+        /// A folder with copies of data/: demo.sid (ApplicationCompatibilityArr, 8 bytes at
+        /// 0x10001000; OtherIds, 4 bytes at 0x10001008), softboot.sr, b.sr and a.sr, whose
+        /// compatibility array holds the pairs 0x12,0x34 and 0x56,0xFF (wildcard), then 0x00 (end)
+        /// and 0x22,0x33; OtherIds holds 0x77,0x01. A first id writes a.sr anew with that first byte.
         /// </summary>
-        private static string Setup(byte firstId = 0x12)
+        private static string Setup(byte? firstId = null)
         {
             string folder = ProgramRunner.NewFolder();
-            File.WriteAllText(Path.Combine(folder, "demo.sid"), Sid);
-            SRecordFile.Write(Path.Combine(folder, "softboot.sr"), SRecordFile.Block(0x8000, SoftBoot));
-            SRecordFile.Write(Path.Combine(folder, "a.sr"), SRecordFile.Block(0x10000000, Code),
-                SRecordFile.Block(0x10001000, firstId, 0x34, 0x56, 0xFF, 0x00, 0x00, 0x22, 0x33, 0x77, 0x01, 0x00, 0x00));
-            SRecordFile.Write(Path.Combine(folder, "b.sr"), SRecordFile.Block(0x10010000, SecondApp));
+            string data = Path.Combine(Path.GetDirectoryName(typeof(WappBuilderTest).Assembly.Location), "data");
+            foreach (string file in Directory.GetFiles(data))
+            {
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            }
+            if (firstId.HasValue)
+            {
+                SRecordFile.Write(Path.Combine(folder, "a.sr"), SRecordFile.Block(0x10000000, Code),
+                    SRecordFile.Block(0x10001000, firstId.Value, 0x34, 0x56, 0xFF, 0x00, 0x00, 0x22, 0x33, 0x77, 0x01, 0x00, 0x00));
+            }
             return folder;
         }
 
