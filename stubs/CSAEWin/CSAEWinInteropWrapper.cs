@@ -43,7 +43,7 @@ namespace LorlaVex.InteropWrappers.CSAEWin
             {
                 return Add(SRecordImage.Read(path));
             }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is InvalidDataException)
             {
                 return IntPtr.Zero;
             }

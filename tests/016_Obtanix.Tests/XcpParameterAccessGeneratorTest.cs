@@ -92,6 +92,19 @@ namespace Obtanix.Tests
         }
 
         [Test]
+        public void ImageWithABadChecksumIsNotRead()
+        {
+            string folder = Setup();
+            string image = Path.Combine(folder, "app.sr");
+            File.WriteAllText(image, File.ReadAllText(image).Replace("FFFFFF97", "FFFFFF98"));
+
+            ProgramResult result = ProgramRunner.Run(Exe, "-m vardecs.xml -app app.sr", folder);
+
+            Assert.AreEqual(1, result.ExitCode);
+            StringAssert.Contains("Failed to read application memory file", result.Error);
+        }
+
+        [Test]
         public void MissingCountVarDecIsReported()
         {
             string folder = Setup(renamed: "XCPSlave_ParameterAccess_Config_Count");
