@@ -214,6 +214,7 @@ namespace LorlaVex.InteropWrappers.CSAEWin
             switch (type)
             {
                 case 2:
+                case 6:
                 case 8:
                     return 3;
                 case 3:
