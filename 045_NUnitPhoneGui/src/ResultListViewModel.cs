@@ -5,6 +5,7 @@ namespace NUnit.Phone.Gui
     using global::System.Windows;
 
     using global::NUnit.Framework.Api;
+    using global::NUnit.Framework.Internal;
 
     /// <summary>
     /// Runs the registered tests and collects the result of every test case for the result list.
@@ -49,7 +50,8 @@ namespace NUnit.Phone.Gui
         public void ExecuteStart()
         {
             this.results.Clear();
-            var root = TestManager.Instance.RootTest;
+            // The runner takes the loaded tree itself (an internal Test), which RootTest hands out as ITest.
+            var root = (Test)TestManager.Instance.RootTest;
             var runner = TestManager.Instance.Runner;
             ThreadPool.QueueUserWorkItem(state => runner.Run(root));
         }
@@ -61,10 +63,14 @@ namespace NUnit.Phone.Gui
         void ITestListener.TestFinished(ITestResult result)
         {
             // Suites report too; only test cases (results without children) are listed.
-            if (result.Results.Count == 0)
+            if (!result.HasChildren)
             {
                 Deployment.Current.Dispatcher.BeginInvoke(() => this.results.Add(result));
             }
+        }
+
+        void ITestListener.TestOutput(TestOutput testOutput)
+        {
         }
     }
 }

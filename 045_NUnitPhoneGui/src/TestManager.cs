@@ -207,7 +207,7 @@ namespace NUnit.Phone.Gui
                 }
 
                 this.rootTest = suite;
-                this.runner = new TestRunner(suite);
+                this.runner = new TestRunner();
             }
         }
     }
