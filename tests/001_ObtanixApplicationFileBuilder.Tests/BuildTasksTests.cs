@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using DeveloperTools.Tests;
 using NUnit.Framework;
+using static DeveloperTools.Tests.CoffImage;
 
 namespace Obtanix.ApplicationFileBuilder.Tests
 {
@@ -43,19 +44,7 @@ namespace Obtanix.ApplicationFileBuilder.Tests
         private string BuildElf(string name = "application.abs")
         {
             File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "application.s"), Work("application.s"));
-            var startInfo = new ProcessStartInfo("gcc", "-m32 -nostdlib -no-pie -Wl,--build-id=none application.s -o " + name)
-            {
-                WorkingDirectory = _workFolder,
-                UseShellExecute = false,
-                RedirectStandardError = true,
-            };
-            using (Process gcc = Process.Start(startInfo))
-            {
-                string errors = gcc.StandardError.ReadToEnd();
-                gcc.WaitForExit();
-                Assert.AreEqual(0, gcc.ExitCode, errors);
-            }
-
+            ProgramRunner.Tool(_workFolder, "gcc", "-m32 -nostdlib -no-pie -Wl,--build-id=none application.s -o " + name);
             return Work(name);
         }
 
@@ -67,13 +56,13 @@ namespace Obtanix.ApplicationFileBuilder.Tests
         private string BuildTiCoff2(string characters = "PUMP-1\0\0", byte storageClass = 2, int dataFlags = 0x40, params short[] dimensions)
         {
             byte[] data = characters.SelectMany(c => BitConverter.GetBytes((ushort)c)).ToArray();
-            short[] arrayAux = new short[] { 0, 0, 0, (short)(2 * characters.Length) }
-                .Concat(dimensions.Length == 0 ? new[] { (short)characters.Length } : dimensions).ToArray();
+            int[] arrayAux = new[] { 0, 0, 0, 2 * characters.Length }
+                .Concat(dimensions.Length == 0 ? new[] { characters.Length } : dimensions.Select(d => (int)d)).ToArray();
             const int dataOffset = 22 + 2 * 48;
             var symbols = new List<byte[]>
             {
-                Symbol(".file", 0, -2, 0, 0x67), Aux(Encoding.ASCII.GetBytes("app.c")),
-                Symbol(null, 0x8000, 2, 0x32, storageClass), Aux(Words(arrayAux)),
+                Symbol(".file", 0, -2, 0, 0x67, 1), Aux(Encoding.ASCII.GetBytes("app.c")),
+                Symbol(null, 0x8000, 2, 0x32, storageClass, 1), Aux(Words(arrayAux)),
             };
 
             var file = new List<byte>();
@@ -82,9 +71,7 @@ namespace Obtanix.ApplicationFileBuilder.Tests
             file.AddRange(Words(0, 0, 0x0099));
             foreach (var section in new[] { new { Name = ".text", Address = 0, Offset = 0, Flags = 0x20 }, new { Name = ".data", Address = 0x8000, Offset = dataOffset, Flags = dataFlags } })
             {
-                file.AddRange(Encoding.ASCII.GetBytes(section.Name.PadRight(8, '\0')));
-                file.AddRange(Ints(section.Address, section.Address, section.Offset == 0 ? 0 : data.Length, section.Offset, 0, 0, 0, 0, section.Flags));
-                file.AddRange(Words(0, 0));
+                file.AddRange(SectionHeader(section.Name, section.Address, section.Offset == 0 ? 0 : data.Length, section.Offset, section.Flags));
             }
 
             file.AddRange(data);
@@ -98,44 +85,9 @@ namespace Obtanix.ApplicationFileBuilder.Tests
             return path;
         }
 
-        private static byte[] Words(params short[] values)
-        {
-            return values.SelectMany(v => BitConverter.GetBytes(v)).ToArray();
-        }
-
         private static byte[] Ints(params int[] values)
         {
             return values.SelectMany(v => BitConverter.GetBytes(v)).ToArray();
-        }
-
-        /// <summary>
-        /// An 18-byte symbol with one aux entry; a null name points at offset 4 of the string table.
-        /// </summary>
-        private static byte[] Symbol(string name, int value, short section, short type, byte storageClass)
-        {
-            var entry = new byte[18];
-            if (name == null)
-            {
-                BitConverter.GetBytes(4).CopyTo(entry, 4);
-            }
-            else
-            {
-                Encoding.ASCII.GetBytes(name).CopyTo(entry, 0);
-            }
-
-            BitConverter.GetBytes(value).CopyTo(entry, 8);
-            BitConverter.GetBytes(section).CopyTo(entry, 12);
-            BitConverter.GetBytes(type).CopyTo(entry, 14);
-            entry[16] = storageClass;
-            entry[17] = 1;
-            return entry;
-        }
-
-        private static byte[] Aux(byte[] content)
-        {
-            var entry = new byte[18];
-            content.CopyTo(entry, 0);
-            return entry;
         }
 
         /// <summary>

@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using DeveloperTools.Tests;
 using NUnit.Framework;
+using static DeveloperTools.Tests.CoffImage;
 using Obtanix.ObjectFile;
 using Obtanix.ObjectFile.Coff;
 using Obtanix.ObjectFile.ELF;
@@ -80,19 +81,7 @@ namespace Obtanix.ObjectFile.Tests
         private string BuildElf(params string[] extraOptions)
         {
             File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "application.s"), Path.Combine(_workFolder, "application.s"));
-            var startInfo = new ProcessStartInfo("gcc", "-m32 -nostdlib -no-pie -Wl,--build-id=none " + string.Join(" ", extraOptions) + " application.s -o application.abs")
-            {
-                WorkingDirectory = _workFolder,
-                UseShellExecute = false,
-                RedirectStandardError = true,
-            };
-            using (Process gcc = Process.Start(startInfo))
-            {
-                string errors = gcc.StandardError.ReadToEnd();
-                gcc.WaitForExit();
-                Assert.AreEqual(0, gcc.ExitCode, errors);
-            }
-
+            ProgramRunner.Tool(_workFolder, "gcc", "-m32 -nostdlib -no-pie -Wl,--build-id=none " + string.Join(" ", extraOptions) + " application.s -o application.abs");
             return Path.Combine(_workFolder, "application.abs");
         }
 
@@ -182,54 +171,6 @@ namespace Obtanix.ObjectFile.Tests
             file.AddRange(BitConverter.GetBytes(4 + strings.Length));
             file.AddRange(strings);
             return file.ToArray();
-        }
-
-        private static byte[] Words(params int[] values)
-        {
-            return values.SelectMany(v => BitConverter.GetBytes((short)v)).ToArray();
-        }
-
-        /// <summary>
-        /// An 18-byte symbol; a null name points at offset 4 of the string table.
-        /// </summary>
-        private static byte[] Symbol(string name, int value, short section, short type, byte storageClass, byte auxCount)
-        {
-            var entry = new byte[18];
-            if (name == null)
-            {
-                BitConverter.GetBytes(4).CopyTo(entry, 4);
-            }
-            else
-            {
-                Encoding.ASCII.GetBytes(name).CopyTo(entry, 0);
-            }
-
-            BitConverter.GetBytes(value).CopyTo(entry, 8);
-            BitConverter.GetBytes(section).CopyTo(entry, 12);
-            BitConverter.GetBytes(type).CopyTo(entry, 14);
-            entry[16] = storageClass;
-            entry[17] = auxCount;
-            return entry;
-        }
-
-        private static byte[] Aux(byte[] content)
-        {
-            var entry = new byte[18];
-            content.CopyTo(entry, 0);
-            return entry;
-        }
-
-        private static byte[] SectionHeader(string name, int address, int sizeInWords, int dataOffset, int flags)
-        {
-            var header = new List<byte>();
-            header.AddRange(Encoding.ASCII.GetBytes(name.PadRight(8, '\0')));
-            foreach (int field in new[] { address, address, sizeInWords, dataOffset, 0, 0, 0, 0, flags })
-            {
-                header.AddRange(BitConverter.GetBytes(field));
-            }
-
-            header.AddRange(Words(0, 0));
-            return header.ToArray();
         }
 
         private List<string> ParseCoff(byte[] content)

@@ -1,5 +1,5 @@
-using System.Diagnostics;
 using System.IO;
+using DeveloperTools.Tests;
 using NUnit.Framework;
 
 namespace HelloWorldProgram.Tests
@@ -10,27 +10,13 @@ namespace HelloWorldProgram.Tests
         [Test]
         public void the_built_program_prints_hello_world_under_mono()
         {
-            string exe = Path.Combine(TestContext.CurrentContext.TestDirectory, "HelloWorldProgram.exe");
-            string work = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(work);
+            string work = ProgramRunner.NewFolder();
             try
             {
-                var info = new ProcessStartInfo("mono", "\"" + exe + "\"")
-                {
-                    WorkingDirectory = work,
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true
-                };
-                using (Process process = Process.Start(info))
-                {
-                    string output = process.StandardOutput.ReadToEnd();
-                    string error = process.StandardError.ReadToEnd();
-                    process.WaitForExit();
+                ProgramResult result = ProgramRunner.Run(ProgramRunner.Exe("HelloWorldProgram.exe"), "", work);
 
-                    Assert.That(process.ExitCode, Is.EqualTo(0), error);
-                    Assert.That(output, Is.EqualTo("Hello World using JScript.NET" + System.Environment.NewLine));
-                }
+                Assert.That(result.ExitCode, Is.EqualTo(0), result.Error);
+                Assert.That(result.Output, Is.EqualTo("Hello World using JScript.NET" + System.Environment.NewLine));
             }
             finally
             {

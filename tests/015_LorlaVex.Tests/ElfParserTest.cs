@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using DeveloperTools.Tests;
@@ -17,26 +16,11 @@ namespace LorlaVex.Elf.Parser.Tests
         private string folder;
         private string exe;
 
-        /// <summary>Runs a build tool in the working folder and fails the test when it fails.</summary>
-        public static void Tool(string folder, string fileName, string arguments)
-        {
-            ProcessStartInfo info = new ProcessStartInfo(fileName, arguments);
-            info.WorkingDirectory = folder;
-            info.UseShellExecute = false;
-            info.RedirectStandardError = true;
-            using (Process process = Process.Start(info))
-            {
-                string error = process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                Assert.AreEqual(0, process.ExitCode, fileName + " " + arguments + "\n" + error);
-            }
-        }
-
         /// <summary>Builds sample.c as a 32-bit little-endian executable with DWARF 4.</summary>
         public static string BuildSample(string folder)
         {
             File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "sample.c"), Path.Combine(folder, "sample.c"));
-            Tool(folder, "gcc", "-m32 -gdwarf-4 -O0 -nostdlib -static -Wl,-e,main sample.c -o sample.elf");
+            ProgramRunner.Tool(folder, "gcc", "-m32 -gdwarf-4 -O0 -nostdlib -static -Wl,-e,main sample.c -o sample.elf");
             return "sample.elf";
         }
 
@@ -99,13 +83,13 @@ namespace LorlaVex.Elf.Parser.Tests
         public void UnitEndingWithoutClosingEntriesKeepsItsRoot()
         {
             // Drop the last two bytes of the unit (the ends of main's and the unit's child lists)
-            Tool(folder, "objcopy", "--dump-section .debug_info=info.bin sample.elf");
+            ProgramRunner.Tool(folder, "objcopy", "--dump-section .debug_info=info.bin sample.elf");
             byte[] info = File.ReadAllBytes(Path.Combine(folder, "info.bin"));
             byte[] cut = new byte[info.Length - 2];
             Array.Copy(info, cut, cut.Length);
             Array.Copy(BitConverter.GetBytes(BitConverter.ToUInt32(info, 0) - 2), cut, 4);
             File.WriteAllBytes(Path.Combine(folder, "cut.bin"), cut);
-            Tool(folder, "objcopy", "--update-section .debug_info=cut.bin sample.elf cut.elf");
+            ProgramRunner.Tool(folder, "objcopy", "--update-section .debug_info=cut.bin sample.elf cut.elf");
 
             Document document = Run("-i cut.elf", "cut.elf.xml");
 
@@ -171,8 +155,8 @@ namespace LorlaVex.Elf.Parser.Tests
         [Test]
         public void BigEndianElfIsReadInItsByteOrder()
         {
-            Tool(folder, "clang", "--target=powerpc-unknown-linux-gnu -gdwarf-4 -O0 -c sample.c -o sample-be.o");
-            Tool(folder, "ld.lld", "-e main sample-be.o -o sample-be.elf");
+            ProgramRunner.Tool(folder, "clang", "--target=powerpc-unknown-linux-gnu -gdwarf-4 -O0 -c sample.c -o sample-be.o");
+            ProgramRunner.Tool(folder, "ld.lld", "-e main sample-be.o -o sample-be.elf");
 
             Document document = Run("-i sample-be.elf", "sample-be.elf.xml");
 

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Xml;
 using Microsoft.Win32;
 using NAnt.Core;
 using NAnt.Core.Types;
+using DeveloperTools.Tests;
 using NUnit.Framework;
 
 namespace NAnt.IxdalinGTM.Tasks.Tests {
@@ -40,9 +40,7 @@ namespace NAnt.IxdalinGTM.Tasks.Tests {
             Directory.CreateDirectory(Path.Combine(_dir, "asm", "inc"));
             Directory.CreateDirectory(Path.Combine(_dir, "out"));
             string script = Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "../../../../../stubs/asm-mcs/asm-mcs.exe"));
-            using (Process ln = Process.Start(new ProcessStartInfo("ln", "-s \"" + script + "\" \"" + Path.Combine(_dir, "tool", "asm-mcs.exe") + "\"") { UseShellExecute = false })) {
-                ln.WaitForExit();
-            }
+            ProgramRunner.Tool(_dir, "ln", "-s \"" + script + "\" \"" + Path.Combine(_dir, "tool", "asm-mcs.exe") + "\"");
             XmlDocument doc = new XmlDocument();
             doc.LoadXml("<project name='test'/>");
             _project = new Project(doc, Level.Info, 0);

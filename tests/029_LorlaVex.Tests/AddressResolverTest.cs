@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -21,23 +20,6 @@ namespace LorlaVex.Tests
         private string resolver;
         private Dictionary<string, uint> nm;
 
-        private static string Tool(string folder, string fileName, string arguments)
-        {
-            ProcessStartInfo info = new ProcessStartInfo(fileName, arguments);
-            info.WorkingDirectory = folder;
-            info.UseShellExecute = false;
-            info.RedirectStandardOutput = true;
-            info.RedirectStandardError = true;
-            using (Process process = Process.Start(info))
-            {
-                var error = process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.AreEqual(0, process.ExitCode, fileName + " " + arguments + "\n" + error.Result);
-                return output;
-            }
-        }
-
         [OneTimeSetUp]
         public void BuildElfXml()
         {
@@ -47,13 +29,13 @@ namespace LorlaVex.Tests
             File.Copy(Path.Combine(testDirectory, "sample.c"), Path.Combine(folder, "sample.c"));
             File.Copy(Path.Combine(testDirectory, "data", "VarDecs.xml"), Path.Combine(folder, "VarDecs.xml"));
 
-            Tool(folder, "gcc", "-m32 -gdwarf-4 -O0 -nostdlib -static -Wl,-e,main sample.c -o sample.elf");
+            ProgramRunner.Tool(folder, "gcc", "-m32 -gdwarf-4 -O0 -nostdlib -static -Wl,-e,main sample.c -o sample.elf");
             // A flash copy of .data, 0x1000 above it, as the load image of the initialised RAM
-            Tool(folder, "objcopy", "--dump-section .data=data.bin sample.elf");
-            Tool(folder, "objcopy", "--add-section .data_rom=data.bin --set-section-flags .data_rom=alloc,load,readonly,data --change-section-address .data_rom=0x0804D000 sample.elf sample.elf");
+            ProgramRunner.Tool(folder, "objcopy", "--dump-section .data=data.bin sample.elf");
+            ProgramRunner.Tool(folder, "objcopy", "--add-section .data_rom=data.bin --set-section-flags .data_rom=alloc,load,readonly,data --change-section-address .data_rom=0x0804D000 sample.elf sample.elf");
 
             nm = new Dictionary<string, uint>();
-            foreach (string line in Tool(folder, "nm", "sample.elf").Split('\n'))
+            foreach (string line in ProgramRunner.Tool(folder, "nm", "sample.elf").Split('\n'))
             {
                 string[] parts = line.Split(' ');
                 if (parts.Length == 3)

@@ -6,6 +6,7 @@ using System.Xml;
 using Microsoft.Win32;
 using NAnt.Core;
 using NAnt.Core.Types;
+using DeveloperTools.Tests;
 using NUnit.Framework;
 
 namespace NAnt.llvmClang.Tasks.Tests {
@@ -40,7 +41,7 @@ namespace NAnt.llvmClang.Tasks.Tests {
             _dir = Path.Combine(Path.GetTempPath(), "llvmtasks-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(_dir, "llvm", "bin"));
             foreach (string tool in new[] { "clang", "clang++", "llvm-ar", "llvm-objcopy", "llvm-objdump", "llvm-strip", "clang-tidy" }) {
-                Run("ln", "-s /usr/bin/" + tool + " \"" + Path.Combine(_dir, "llvm", "bin", tool + ".exe") + "\"");
+                ProgramRunner.Tool(_dir, "ln", "-s /usr/bin/" + tool + " \"" + Path.Combine(_dir, "llvm", "bin", tool + ".exe") + "\"");
             }
             _install = new DirectoryInfo(Path.Combine(_dir, "llvm"));
             _out = Directory.CreateDirectory(Path.Combine(_dir, "out"));
@@ -56,13 +57,6 @@ namespace NAnt.llvmClang.Tasks.Tests {
         [TearDown]
         public void TearDown() {
             Directory.Delete(_dir, true);
-        }
-
-        private static void Run(string program, string arguments) {
-            using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false })) {
-                process.WaitForExit();
-                Assert.That(process.ExitCode, Is.EqualTo(0), program + " " + arguments);
-            }
         }
 
         private string Write(string name, string text) {
@@ -92,14 +86,14 @@ namespace NAnt.llvmClang.Tasks.Tests {
         private string Object(string name, string text) {
             string source = Write(name + ".c", text);
             string obj = Path.Combine(_out.FullName, name + ".o");
-            Run("clang", "-c -o \"" + obj + "\" \"" + source + "\"");
+            ProgramRunner.Tool(_dir, "clang", "-c -o \"" + obj + "\" \"" + source + "\"");
             return obj;
         }
 
         private string Program() {
             string obj = Object("main", "int main(void) { return 3; }\n");
             string app = Path.Combine(_out.FullName, "app");
-            Run("clang", "-fuse-ld=lld -o \"" + app + "\" \"" + obj + "\"");
+            ProgramRunner.Tool(_dir, "clang", "-fuse-ld=lld -o \"" + app + "\" \"" + obj + "\"");
             return app;
         }
 
@@ -159,8 +153,8 @@ namespace NAnt.llvmClang.Tasks.Tests {
             Object("main", "int x(void); int y(void);\nint main(void) { return x() + y(); }\n");
             string x = Object("x", "int x(void) { return 1; }\n");
             string y = Object("y", "int y(void) { return 4; }\n");
-            Run("llvm-ar", "rc \"" + Path.Combine(_out.FullName, "libx.a") + "\" \"" + x + "\"");
-            Run("llvm-ar", "rc \"" + Path.Combine(_out.FullName, "yobjs.a") + "\" \"" + y + "\"");
+            ProgramRunner.Tool(_dir, "llvm-ar", "rc \"" + Path.Combine(_out.FullName, "libx.a") + "\" \"" + x + "\"");
+            ProgramRunner.Tool(_dir, "llvm-ar", "rc \"" + Path.Combine(_out.FullName, "yobjs.a") + "\" \"" + y + "\"");
             ldTask ld = new ldTask { InstallDir = _install, OutputDir = _out, OutputFile = new FileInfo("app"), Objects = Files("out/main.o") };
             ld.Libraries.AsIs.Add("libx.a");   // -l"x"
             ld.Libraries.AsIs.Add("yobjs.a");  // --library=:"yobjs.a"

@@ -1,9 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Xml;
 using GeneratorVersionTask;
 using NAnt.Core;
+using DeveloperTools.Tests;
 using NUnit.Framework;
 
 namespace GeneratorVersionTask.Tests {
@@ -19,14 +19,6 @@ namespace GeneratorVersionTask.Tests {
         private string _wc;
         private Project _project;
 
-        private void Svn(string program, string arguments) {
-            ProcessStartInfo start = new ProcessStartInfo(program, arguments) { UseShellExecute = false, WorkingDirectory = _dir };
-            using (Process process = Process.Start(start)) {
-                process.WaitForExit();
-                Assert.That(process.ExitCode, Is.EqualTo(0), program + " " + arguments);
-            }
-        }
-
         private void Write(string name, string text) {
             string path = Path.Combine(_wc, name);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -38,16 +30,16 @@ namespace GeneratorVersionTask.Tests {
             _dir = Path.Combine(Path.GetTempPath(), "genversion-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_dir);
             _wc = Path.Combine(_dir, "wc");
-            Svn("svnadmin", "create repo");
-            Svn("svn", "checkout -q \"file://" + Path.Combine(_dir, "repo") + "\" wc");
+            ProgramRunner.Tool(_dir, "svnadmin", "create repo");
+            ProgramRunner.Tool(_dir, "svn", "checkout -q \"file://" + Path.Combine(_dir, "repo") + "\" wc");
             Write("App/App.csproj", "<Project />");
             Write("App/Properties/AssemblyInfo.cs", Original);
-            Svn("svn", "add -q wc/App");
-            Svn("svn", "commit -q -m one wc");
+            ProgramRunner.Tool(_dir, "svn", "add -q wc/App");
+            ProgramRunner.Tool(_dir, "svn", "commit -q -m one wc");
             Write("Lib/Lib.csproj", "<Project />");
-            Svn("svn", "add -q wc/Lib");
-            Svn("svn", "commit -q -m two wc");
-            Svn("svn", "update -q wc");
+            ProgramRunner.Tool(_dir, "svn", "add -q wc/Lib");
+            ProgramRunner.Tool(_dir, "svn", "commit -q -m two wc");
+            ProgramRunner.Tool(_dir, "svn", "update -q wc");
             XmlDocument doc = new XmlDocument();
             doc.LoadXml("<project name='test'/>");
             _project = new Project(doc, Level.Info, 0);

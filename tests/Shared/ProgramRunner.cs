@@ -24,7 +24,20 @@ namespace DeveloperTools.Tests
 
         public static ProgramResult Run(string exePath, string arguments, string workingDirectory, params string[] environment)
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exePath + "\" " + arguments);
+            return Start("mono", "\"" + exePath + "\" " + arguments, workingDirectory, environment);
+        }
+
+        /// <summary>Runs a tool (gcc, objcopy, svn, ...) in the folder; the test fails when the tool fails.</summary>
+        public static string Tool(string workingDirectory, string fileName, string arguments)
+        {
+            ProgramResult result = Start(fileName, arguments, workingDirectory);
+            NUnit.Framework.Assert.AreEqual(0, result.ExitCode, fileName + " " + arguments + "\n" + result.Error);
+            return result.Output;
+        }
+
+        private static ProgramResult Start(string fileName, string arguments, string workingDirectory, params string[] environment)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(fileName, arguments);
             info.WorkingDirectory = workingDirectory;
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
