@@ -46,9 +46,11 @@ namespace NUnit.Phone.Core.Impl.Tests
         public void a_child_removed_from_the_parent_no_longer_changes_it()
         {
             parent.Children.Remove(second);
+            parent.IsSelected = null;
             second.IsSelected = true;
 
-            Assert.That(parent.IsSelected, Is.False);
+            // A child still subscribed would make the parent recompute from first (false).
+            Assert.That(parent.IsSelected, Is.Null);
         }
 
         [TestCase(null)]
