@@ -51,9 +51,15 @@ namespace DeveloperTools.Tests
             using (Process process = Process.Start(info))
             {
                 var error = process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
+                var output = process.StandardOutput.ReadToEndAsync();
+                if (!process.WaitForExit(120000))
+                {
+                    // a hung program fails its test instead of stopping the whole run
+                    process.Kill();
+                    NUnit.Framework.Assert.Fail(fileName + " " + arguments + " did not end within two minutes");
+                }
                 process.WaitForExit();
-                return new ProgramResult { ExitCode = process.ExitCode, Output = output, Error = error.Result };
+                return new ProgramResult { ExitCode = process.ExitCode, Output = output.Result, Error = error.Result };
             }
         }
 
