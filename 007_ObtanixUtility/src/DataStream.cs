@@ -249,9 +249,16 @@ namespace Obtanix.Utility
                 return false;
             }
 
+            if (ReferenceEquals(this, other))
+            {
+                return true;
+            }
+
             bool result = true;
-            // Compares from each stream's current position, then rewinds both to 0 whatever their
+            // Compares from the start of each stream, then rewinds both to 0 whatever their
             // position was before.
+            _encodedStream.Position = 0;
+            other._encodedStream.Position = 0;
             for (int i = 0; i < _encodedStream.Length; i++)
             {
                 if (_encodedStream.ReadByte() != other._encodedStream.ReadByte())
@@ -267,7 +274,8 @@ namespace Obtanix.Utility
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equal streams have equal lengths, so the length keeps the hash in step with Equals.
+            return _encodedStream.Length.GetHashCode();
         }
 
         private byte[] ReadBytes(int byteCount)

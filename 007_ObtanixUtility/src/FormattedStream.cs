@@ -173,8 +173,8 @@ namespace Obtanix.Utility
         public override long Seek(long offset, SeekOrigin origin)
         {
             // Only Begin needs the header offset; Current and End are already relative to the real
-            // position and end.
-            return origin == SeekOrigin.Begin ? _stream.Seek(offset + SizeOfFormatInfo, origin) : _stream.Seek(offset, origin);
+            // position and end. The result is payload-relative, as Position reports it.
+            return (origin == SeekOrigin.Begin ? _stream.Seek(offset + SizeOfFormatInfo, origin) : _stream.Seek(offset, origin)) - SizeOfFormatInfo;
         }
 
         public override void SetLength(long value)

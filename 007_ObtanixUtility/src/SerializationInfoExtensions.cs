@@ -52,9 +52,10 @@ namespace Obtanix.Utility
                     continue;
                 }
                 Type t = enumerator.Current.ObjectType;
-                // A stored null counts as readable for any type. Otherwise the stored type must
-                // match exactly, implement the requested interface, or derive from it.
-                return enumerator.Current.Value == null || t == type || t.GetInterfaces().Contains(type) || t.IsSubclassOf(type);
+                // A stored null counts as readable for any type that can hold null. Otherwise the
+                // stored type must match exactly, implement the requested interface, or derive
+                // from it.
+                return (enumerator.Current.Value == null && (!type.IsValueType || Nullable.GetUnderlyingType(type) != null)) || t == type || t.GetInterfaces().Contains(type) || t.IsSubclassOf(type);
 
             }
             return false;

@@ -115,9 +115,12 @@ namespace Obtanix.Utility
             {
                 return;
             }
-            // Waits for a single pulse; a reader woken by another write still reads whatever is
-            // there, possibly zero bytes.
-            Monitor.Wait(_positionLock);
+            // Waits for a single pulse unless already closed, as no pulse comes after Close; a
+            // reader woken by another write still reads whatever is there, possibly zero bytes.
+            if (!_closed)
+            {
+                Monitor.Wait(_positionLock);
+            }
             if (_closed)
             {
                 throw new IOException("Stream closed");
@@ -143,7 +146,9 @@ namespace Obtanix.Utility
             {
                 if (_emptyOnFlush)
                 {
-                    // Rewinds both cursors to reuse the buffer; any unread data is discarded.
+                    // Rewinds both cursors and empties the buffer to reuse it; any unread data is
+                    // discarded.
+                    SetLength(0);
                     Position = 0;
                     _writePosition = 0;
                     _readPosition = 0;

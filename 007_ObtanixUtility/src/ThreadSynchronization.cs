@@ -14,10 +14,15 @@ namespace Obtanix.Utility
         {
             SynchronizationContext oldSynchronizationContext = Current;
             SetSynchronizationContext(this);
-            callback(state);
-            // Restores the previous context; if the callback throws, this line is skipped and this
-            // context stays current.
-            SetSynchronizationContext(oldSynchronizationContext);
+            try
+            {
+                callback(state);
+            }
+            finally
+            {
+                // Restores the previous context, also when the callback throws.
+                SetSynchronizationContext(oldSynchronizationContext);
+            }
         }
     }
 
@@ -78,8 +83,8 @@ namespace Obtanix.Utility
 
         public void Remove(T item)
         {
-            // Removes only the first matching entry; a null stored item makes Equals throw here.
-            int index = _entries.FindIndex(entry => entry.Item.Equals(item));
+            // Removes only the first matching entry.
+            int index = _entries.FindIndex(entry => object.Equals(entry.Item, item));
 
             if (index < 0)
             {
@@ -121,13 +126,9 @@ namespace Obtanix.Utility
                 }
             }
 
-            /// <summary>
-            /// Subtraction can overflow when priorities are far apart, for example int.MaxValue
-            /// against a negative value, giving the wrong sign.
-            /// </summary>
             public int CompareTo(Entry other)
             {
-                return _priority - other._priority;
+                return _priority.CompareTo(other._priority);
             }
         }
     }

@@ -43,6 +43,38 @@ namespace Obtanix.Utility.Tests
         }
 
         [Test]
+        public void SimulationStreamFlushDropsEarlierBytes()
+        {
+            SimulationStream stream = new SimulationStream();
+            stream.Write(new byte[] { 1, 2, 3, 4, 5 });
+            stream.Flush();
+            stream.Write(new byte[] { 6 });
+            byte[] buffer = new byte[10];
+            Assert.AreEqual(1, stream.Read(buffer, 0, buffer.Length));
+            Assert.AreEqual(6, buffer[0]);
+            Assert.AreEqual(0, stream.Length);
+        }
+
+        [Test, Timeout(5000)]
+        public void SimulationStreamReadAfterCloseFails()
+        {
+            SimulationStream stream = new SimulationStream();
+            stream.Close();
+            Assert.Throws<System.IO.IOException>(() => stream.ReadByte());
+        }
+
+        [Test]
+        public void DataStreamEqualsComparesWholeContent()
+        {
+            MemoryDataStream first = new MemoryDataStream(new byte[] { 1, 2, 3 }, true, false);
+            MemoryDataStream second = new MemoryDataStream(new byte[] { 9, 2, 3 }, true, false);
+            first.Position = 1;
+            second.Position = 1;
+            Assert.IsFalse(first.Equals(second));
+            Assert.IsTrue(first.Equals(first));
+        }
+
+        [Test]
         public void PriorityQueueGivesLowestPriorityFirstAndKeepsTiesInOrder()
         {
             PriorityQueue<string> queue = new PriorityQueue<string>();
