@@ -39,8 +39,7 @@ namespace Obtanix.DBCFile
             // the delegate and the structure types.
             bool useLegacyParser = checkVersion < new Version(3, 2);
 
-            // The library handle is released only on the success path at the end; every early
-            // return below leaves it loaded.
+            // Once loaded, the library handle is released on every return, as are the output slots.
             IntPtr pDll = NativeMethods.LoadLibrary(vectorParserPath);
             if (pDll == IntPtr.Zero)
             {
@@ -52,6 +51,7 @@ namespace Obtanix.DBCFile
             if (pAddressOfFunctionToCall == IntPtr.Zero)
             {
                 UserMessageCallback("Error: Failed to load the DLL");
+                NativeMethods.FreeLibrary(pDll);
                 return messageList;
             }
             
@@ -96,72 +96,83 @@ namespace Obtanix.DBCFile
             IntPtr ptr_can_db_extra_param = Marshal.AllocHGlobal(IntPtr.Size);
             Marshal.WriteIntPtr(ptr_can_db_extra_param, IntPtr.Zero);
             
-            cdbError_t result;
-            if (useLegacyParser)
+            try
             {
-                can_db_read3p1 funcToCall = (can_db_read3p1) Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionToCall, typeof (can_db_read3p1));
-                result = funcToCall(
-                    sourceDbcFile,
-                    ptr_can_db_sym_list,
-                    ptr_can_msg_list,
-                    ptr_can_ev_list,
-                    ptr_can_btl_list,
-                    ptr_can_db_attr_def_list,
-                    ptr_can_db_attr_list,
-                    ptr_can_db_category_list,
-                    ptr_can_db_filter,
-                    ptr_can_db_file_comment,
-                    ptr_can_db_user_data,
-                    ptr_can_db_sigtype_list,
-                    ptr_can_db_valtable_list);
-
-                if (result != cdbError_t.M_CDB_OK)
+                cdbError_t result;
+                if (useLegacyParser)
                 {
-                    // Enum.GetName returns null for a code outside the enum, leaving only the
-                    // prefix text in the message.
-                    UserMessageCallback("Error: Could not parse DBC file, returned result " + Enum.GetName(typeof (cdbError_t), result));
-                    return messageList;
+                    can_db_read3p1 funcToCall = (can_db_read3p1) Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionToCall, typeof (can_db_read3p1));
+                    result = funcToCall(
+                        sourceDbcFile,
+                        ptr_can_db_sym_list,
+                        ptr_can_msg_list,
+                        ptr_can_ev_list,
+                        ptr_can_btl_list,
+                        ptr_can_db_attr_def_list,
+                        ptr_can_db_attr_list,
+                        ptr_can_db_category_list,
+                        ptr_can_db_filter,
+                        ptr_can_db_file_comment,
+                        ptr_can_db_user_data,
+                        ptr_can_db_sigtype_list,
+                        ptr_can_db_valtable_list);
+
+                    if (result != cdbError_t.M_CDB_OK)
+                    {
+                        // Enum.GetName returns null for a code outside the enum, leaving only the
+                        // prefix text in the message.
+                        UserMessageCallback("Error: Could not parse DBC file, returned result " + Enum.GetName(typeof (cdbError_t), result));
+                        return messageList;
+                    }
+                    else
+                    {
+                        // The message and attribute definition slots are passed as slots, not their
+                        // contents; ProcessMessages reads the list heads out of them.
+                        messageList = ProcessMessages<can_db_msg_t_3p1, can_db_sig_t_3p1, can_db_val_t_3p1>(pDll, ptr_can_msg_list, ptr_can_db_attr_def_list);
+                    }
                 }
                 else
                 {
-                    // The message and attribute definition slots are passed as slots, not their
-                    // contents; ProcessMessages reads the list heads out of them.
-                    messageList = ProcessMessages<can_db_msg_t_3p1, can_db_sig_t_3p1, can_db_val_t_3p1>(pDll, ptr_can_msg_list, ptr_can_db_attr_def_list);
+                    can_db_read funcToCall = (can_db_read)Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionToCall, typeof(can_db_read));
+                    result = funcToCall(
+                        sourceDbcFile,
+                        ptr_can_db_sym_list,
+                        ptr_can_msg_list,
+                        ptr_can_ev_list,
+                        ptr_can_btl_list,
+                        ptr_can_db_attr_def_list,
+                        ptr_can_db_attr_list,
+                        ptr_can_db_category_list,
+                        ptr_can_db_filter,
+                        ptr_can_db_file_comment,
+                        ptr_can_db_user_data,
+                        ptr_can_db_sigtype_list,
+                        ptr_can_db_valtable_list,
+                        ptr_can_db_extra_param);
+
+                    if (result != cdbError_t.M_CDB_OK)
+                    {
+                        UserMessageCallback("Error: Could not parse DBC file, returned result " + Enum.GetName(typeof(cdbError_t), result));
+                        return messageList;
+                    }
+                    else
+                    {
+                        messageList = ProcessMessages<can_db_msg_t, can_db_sig_t, can_db_val_t>(pDll, ptr_can_msg_list, ptr_can_db_attr_def_list);
+                    }
                 }
             }
-            else
+            finally
             {
-                can_db_read funcToCall = (can_db_read)Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionToCall, typeof(can_db_read));
-                result = funcToCall(
-                    sourceDbcFile,
-                    ptr_can_db_sym_list,
-                    ptr_can_msg_list,
-                    ptr_can_ev_list,
-                    ptr_can_btl_list,
-                    ptr_can_db_attr_def_list,
-                    ptr_can_db_attr_list,
-                    ptr_can_db_category_list,
-                    ptr_can_db_filter,
-                    ptr_can_db_file_comment,
-                    ptr_can_db_user_data,
-                    ptr_can_db_sigtype_list,
-                    ptr_can_db_valtable_list,
-                    ptr_can_db_extra_param);
-
-                if (result != cdbError_t.M_CDB_OK)
+                // The structures read from the parser are copied into managed objects before this
+                // point, because their memory belongs to the library.
+                NativeMethods.FreeLibrary(pDll);
+                foreach (IntPtr slot in new[] { ptr_can_db_sym_list, ptr_can_msg_list, ptr_can_ev_list, ptr_can_btl_list,
+                    ptr_can_db_attr_def_list, ptr_can_db_attr_list, ptr_can_db_category_list, ptr_can_db_file_comment,
+                    ptr_can_db_user_data, ptr_can_db_sigtype_list, ptr_can_db_valtable_list, ptr_can_db_extra_param })
                 {
-                    UserMessageCallback("Error: Could not parse DBC file, returned result " + Enum.GetName(typeof(cdbError_t), result));
-                    return messageList;
-                }
-                else
-                {
-                    messageList = ProcessMessages<can_db_msg_t, can_db_sig_t, can_db_val_t>(pDll, ptr_can_msg_list, ptr_can_db_attr_def_list);
+                    Marshal.FreeHGlobal(slot);
                 }
             }
-
-            // The structures read from the parser are copied into managed objects before this
-            // point, because their memory belongs to the library.
-            NativeMethods.FreeLibrary(pDll);
 
             return messageList;
         }

@@ -80,7 +80,8 @@ namespace Obtanix.ObjectFile.Tests
         /// </summary>
         private string BuildElf(params string[] extraOptions)
         {
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "application.s"), Path.Combine(_workFolder, "application.s"));
+            if (!File.Exists(Path.Combine(_workFolder, "application.s")))
+                File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "application.s"), Path.Combine(_workFolder, "application.s"));
             ProgramRunner.Tool(_workFolder, "gcc", "-m32 -nostdlib -no-pie -Wl,--build-id=none " + string.Join(" ", extraOptions) + " application.s -o application.abs");
             return Path.Combine(_workFolder, "application.abs");
         }
@@ -113,6 +114,44 @@ namespace Obtanix.ObjectFile.Tests
                 "item Gains.p @804A010 = 10",
                 "item Gains.i @804A012 = 20",
             }, reports);
+        }
+
+        /// <summary>
+        /// Writes application.s into the work folder with each (old, new) pair of edits applied.
+        /// </summary>
+        private void EditSource(params string[] edits)
+        {
+            string text = File.ReadAllText(Path.Combine(TestContext.CurrentContext.TestDirectory, "application.s"));
+            for (int i = 0; i < edits.Length; i += 2)
+            {
+                text = text.Replace(edits[i], edits[i + 1]);
+            }
+
+            File.WriteAllText(Path.Combine(_workFolder, "application.s"), text);
+        }
+
+        [Test]
+        public void ElfArrayWithoutStrideTakesTheElementTypeSize()
+        {
+            EditSource("0x2e, 0x0f", "0x3a, 0x0f");   // the stride becomes a source file number
+
+            CollectionAssert.Contains(ParseElf(BuildElf()), "string ApplicationId(8) @804A000 = 80 85 77 80 45 49 0 0");
+        }
+
+        [Test]
+        public void ElfArrayByteSizeIsReadInItsForm()
+        {
+            EditSource("0x0b, 0x0f", "0x0b, 0x05", ".uleb128 8, 8", ".value\t8\n\t.uleb128 8");   // a 2-byte size
+
+            CollectionAssert.Contains(ParseElf(BuildElf()), "string ApplicationId(8) @804A000 = 80 85 77 80 45 49 0 0");
+        }
+
+        [Test]
+        public void ElfMemberTypeOfAnotherFormIsReadPast()
+        {
+            EditSource("0x49, 0x13\n\t.uleb128 0x38", "0x49, 0x12\n\t.uleb128 0x38", ".long\ttype_short", ".value\ttype_short");   // 2-byte member type references
+
+            CollectionAssert.IsSubsetOf(new[] { "item Counter @804A008 = 1234", "item app..c.LocalCount @804A00C = -7" }, ParseElf(BuildElf()));
         }
 
         [Test]
@@ -198,6 +237,15 @@ namespace Obtanix.ObjectFile.Tests
                 "item _Gains._p @8009 = null",
                 "item _Gains._i @800A = null",
             }, reports);
+        }
+
+        [Test]
+        public void CoffCloseReleasesTheFile()
+        {
+            ParseCoff(BuildTiCoff2());
+
+            // Mono refuses, within one process, a write that an open read handle does not share.
+            File.Open(Path.Combine(_workFolder, "application.out"), FileMode.Open, FileAccess.Write).Close();
         }
 
         [Test]

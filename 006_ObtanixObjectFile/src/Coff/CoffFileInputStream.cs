@@ -17,6 +17,11 @@ namespace Obtanix.ObjectFile.Coff
 			_reader = new BinaryReader(stream);
 		}
 
+		public void Close()
+		{
+			_stream.Close();
+		}
+
 		public void Seek(long position)
 		{
 			_stream.Seek(position, SeekOrigin.Begin);

@@ -67,6 +67,9 @@ namespace Obtanix.ObjectFile.Coff
         {
             _file.Close();
             _file = null;
+            // Also called after a Parse that failed before the second stream was opened.
+            if (_initializationDataInputStream != null)
+                _initializationDataInputStream.Close();
         }
 
         /// <summary>

@@ -34,10 +34,10 @@ namespace Obtanix.ObjectFile.ELF.Dwarf.Compilation
 						typeOffset = attribute.GetType(inStream);
 						break;
 					case AbbreviationAttribute.NameCodes.DW_AT_byte_size:
-						_sizeInBytes = new LEB128Value(inStream, false).Value;
+						_sizeInBytes = attribute.GetConstantValue(inStream);
 						break;
 					case AbbreviationAttribute.NameCodes.DW_AT_stride_size:
-						_elementSizeInBits = new LEB128Value(inStream, false).Value;
+						_elementSizeInBits = attribute.GetConstantValue(inStream);
 						break;
 					default:
 						attribute.ConsumeAttributeValue(inStream);
@@ -59,9 +59,9 @@ namespace Obtanix.ObjectFile.ELF.Dwarf.Compilation
 
 		public void BuildVariable(string name, uint address, IObjectFileParserListener listener, IElfHeader elfHeader)
 		{
-			// Arrays without both a byte size and a stride are skipped entirely, because the
-			// element count cannot be derived.
-			if (_sizeInBytes < 1 || _elementSizeInBits < 1)
+			// Arrays without a byte size are skipped entirely, because the element count cannot be
+			// derived; without a stride the element size is the element type's size.
+			if (_sizeInBytes < 1)
 			{
 				return;
 			}

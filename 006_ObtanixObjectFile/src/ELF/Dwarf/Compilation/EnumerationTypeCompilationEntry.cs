@@ -32,9 +32,7 @@ namespace Obtanix.ObjectFile.ELF.Dwarf.Compilation
 					}
 					case AbbreviationAttribute.NameCodes.DW_AT_byte_size:
 					{
-						// The byte size is read as unsigned LEB128 whatever the attribute's form
-						// code is.
-						_sizeInBytes = new LEB128Value(inStream, false).Value;
+						_sizeInBytes = attribute.GetConstantValue(inStream);
 						break;
 					}
 					default: 

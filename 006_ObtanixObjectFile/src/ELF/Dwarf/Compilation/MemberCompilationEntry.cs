@@ -40,8 +40,8 @@ namespace Obtanix.ObjectFile.ELF.Dwarf.Compilation
 						}
 						else
 						{
-							// The attribute value is not consumed on this path, so the stream
-							// stays at it.
+							// The value is still read past, so the stream stays in step.
+							attribute.ConsumeAttributeValue(inStream);
 							Trace.WriteLine("Structure member " + _name + " has type reference with unexpected form");
 						}
 						break;
