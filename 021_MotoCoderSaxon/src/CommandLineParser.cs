@@ -241,10 +241,12 @@ namespace MotoCoderSaxon
                 string workingPart = workingLine;
 
 
-                // Searches from index 1 so the token that starts the current switch is not found
-                // again; the result is therefore one less than the position in workingLine, which
+                // Searches past the switch's own leading tokens (as in "--x") so they are not found
+                // again; the result is then one less than the position in workingLine, which
                 // still cuts just before the whitespace that precedes the next switch.
-                startOfNextSwitch = NextSwitchPosition(workingLine.Substring(1));
+                int lead = workingLine.Length - workingLine.TrimStart(switchTokens).Length;
+                startOfNextSwitch = NextSwitchPosition(workingLine.Substring(lead));
+                if (startOfNextSwitch >= 0) startOfNextSwitch += lead - 1;
 
                 if (startOfNextSwitch >= 0)
                 {
@@ -310,7 +312,7 @@ namespace MotoCoderSaxon
                             {
                                 // Quotes are removed entirely from the parameter text, not only at
                                 // the ends.
-                                if (registeredSwitchesWithParameters.Contains(commandSwitch))
+                                if (registeredSwitchesWithParameters.Contains(workingKey))
                                 {
                                     // These switches may have parameters - strip out quotation marks
                                     parameters = Regex.Replace(

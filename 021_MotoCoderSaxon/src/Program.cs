@@ -106,9 +106,9 @@ namespace MotoCoderSaxon
                 // Handle unrecognized. Always going to be the xml data and the transform
                 // name on the command line at a minimum
                 List<string> unIdentified;
-                // Fewer than two leftover items means the XML and XSL paths cannot both be
-                // present.
-                if (parser.UnrecognizedSwitches.Count < 2)
+                // Fewer than two leftover items that are not switches means the XML and XSL paths
+                // cannot both be present.
+                if (parser.UnrecognizedSwitches.FindAll(delegate(string item) { return item.IndexOfAny(parser.SwitchTokens) != 0; }).Count < 2)
                 {
                     ShowUsage();
                     throw new InvalidOperationException("ERROR: Did not detect XML data and the XSL transform names on the command line.");
@@ -165,7 +165,11 @@ namespace MotoCoderSaxon
                 XsltCompiler compiler = processor.NewXsltCompiler();
                 // XmlResolver is null so external entities and DTDs in the stylesheet are not
                 // fetched while reading it.
-                XsltExecutable executable = compiler.Compile(new XmlTextReader(xslTransformPath) { XmlResolver = null });
+                XsltExecutable executable;
+                using (XmlTextReader stylesheetReader = new XmlTextReader(xslTransformPath) { XmlResolver = null })
+                {
+                    executable = compiler.Compile(stylesheetReader);
+                }
                 XsltTransformer transformer = executable.Load();
 
                 if (showTimeSwitch)
@@ -173,7 +177,10 @@ namespace MotoCoderSaxon
                     Console.Error.WriteLine("Compiled stylesheet in {0} milliseconds.",timer.ElapsedMilliseconds);
                 }
 
-                transformer.InitialContextNode = processor.NewDocumentBuilder().Build(new XmlTextReader(xmlDataPath) { XmlResolver = null });
+                using (XmlTextReader dataReader = new XmlTextReader(xmlDataPath) { XmlResolver = null })
+                {
+                    transformer.InitialContextNode = processor.NewDocumentBuilder().Build(dataReader);
+                }
 
                 // Process any parameters 
                 for (int i = 2; i < unIdentified.Count; ++i)
@@ -273,7 +280,11 @@ namespace MotoCoderSaxon
 
 
                 // Load the stylesheet.
-                XsltExecutable executable = compiler.Compile(new XmlTextReader(styleSheetWindowsPath) { XmlResolver = null });
+                XsltExecutable executable;
+                using (XmlTextReader stylesheetReader = new XmlTextReader(styleSheetWindowsPath) { XmlResolver = null })
+                {
+                    executable = compiler.Compile(stylesheetReader);
+                }
 
                 transformer = executable.Load();
 

@@ -125,7 +125,7 @@ namespace selremex
 
                 using (FileStream fsr = File.OpenRead(matlabRcPath))
                 {
-                    using (FileStream fsw = File.OpenWrite(tempFileName))
+                    using (FileStream fsw = File.Create(tempFileName))
                     {
                         using (StreamReader sr = new StreamReader(fsr))
                         {
@@ -187,7 +187,7 @@ namespace selremex
 
                 using (FileStream fsr = File.OpenRead(matlabRcPath))
                 {
-                    using (FileStream fsw = File.OpenWrite(tempFileName))
+                    using (FileStream fsw = File.Create(tempFileName))
                     {
                         using (StreamReader sr = new StreamReader(fsr))
                         {
@@ -268,7 +268,8 @@ namespace selremex
 
         /// <summary>
         /// Replaces the install's script with the chosen version's copy; stops before touching
-        /// matlabrc.m if the source script is missing or cannot be copied.
+        /// matlabrc.m if the old script cannot be removed or the source script is missing or
+        /// cannot be copied.
         /// </summary>
         public static void SetMiroRixAssociation(MiroRixInstall miroRixInstall, MatlabInstall matlabInstall)
         {
@@ -290,6 +291,7 @@ namespace selremex
                 catch (Exception ex)
                 {
                     MessageBox.Show("Unable to remove: " + Environment.NewLine + mirorixrc + Environment.NewLine + ex.Message, "Configuration Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
                 }
             }
 

@@ -249,8 +249,8 @@ namespace selremex
                     // Checking a version button runs mirorixVersionSelectButton_CheckedChanged,
                     // which writes that version back for the install being edited, or for all
                     // installs when shared.
-                    mirorixVersionButtons[version].Checked =
-                        (version == InstallationInfo.MatlabMiroRixMapping[matlabInstall.Name]);
+                    mirorixVersionButtons[version].Checked = InstallationInfo.MatlabMiroRixMapping.ContainsKey(matlabInstall.Name)
+                        && (version == InstallationInfo.MatlabMiroRixMapping[matlabInstall.Name]);
 
                     // A version that does not list this install's MATLAB version stays visible but
                     // cannot be picked.
@@ -270,6 +270,8 @@ namespace selremex
                 //Set to hand-enabled text.
                 if (!String.IsNullOrEmpty(matlabInstall.AssociatedCustomInstallDir))
                     txtbCustomFolderPath.Text = matlabInstall.AssociatedCustomInstallDir;
+                else
+                    txtbCustomFolderPath.Text = String.Empty;
 
                 //Update availability of Ok button
                 UpdateOkButton();
@@ -627,16 +629,17 @@ namespace selremex
             }
 
             /// <summary>
-            /// Disabled and MIRORIX_DIR always pass. Custom passes only with a folder, and an
-            /// empty entry fails. Any other value is taken as a version name and passes. Each
-            /// failing install adds one line to the message.
+            /// Disabled, MIRORIX_DIR and an install with no mapping entry always pass. Custom passes
+            /// only with a folder, and an empty entry fails. Any other value is taken as a version
+            /// name and passes. Each failing install adds one line to the message.
             /// </summary>
             private bool IsStateConsistent(bool showDialog)
             {
                 string errors = String.Empty;
                 foreach(MatlabInstall m in InstallationInfo.MatlabVersions.Values)
                 {
-                    if (InstallationInfo.MatlabMiroRixMapping[m.Name] == "Disabled" 
+                    if (!InstallationInfo.MatlabMiroRixMapping.ContainsKey(m.Name)
+                        || InstallationInfo.MatlabMiroRixMapping[m.Name] == "Disabled" 
                         || InstallationInfo.MatlabMiroRixMapping[m.Name] == "MIRORIX_DIR")
                     {
                     }

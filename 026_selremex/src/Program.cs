@@ -146,7 +146,8 @@ namespace selremex
             }
             foreach (MatlabInstall matlabInstall in InstallationInfo.MatlabVersions.Values)
             {
-                if (InstallationInfo.MatlabMiroRixMapping[matlabInstall.Name] == "Custom"
+                if (InstallationInfo.MatlabMiroRixMapping.ContainsKey(matlabInstall.Name)
+                    && InstallationInfo.MatlabMiroRixMapping[matlabInstall.Name] == "Custom"
                     && !String.IsNullOrEmpty(matlabInstall.AssociatedCustomInstallDir)
                     && !folders.Contains(matlabInstall.AssociatedCustomInstallDir))
                 {

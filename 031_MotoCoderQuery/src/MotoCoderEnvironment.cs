@@ -366,14 +366,13 @@ namespace MotoCoderQuery
                                 parent.RemoveChild(includeNode);
                                 foreach (XmlNode xmlNode in xmlNodes)
                                 {
-                                    // An xpath such as "/" returns the document node. It skips the
-                                    // first child, assumed to be the XML declaration, and imports
-                                    // the node after it.
+                                    // An xpath such as "/" returns the document node; its root
+                                    // element is imported.
                                     if (xmlNode is XmlDocument)
                                     {
                                         // Nodes from another document must be imported before they
                                         // can be appended.
-                                        parent.AppendChild(xmlDocument.ImportNode(xmlNode.FirstChild.NextSibling, true));
+                                        parent.AppendChild(xmlDocument.ImportNode(((XmlDocument)xmlNode).DocumentElement, true));
                                     }
                                     else
                                     {
@@ -595,11 +594,13 @@ namespace MotoCoderQuery
                     hw.MajorName = xpni_versionNode.GetAttribute("name", "");
                     hw.MajorValue = xpni_versionNode.GetAttribute("value", "");
 
-                    // HwMin is not required by the XPath. A Module without it returns null here
-                    // and the next line throws.
+                    // HwMin is not required by the XPath; a Module without it keeps empty minor fields.
                     xpni_versionNode = xpni.Current.SelectSingleNode("HwMin");
-                    hw.MinorName = xpni_versionNode.GetAttribute("name", "");
-                    hw.MinorValue = xpni_versionNode.GetAttribute("value", "");
+                    if (xpni_versionNode != null)
+                    {
+                        hw.MinorName = xpni_versionNode.GetAttribute("name", "");
+                        hw.MinorValue = xpni_versionNode.GetAttribute("value", "");
+                    }
 
                     rc.Add(hw);
                 }

@@ -172,7 +172,8 @@ namespace NUnit.Phone.Gui
         /// </summary>
         private void InitializeTests()
         {
-            if (this.initialized)
+            // The runner is set last, so once it is there the tree is complete.
+            if (this.runner != null)
             {
                 return;
             }
@@ -180,6 +181,12 @@ namespace NUnit.Phone.Gui
             Test suite;
             lock (this)
             {
+                // A caller that waited here while another one loaded returns with its result.
+                if (this.initialized)
+                {
+                    return;
+                }
+
                 // The flag is set before the checks and loading, so a throw here happens only on
                 // the first call; later calls return with rootTest and runner still null.
                 this.initialized = true;

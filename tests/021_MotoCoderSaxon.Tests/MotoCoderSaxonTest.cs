@@ -42,6 +42,29 @@ namespace MotoCoderSaxon.Tests
             Assert.That(result.Output, Is.Empty);
         }
 
+        [Test, Timeout(20000)]
+        public void ADoubleDashSwitchEndsTheParseAndTheNextSwitchStillWorks()
+        {
+            string output = null;
+            CommandLineParser parser = new CommandLineParser("tool.exe a.xml --x -o out.xml");
+            parser.AddSwitch("o", delegate(string commandSwitch, string value) { output = value; }, true);
+            parser.Parse();
+            Assert.That(output, Is.EqualTo("out.xml"));
+            Assert.That(parser.UnrecognizedSwitches, Is.EqualTo(new[] { "a.xml", "--x" }));
+        }
+
+        [Test]
+        public void ASwitchMatchedWithoutCaseGetsItsParameter()
+        {
+            string output = null;
+            CommandLineParser parser = new CommandLineParser("tool.exe -O out.xml a.xml b.xsl");
+            parser.CaseInsensitive = true;
+            parser.AddSwitch("o", delegate(string commandSwitch, string value) { output = value; }, true);
+            parser.Parse();
+            Assert.That(output, Is.EqualTo("out.xml"));
+            Assert.That(parser.UnrecognizedSwitches, Is.EqualTo(new[] { "a.xml", "b.xsl" }));
+        }
+
         [Test]
         public void NestedTransformReadsParametersModeAndBothIncludePlaceholders()
         {

@@ -141,6 +141,26 @@ namespace selremex.Tests
             Assert.AreEqual("disp('startup');\ndisp('after');\n", File.ReadAllText(Local("9.6", "matlabrc.m")));
         }
 
+        [Test]
+        public void AddingTheBlockOverAStaleLongerTempFileKeepsNoLeftovers()
+        {
+            File.WriteAllText(Local("9.6", "matlabrc_t.m"), new string('x', 2000) + "\n");
+            InstallationInfo.AddLegacyMiroRixAssociation(InstallationInfo.MatlabVersions["9.6"].MatLabRoot);
+            string text = File.ReadAllText(Local("9.6", "matlabrc.m"));
+            StringAssert.EndsWith("%% End Added by selremex\n", text);
+            StringAssert.DoesNotContain("xxx", text);
+        }
+
+        [Test]
+        public void RemovingTheBlockOverAStaleLongerTempFileKeepsNoLeftovers()
+        {
+            MatlabInstall matlab = InstallationInfo.MatlabVersions["9.6"];
+            InstallationInfo.AddLegacyMiroRixAssociation(matlab.MatLabRoot);
+            File.WriteAllText(Local("9.6", "matlabrc_t.m"), File.ReadAllText(Local("9.6", "matlabrc.m")) + new string('x', 2000) + "\n");
+            InstallationInfo.ClearMiroRixAssociation(matlab.MatLabRoot);
+            Assert.AreEqual("disp('startup');\n", File.ReadAllText(Local("9.6", "matlabrc.m")));
+        }
+
         private static T Control<T>(Main window, string name)
         {
             return (T)typeof(Main).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
@@ -180,6 +200,28 @@ namespace selremex.Tests
 
                 Control<RadioButton>(window, "btnDisabledVersion").Checked = true;
                 Assert.IsTrue(Control<Button>(window, "btnOK").Enabled);
+            }
+        }
+
+        [Test]
+        public void AnInstallWithNoMappingEntryCountsAsDisabledForOk()
+        {
+            InstallationInfo.MatlabMiroRixMapping.Remove("9.10");
+            using (Main window = new Main())
+            {
+                Assert.IsTrue(Control<Button>(window, "btnOK").Enabled);
+            }
+        }
+
+        [Test]
+        public void SwitchingFromDisabledToAnInstallWithNoMappingEntryShowsDisabled()
+        {
+            InstallationInfo.MatlabMiroRixMapping.Remove("9.10");
+            using (Main window = new Main())
+            {
+                Control<ComboBox>(window, "cmbMATLABVersion").SelectedIndex = 1;
+                Assert.IsTrue(Control<RadioButton>(window, "btnDisabledVersion").Checked);
+                Assert.IsFalse(Control<System.Collections.Generic.Dictionary<string, RadioButton>>(window, "mirorixVersionButtons")["v2"].Checked);
             }
         }
     }

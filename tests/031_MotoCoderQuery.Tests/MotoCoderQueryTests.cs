@@ -156,6 +156,15 @@ namespace MotoCoderQuery.Tests
         }
 
         [Test]
+        public void AllowedModulesKeepsAModuleWithoutHwMin()
+        {
+            Write("Modules/NoMinor.xml", "<Module><OS><AllowedModules><Module><HwMaj name='ECM' value='1'/></Module></AllowedModules></OS></Module>");
+            LoadBehindCheck("Seeded-NoMinor", "NoMinor");
+            Assert.That(new AllowedModulesQuery { Module = "Seeded-NoMinor" }.Run(),
+                Is.EqualTo("{struct('MajorName', {'ECM'},'MajorValue', {'1'},'MinorName', {''},'MinorValue', {''})}"));
+        }
+
+        [Test]
         public void MiroRixExprRoundTripsVectors()
         {
             List<string> items = new List<string> { "a", "b c", "d" };

@@ -22,8 +22,8 @@ namespace NAnt.Core.ZALSADEX
         /// <param name="e"> A NAnt.Core.BuildEventArgs that contains the event data. </param>
         public void BuildLogMessage(object sender, BuildEventArgs e)
         {
-            // Debug-level messages are dropped so the tracker gets only Info and above.
-            if (e.MessageLevel != Level.Debug)
+            // Messages below the threshold are dropped, so with Info the tracker gets only Info and above.
+            if (e.MessageLevel >= _threshold)
                 tracker_.BuildLogMessage(e.Message);
         }
 
