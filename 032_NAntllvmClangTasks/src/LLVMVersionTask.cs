@@ -81,14 +81,20 @@ namespace NAnt.llvmClang.Tasks {
 			// then reported only once, with the 32-bit directory.
 			RegistryKey rkLLVM = rkLM.OpenSubKey (@"Software\Wow6432Node\LLVM\"+TargetFamily);
 			if (rkLLVM != null) {
-				ExecuteVersions (rkLLVM);
-				rkLLVM.Close ();
+				try {
+					ExecuteVersions (rkLLVM);
+				} finally {
+					rkLLVM.Close ();
+				}
 			}
 
 			rkLLVM = rkLM.OpenSubKey (@"Software\LLVM\"+TargetFamily);
 			if (rkLLVM != null) {
-				ExecuteVersions (rkLLVM);
-				rkLLVM.Close ();
+				try {
+					ExecuteVersions (rkLLVM);
+				} finally {
+					rkLLVM.Close ();
+				}
 			}
 		}
 

@@ -75,9 +75,8 @@ namespace NAnt.llvmClang.Tasks {
         /// The filename of the external program.
         /// </value>
         public override string ProgramFileName {
-            // InstallDir has no Required flag, but this getter and BaseDirectory both dereference
-            // it, so it must be set before the task runs.
-            get { return Path.Combine(InstallDir.FullName,
+            // Without "installdir" the archiver is looked up on the PATH.
+            get { return InstallDir == null ? "llvm-ar" : Path.Combine(InstallDir.FullName,
                                            @"bin\llvm-ar.exe"); }
         }
 
@@ -88,7 +87,7 @@ namespace NAnt.llvmClang.Tasks {
         /// The working directory for the application.
         /// </value>
         public override DirectoryInfo BaseDirectory {
-            get { return new DirectoryInfo(Path.Combine(InstallDir.FullName, @"bin")); }
+            get { return InstallDir == null ? base.BaseDirectory : new DirectoryInfo(Path.Combine(InstallDir.FullName, @"bin")); }
         }
 
         /// <summary>

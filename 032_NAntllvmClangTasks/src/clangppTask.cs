@@ -65,7 +65,8 @@ namespace NAnt.llvmClang.Tasks {
         /// The filename of the external program.
         /// </value>
         public override string ProgramFileName {
-            get { return Path.Combine(InstallDir.FullName,
+            // Without "installdir" the compiler is looked up on the PATH.
+            get { return InstallDir == null ? "clang++" : Path.Combine(InstallDir.FullName,
                                            @"bin\clang++.exe"); }
         }
 
@@ -76,7 +77,7 @@ namespace NAnt.llvmClang.Tasks {
         /// The working directory for the application.
         /// </value>
         public override DirectoryInfo BaseDirectory {
-            get { return new DirectoryInfo(Path.Combine(InstallDir.FullName, @"bin")); }
+            get { return InstallDir == null ? base.BaseDirectory : new DirectoryInfo(Path.Combine(InstallDir.FullName, @"bin")); }
         }
 
         /// <summary>

@@ -93,7 +93,8 @@ namespace NAnt.llvmClang.Tasks
         /// Gets the filename used to start the external process.
         /// </summary>
         public override string ProgramFileName {
-            get { return Path.Combine(InstallDir.FullName, "bin\\clang.exe"); }
+            // Without "installdir" the compiler is looked up on the PATH.
+            get { return InstallDir == null ? "clang" : Path.Combine(InstallDir.FullName, "bin\\clang.exe"); }
         }
 
         /// <summary>
@@ -103,7 +104,7 @@ namespace NAnt.llvmClang.Tasks
         /// The working directory for the application.
         /// </value>
         public override DirectoryInfo BaseDirectory {
-            get { return new DirectoryInfo(Path.Combine(InstallDir.FullName,"bin")); }
+            get { return InstallDir == null ? base.BaseDirectory : new DirectoryInfo(Path.Combine(InstallDir.FullName,"bin")); }
         }
 
         /// <summary>

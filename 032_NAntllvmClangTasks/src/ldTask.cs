@@ -155,9 +155,8 @@ namespace NAnt.llvmClang.Tasks {
         {
             get
             {
-				// Resolves under InstallDir with no null check, so a task run without installdir
-				// fails here rather than falling back to a clang.exe on the PATH.
-				return Path.Combine(InstallDir.FullName, @"bin\clang.exe");
+				// Without "installdir" clang is looked up on the PATH.
+				return InstallDir == null ? "clang" : Path.Combine(InstallDir.FullName, @"bin\clang.exe");
             }
         }
 		
@@ -166,7 +165,7 @@ namespace NAnt.llvmClang.Tasks {
 		/// </summary>
         public override DirectoryInfo BaseDirectory
 		{
-			get { return new DirectoryInfo(Path.Combine(InstallDir.FullName, @"bin")); }
+			get { return InstallDir == null ? base.BaseDirectory : new DirectoryInfo(Path.Combine(InstallDir.FullName, @"bin")); }
 		}
 
 		/// <summary>

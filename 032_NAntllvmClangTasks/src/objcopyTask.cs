@@ -97,7 +97,8 @@ namespace NAnt.llvmClang.Tasks {
 		{
 			get
 			{
-				return Path.Combine(InstallDir.FullName, @"bin\llvm-objcopy.exe");
+				// Without "installdir" the tool is looked up on the PATH.
+				return InstallDir == null ? "llvm-objcopy" : Path.Combine(InstallDir.FullName, @"bin\llvm-objcopy.exe");
 			}
 		}
 		
@@ -106,7 +107,7 @@ namespace NAnt.llvmClang.Tasks {
 		/// </summary>
 		public override DirectoryInfo BaseDirectory
 		{
-			get { return new DirectoryInfo(Path.Combine(InstallDir.FullName, @"bin")); }
+			get { return InstallDir == null ? base.BaseDirectory : new DirectoryInfo(Path.Combine(InstallDir.FullName, @"bin")); }
 		}
 
 		/// <summary>

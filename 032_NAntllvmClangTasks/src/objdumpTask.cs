@@ -88,7 +88,8 @@ namespace NAnt.llvmClang.Tasks {
 		{
 			get
 			{
-				return Path.Combine(InstallDir.FullName, @"bin\llvm-objdump.exe");
+				// Without "installdir" the tool is looked up on the PATH.
+				return InstallDir == null ? "llvm-objdump" : Path.Combine(InstallDir.FullName, @"bin\llvm-objdump.exe");
 			}
 		}
 		
@@ -97,7 +98,7 @@ namespace NAnt.llvmClang.Tasks {
 		/// </summary>
 		public override DirectoryInfo BaseDirectory
 		{
-			get { return new DirectoryInfo(Path.Combine(InstallDir.FullName, @"bin")); }
+			get { return InstallDir == null ? base.BaseDirectory : new DirectoryInfo(Path.Combine(InstallDir.FullName, @"bin")); }
 		}
 
 		/// <summary>
@@ -137,10 +138,10 @@ namespace NAnt.llvmClang.Tasks {
         /// </summary>
         protected override void ExecuteTask()
 		{
-            // Unlike the output file, the object file is used at its full given path and is not
-            // moved into OutputDir.
+            // Both files are used at their full given paths; the timestamp check looks at the
+            // OutFile that the dump is written to.
             string inputfile = ObjectFile.FullName;
-            string outputfile = Path.Combine(Path.GetFullPath(OutputDir.FullName), Path.GetFileName(OutFile.FullName));
+            string outputfile = OutFile.FullName;
             bool createok = false;
             // check the existence of the outputfile.
             if (new FileInfo(outputfile).Exists == false)
@@ -165,8 +166,6 @@ namespace NAnt.llvmClang.Tasks {
                 _compilerArgs = BuildArguments(inputfile);
                 if (Verbose) Log(Level.Info, "Contents of {0}.", _compilerArgs);
 
-                // The whole OutFile path is used here, but the timestamp check looks at OutputDir
-                // plus its file name; these match only when OutFile already lies in OutputDir.
                 Output = OutFile;
                 // invoke the base EXE task which creates the process
                 base.ExecuteTask();

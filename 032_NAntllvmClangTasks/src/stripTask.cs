@@ -65,7 +65,8 @@ namespace NAnt.llvmClang.Tasks {
 		{
 			get
 			{
-				return Path.Combine(InstallDir.FullName, @"bin\llvm-strip.exe");
+				// Without "installdir" the tool is looked up on the PATH.
+				return InstallDir == null ? "llvm-strip" : Path.Combine(InstallDir.FullName, @"bin\llvm-strip.exe");
 			}
 		}
 		
@@ -74,7 +75,7 @@ namespace NAnt.llvmClang.Tasks {
 		/// </summary>
 		public override DirectoryInfo BaseDirectory
 		{
-			get { return new DirectoryInfo(Path.Combine(InstallDir.FullName, @"bin")); }
+			get { return InstallDir == null ? base.BaseDirectory : new DirectoryInfo(Path.Combine(InstallDir.FullName, @"bin")); }
 		}
 
 		/// <summary>

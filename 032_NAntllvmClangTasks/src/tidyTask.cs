@@ -123,9 +123,8 @@ namespace NAnt.llvmClang.Tasks
         /// Gets the filename used to start the external process.
         /// </summary>
         public override string ProgramFileName {
-            // The "installdir" attribute is not required, but both the program path and the
-            // working directory need it to be set.
-            get { return Path.Combine(InstallDir.FullName, "bin\\clang-tidy.exe"); }
+            // Without "installdir" clang-tidy is looked up on the PATH.
+            get { return InstallDir == null ? "clang-tidy" : Path.Combine(InstallDir.FullName, "bin\\clang-tidy.exe"); }
         }
 
         /// <summary>
@@ -135,7 +134,7 @@ namespace NAnt.llvmClang.Tasks
         /// The working directory for the application.
         /// </value>
         public override DirectoryInfo BaseDirectory {
-            get { return new DirectoryInfo(Path.Combine(InstallDir.FullName, "bin")); }
+            get { return InstallDir == null ? base.BaseDirectory : new DirectoryInfo(Path.Combine(InstallDir.FullName, "bin")); }
         }
 
         /// <summary>
@@ -183,13 +182,13 @@ namespace NAnt.llvmClang.Tasks
             if (IncludeDirs.BaseDirectory == null) {
                 IncludeDirs.BaseDirectory = new DirectoryInfo(Project.BaseDirectory);
             }
-            // remove fixes file if exist
-            string fixesFileName = Path.Combine(Path.GetFullPath(OutputDir.FullName), Path.GetFileName(FixesName));
+            // remove fixes file if exist; without "fixes" no fixes file is kept
+            string fixesFileName = FixesName == null ? null : Path.Combine(Path.GetFullPath(OutputDir.FullName), Path.GetFileName(FixesName));
             if (File.Exists(fixesFileName)){
                 File.Delete(fixesFileName);
             }
-            // delete the old output file
-            if (OutFile.Exists) {
+            // delete the old output file; without "output" the report goes to the log
+            if (OutFile != null && OutFile.Exists) {
                 OutFile.Delete();
             }
             // error output goes to the OutFile
@@ -202,6 +201,7 @@ namespace NAnt.llvmClang.Tasks
                 if (!new FileInfo(sourceFile).Exists) {
                     Log(Level.Verbose,"'Source file {0}' cannot be found.  Ignoring", 
                         Path.GetFileName(sourceFile));
+                    continue;
                 }
 
                 // create temporary file containing compiler arguments
@@ -217,8 +217,11 @@ namespace NAnt.llvmClang.Tasks
                         // Each option sits on its own line of the response file. The section
                         // before "--" goes to clang-tidy itself. The source path follows that
                         // section, and everything after "--" goes to the compiler.
-                        tempFile.WriteLine("--config-file={0}",
-                            ConfigName);
+                        // without "config" clang-tidy looks for its usual .clang-tidy files
+                        if (ConfigName != null) {
+                            tempFile.WriteLine("--config-file={0}",
+                                ConfigName);
+                        }
                         tempFile.WriteLine("--export-fixes={0}",
                             tidyFixesFileName);
                         foreach (Option option in TidyOptions) {
@@ -282,10 +285,10 @@ namespace NAnt.llvmClang.Tasks
 
                     base.ExecuteTask();
 
-                    // Concat fixes file
+                    // Concat fixes file (without "fixes" they are dropped)
                     using (Stream readStream = File.OpenRead(tidyFixesFileName)) {
                         byte[] buffer = new byte[8192];
-                        using (Stream writeStream = new FileStream(fixesFileName, FileMode.Append, FileAccess.Write, FileShare.None)) {
+                        using (Stream writeStream = fixesFileName == null ? Stream.Null : new FileStream(fixesFileName, FileMode.Append, FileAccess.Write, FileShare.None)) {
                             // read first chunk
                             int bytesRead = readStream.Read(buffer, 0, buffer.Length);
                             // continue until done

@@ -140,6 +140,15 @@ namespace NAnt.llvmClang.Tasks.Tests {
         }
 
         [Test]
+        public void CompilersWithoutInstallDirRunFromThePath() {
+            Write("c.c", "int c(void) { return 0; }\n");
+            Write("p.cpp", "int p(int a) { return a; }\n");
+            Execute(new cppTask { OutputDir = _out, Sources = Files("c.c") });
+            Execute(new clangppTask { OutputDir = _out, Sources = Files("p.cpp") });
+            Assert.That(File.Exists(Path.Combine(_out.FullName, "c.o")) && File.Exists(Path.Combine(_out.FullName, "p.o")));
+        }
+
+        [Test]
         public void ArArchivesObjects() {
             Object("x", "int x(void) { return 1; }\n");
             Object("y", "int y(void) { return 2; }\n");
@@ -199,6 +208,14 @@ namespace NAnt.llvmClang.Tasks.Tests {
             Execute(new tidyTask { InstallDir = _install, OutputDir = _out, OutFile = report, ConfigName = config, FixesName = "fixes.yaml", Sources = Files("t.c") });
             Assert.That(File.ReadAllText(report.FullName), Does.Contain("[readability-braces-around-statements]"));
             Assert.That(File.ReadAllText(Path.Combine(_out.FullName, "fixes.yaml")), Does.Contain("readability-braces-around-statements"));
+        }
+
+        [Test]
+        public void TidyWithoutOutputAndFixesReportsToTheLog() {
+            string config = Write("tidy.yml", "Checks: '-*,readability-braces-around-statements'\n");
+            Write("t.c", "int t(int a) { if (a) return 1; return 0; }\n");
+            Execute(new tidyTask { InstallDir = _install, OutputDir = _out, ConfigName = config, Sources = Files("t.c") });
+            Assert.That(_messages.Exists(m => m.Contains("[readability-braces-around-statements]")));
         }
 
         /// <summary>Records the properties the version container set for it.</summary>

@@ -76,6 +76,17 @@ namespace Obtanix.MotoDatabase.Tests
             StringAssert.Contains("usage:", result.Output);
         }
 
+        [Test]
+        public void DoubleDashSwitchEndsParsingAndTheNextSwitchStillApplies()
+        {
+            string folder = FolderWithSample();
+
+            ProgramResult result = ProgramRunner.Run(Exe, "--verbose -m VarDecs.xml -o out -l run.log", folder);
+
+            Assert.AreEqual(0, result.ExitCode, result.Error);
+            Assert.IsTrue(File.Exists(Path.Combine(folder, "out", "TableDB.c")));
+        }
+
         private const string Access = " Access='RO RW RW RW' Class='Var' Type='UInt16' ";
 
         [Test]

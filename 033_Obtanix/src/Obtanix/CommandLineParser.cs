@@ -140,11 +140,13 @@ namespace Obtanix
 			while (inParse.Length > 0) {
 				string segment = inParse;
 
-				// The search starts one character in so the token that begins the current segment
-				// is not found again; the returned offset is therefore one short, so the segment
+				// The search starts past the token(s) that begin the current segment (as in "--x"),
+				// so they are not found again; the offset is then made one short, so the segment
 				// ends just before the next token's preceding whitespace, which Trim removes.
-				int nextStart = NextSwitchPosition(inParse.Substring(1));
+				int lead = inParse.Length - inParse.TrimStart(switchTokens).Length;
+				int nextStart = NextSwitchPosition(inParse.Substring(lead));
 				if (nextStart >= 0) {
+					nextStart += lead - 1;
 					segment = inParse.Substring(0, nextStart).Trim();
 				}
 

@@ -199,10 +199,10 @@ namespace Obtanix.MotoDatabase
         }
 
         /// <summary>
-        /// Actual write method, declared private to allow calling from destructor, 
-        /// and to ensure exceptions are thrown quietly there
+        /// Actual write method, called at the end of the program's run and from the destructor,
+        /// where exceptions are thrown quietly
         /// </summary>
-        private void Write() 
+        internal void Write() 
         {
             // A writer made by the protected constructor has no path and writes nothing.
             if (!string.IsNullOrEmpty(logPath)) {

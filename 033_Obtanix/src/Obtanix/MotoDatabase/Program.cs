@@ -161,6 +161,16 @@ namespace Obtanix.MotoDatabase
 				Console.Error.WriteLine(ex.Message + Environment.NewLine + "See log file:" + Options.LogfilePath);
 				Environment.ExitCode = 1;
 			}
+
+			// The finalizer need not run at process exit, so the log is written here; as there, a
+			// failure to write it is not fatal.
+			try
+			{
+				messageWriter.Write();
+			}
+			catch (Exception)
+			{
+			}
 		}
 
 		private static void MotoTuneXMLSwitch(string @switch, string value)
@@ -488,7 +498,8 @@ namespace Obtanix.MotoDatabase
 			// Each space-separated token is one access level, with its position as the level
 			// number. The first token containing R sets readLevel and the first containing W sets
 			// writeLevel. Example: "NA RO RW RW" gives read 1 and write 2.
-			var rwLevels = source.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			// Tokens are read in any letter case, as in GenerateParameterAccess.
+			var rwLevels = source.ToUpperInvariant().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			// A motostat or xcp tool can check the byte of this field that corresponds to their level. If no permissions can be set, these will never be readable or writeable.
 			bool foundReadAccess	= false;
 			bool foundWriteAccess = false;
@@ -606,9 +617,7 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
 				case TDB_DataModel.TypeID.Text    : byteCount = 1; break;
 				case TDB_DataModel.TypeID.UInt16  :
 				case TDB_DataModel.TypeID.Int16   : byteCount = 2; break;
-				// WordHex is given 3 bytes here, while the other paths use Converters.SizeOfTypeID
-				// for sizes.
-				case TDB_DataModel.TypeID.WordHex : byteCount = 3; break;
+				case TDB_DataModel.TypeID.WordHex : byteCount = 2; break;
 				case TDB_DataModel.TypeID.UInt32  :
 				case TDB_DataModel.TypeID.Int32   :
 				case TDB_DataModel.TypeID.Float   : byteCount = 4; break;
@@ -1517,6 +1526,10 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
 					case "rw":
 						currentAccessString = "RW" + i;
 						break;
+					case "WO":
+					case "wo":
+						currentAccessString = "WO" + i;
+						break;
 					default:
 						currentAccessString = "NA" + i;
 						break;
@@ -1655,11 +1668,10 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
           TDB_DataModel.VarDec colLkup = null;
           foreach (TDB_DataModel.VarDec vardec in VarDecs)
           {
-            // If the row and column prelookup names are the same, only rowLkup is set, and the map
-            // is reported as missing its column prelookup.
+            // Row and column may name the same prelookup, so both are checked.
             if (vardec.Name == v.RowPrelookup)
               rowLkup = vardec;
-            else if (vardec.Name == v.ColPrelookup)
+            if (vardec.Name == v.ColPrelookup)
               colLkup = vardec;
           }
           if (rowLkup == null)
