@@ -140,9 +140,9 @@ namespace Obtanix.ApplicationFileBuilder
 				previousSRecord = sRecord;
 			}
 
-			// Flushes the last pending group; if no records were parsed, writtenSRecord is still
-			// null here.
-			applicationWriter.WriteLine(String.Format("write {0} {1} {2}", writtenSRecord.AddressAsHexString, writtenSRecordSize, dataString));
+			// Flushes the last pending group; if no records were parsed, there is none to write.
+			if (writtenSRecord != null)
+				applicationWriter.WriteLine(String.Format("write {0} {1} {2}", writtenSRecord.AddressAsHexString, writtenSRecordSize, dataString));
 		}
 
 		void WriteScpFile(StreamWriter applicationWriter)

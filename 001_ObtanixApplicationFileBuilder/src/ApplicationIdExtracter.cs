@@ -36,8 +36,14 @@ namespace Obtanix.ApplicationFileBuilder
 			else
 			{
 				CoffFileParser coffFileParser = new CoffFileParser(objectFilePath, this);
-				coffFileParser.Parse();
-				coffFileParser.Close();
+				try
+				{
+					coffFileParser.Parse();
+				}
+				finally
+				{
+					coffFileParser.Close();
+				}
 			}
 
 			// Also fires when the matched array held a value that does not fit in a byte, since

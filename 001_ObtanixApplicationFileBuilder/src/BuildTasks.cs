@@ -45,7 +45,7 @@ namespace Obtanix.ApplicationFileBuilder
 			}
 
 			// Every opened stream is closed in finally even when parsing or building throws; a
-			// slot left null by a failed open would throw in the close loop.
+			// slot left null by a failed open is skipped.
 			Stream [] sRecordFileStreams = null;
 			try
 			{
@@ -78,7 +78,8 @@ namespace Obtanix.ApplicationFileBuilder
 				{
 					foreach(Stream sRecordFileStream in sRecordFileStreams)
 					{
-						sRecordFileStream.Close();
+						if (sRecordFileStream != null)
+							sRecordFileStream.Close();
 					}
 					sRecordFileStreams = null;
 				}
@@ -111,8 +112,8 @@ namespace Obtanix.ApplicationFileBuilder
 			}
 
 
-			// This stream is closed by the builder after copying, not here; if the builder throws
-			// earlier, it stays open.
+			// This stream is closed by the builder after copying, and here too for a build that
+			// throws earlier.
 			Stream scpFileStream = new FileStream(scpFilePath, FileMode.Open, FileAccess.Read);
 			ApplicationFileBuilder applicationFileBuilder = new ApplicationFileBuilder(scpFileStream, objectFilePath, applicationIdParameterName);
 			Stream applicationFileStream = null;
@@ -123,6 +124,7 @@ namespace Obtanix.ApplicationFileBuilder
 			}
 			finally
 			{
+				scpFileStream.Close();
 				if (applicationFileStream != null)
 				{
 					applicationFileStream.Close();

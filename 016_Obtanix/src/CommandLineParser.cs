@@ -55,7 +55,7 @@ namespace Obtanix
         #region Constructor
         public CommandLineParser(string commandLine)
         {
-            if (string.IsNullOrEmpty(commandLine)) throw new ArgumentNullException(commandLine);
+            if (string.IsNullOrEmpty(commandLine)) throw new ArgumentNullException("commandLine");
             this.commandLine = commandLine.Trim();
         }
         #endregion
@@ -129,12 +129,15 @@ namespace Obtanix
             while (parsing.Length > 0)
             {
                 string nextSwitch = parsing;
-                // The search starts one character in so the current switch's own token is skipped;
-                // the position found is then one less than its index in parsing, so the cut that
-                // follows falls just before the whitespace ahead of the next token.
-                int nextSwitchPos = NextSwitchPosition(parsing.Substring(1));
+                // The search starts after the current switch's own tokens (both of them in "--x"),
+                // so they are skipped; the position found is then made one less than its index in
+                // parsing, so the cut that follows falls just before the whitespace ahead of the
+                // next token.
+                int lead = parsing.Length - parsing.TrimStart(switchTokens).Length;
+                int nextSwitchPos = NextSwitchPosition(parsing.Substring(lead));
                 if (nextSwitchPos >= 0)
                 {
+                    nextSwitchPos += lead - 1;
                     nextSwitch = parsing.Substring(0, nextSwitchPos).Trim();
                 }
                 //locate the first whitespace

@@ -323,6 +323,7 @@ namespace Obtanix
                         existing.WriteAccess = (existing.WriteAccess > entry.WriteAccess) ? existing.WriteAccess :
                             entry.WriteAccess;
                     }
+                    StoreWidened(ranges, existing);
                 }
                 else
                 {
@@ -370,6 +371,7 @@ namespace Obtanix
                             existing.WriteAccess = (existing.WriteAccess > entry.WriteAccess) ? existing.WriteAccess :
                                 entry.WriteAccess;
                         }
+                        StoreWidened(ranges, existing);
                     }
                     else
                     {
@@ -533,6 +535,28 @@ namespace Obtanix
             CSAEWinInteropWrapper.CSAEClose(sae);
         }
 
+
+        /// <summary>
+        /// Stores a widened range again under its start, folding in every other stored range it
+        /// now overlaps (highest access levels kept), so the stored ranges stay apart and keyed by
+        /// their starts.
+        /// </summary>
+        static void StoreWidened(SortedDictionary<uint, ParameterAccessEntry> ranges, ParameterAccessEntry widened)
+        {
+            foreach (KeyValuePair<uint, ParameterAccessEntry> kvp in ranges.ToArray())
+            {
+                ParameterAccessEntry other = kvp.Value;
+                if (other != widened && new ParameterRangeComparer().Compare(widened, other) != 0) continue;
+
+                ranges.Remove(kvp.Key);
+                uint end = Math.Max(widened.Start + widened.Length, other.Start + other.Length);
+                widened.Start = Math.Min(widened.Start, other.Start);
+                widened.Length = end - widened.Start;
+                widened.ReadAccess = Math.Max(widened.ReadAccess, other.ReadAccess);
+                widened.WriteAccess = Math.Max(widened.WriteAccess, other.WriteAccess);
+            }
+            ranges.Add(widened.Start, widened);
+        }
 
         static void ShowUsage()
         {

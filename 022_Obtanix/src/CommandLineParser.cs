@@ -183,7 +183,7 @@ namespace Obtanix
     public CommandLineParser(string commandLine)
     {
       if (string.IsNullOrEmpty(commandLine))
-        throw new ArgumentNullException(commandLine);
+        throw new ArgumentNullException("commandLine");
 
       // Throws for null or empty input, so Parse can always read the first character.
       this.commandLine = commandLine.Trim();
@@ -301,10 +301,12 @@ namespace Obtanix
       {
         // find next switch, which is delimited by tokens and whitespace
         string switchString = workingCommandLine;
-        // The search starts one character in so the current switch's own token is not found again;
-        // the text before the next token becomes this switch plus its parameters.
-        if((switchEndPos = NextSwitchPosition(workingCommandLine.Substring(1))) >= 0)
-          switchString = workingCommandLine.Substring(0, switchEndPos).Trim();
+        // The search starts after the current switch's own tokens (both of them in "--x") so they
+        // are not found again; the text before the next token becomes this switch plus its
+        // parameters.
+        int lead = workingCommandLine.Length - workingCommandLine.TrimStart(switchTokens).Length;
+        if((switchEndPos = NextSwitchPosition(workingCommandLine.Substring(lead))) >= 0)
+          switchString = workingCommandLine.Substring(0, switchEndPos + lead - 1).Trim();
 
         // Scan to first whitespace...
         int parametersStartPos = switchString.Length;

@@ -248,6 +248,12 @@ namespace Obtanix
            5u * 1024u,
            out appCount);
 
+        if (sb == null)
+        {
+          Environment.ExitCode = 1;
+          return;
+        }
+
         // The conversion below writes all regions into a single temp file, but only a single
         // region is accepted.
         if (sb.Count != 1)

@@ -78,6 +78,37 @@ namespace Obtanix.Tests
                 Words(folder, 7, true));
         }
 
+        /// <summary>
+        /// Wide starts where TrimBlock moved the Trim range and is longer; Span stretches Mode
+        /// into the Trim range.
+        /// </summary>
+        [TestCase("<VarDec Name=\"Wide\" Class=\"Array\" Type=\"UInt32\" Access=\"NA RW RW RW\" RowLen=\"1\" ColLen=\"10\" Struct=\"cal.wide\" OnlineAddress=\"0x4000100C\" />",
+            new uint[] { 3, 0x40001000, 0x1F000004, 0x40001004, 0x11000004, 0x4000100C, 0x33000028 })]
+        [TestCase("<VarDec Name=\"Span\" Class=\"Array\" Type=\"UInt16\" Access=\"RW RW RW RW\" RowLen=\"1\" ColLen=\"4\" Struct=\"cal.span\" OnlineAddress=\"0x40001006\" />",
+            new uint[] { 2, 0x40001000, 0x1F000004, 0x40001004, 0x33000028 })]
+        public void WidenedRangeCoversEveryStoredRangeItReaches(string vardec, uint[] expected)
+        {
+            string folder = Setup();
+            string xml = Path.Combine(folder, "vardecs.xml");
+            File.WriteAllText(xml, File.ReadAllText(xml).Replace("</VarDecs>", vardec + "</VarDecs>"));
+
+            ProgramResult result = ProgramRunner.Run(Exe, "-m vardecs.xml -app app.sr", folder);
+
+            Assert.AreEqual(0, result.ExitCode, result.Error);
+            CollectionAssert.AreEqual(expected, Words(folder, expected.Length, false));
+        }
+
+        [Test]
+        public void DoubleDashSwitchDoesNotStopTheOthers()
+        {
+            string folder = Setup();
+
+            ProgramResult result = ProgramRunner.Run(Exe, "--verbose -m vardecs.xml -app app.sr", folder);
+
+            Assert.AreEqual(0, result.ExitCode, result.Error);
+            StringAssert.Contains("reduced to 3 entries", result.Output);
+        }
+
         [Test]
         public void TableTooSmallForTheRangesIsReported()
         {

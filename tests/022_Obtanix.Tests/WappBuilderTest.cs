@@ -82,6 +82,17 @@ namespace Obtanix.Tests
         }
 
         [Test]
+        public void DoubleDashSwitchDoesNotStopTheOthers()
+        {
+            string folder = Setup();
+
+            ProgramResult result = ProgramRunner.Run(Builder, "--verbose -sb softboot.sr -app a.sr -sid demo.sid", folder);
+
+            Assert.AreEqual(0, result.ExitCode, result.Error);
+            Assert.IsTrue(File.Exists(Path.Combine(folder, "a.wapp")));
+        }
+
+        [Test]
         public void SidWithoutTheParameterIsReported()
         {
             string folder = Setup();
