@@ -160,11 +160,14 @@ namespace LorlaVex
 			do
 			{
 				string token = inParse;
-				// Searches from position 1 so the current switch character is not found again. The
-				// returned index is therefore one short of the next switch's real position.
-				int nextNonWs = NextSwitchPosition(inParse.Substring(1));
+				// Searches past the switch characters that start the token (one in "-x", two in
+				// "--x") so they are not found again. The index is made one short of the next
+				// switch's real position.
+				int lead = inParse.Length - inParse.TrimStart(switchTokens).Length;
+				int nextNonWs = NextSwitchPosition(inParse.Substring(lead));
 				if (nextNonWs >= 0)
 				{
+					nextNonWs += lead - 1;
 					token = inParse.Substring(0, nextNonWs).Trim();
 				}
 

@@ -53,16 +53,18 @@ namespace NAnt.IxdalinGTM.Tasks {
 
             RegistryKey rkGTM = topRKey.OpenSubKey("Software\\Wow6432Node\\Ixdalin\\asm-mcs");
             if (rkGTM != null) {
-                ExecuteVersions(rkGTM);
-                rkGTM.Close();
+                using (rkGTM) {
+                    ExecuteVersions(rkGTM);
+                }
             }
 
             // The 32-bit view is read first, so when a version appears in both places its 32-bit
             // INSTALL_DIR wins and the second copy is skipped.
             rkGTM = topRKey.OpenSubKey("Software\\Ixdalin\\asm-mcs");
             if (rkGTM != null) {
-                ExecuteVersions(rkGTM);
-                rkGTM.Close();
+                using (rkGTM) {
+                    ExecuteVersions(rkGTM);
+                }
             }
         }
 

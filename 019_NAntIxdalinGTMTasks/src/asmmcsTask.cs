@@ -31,7 +31,7 @@ namespace NAnt.IxdalinGTM.Tasks {
 
         public asmmcsTask() {
             // stuff we'll need
-            _includeRegex = new Regex(@"^[\s]*.include[\s]*[""](?'incname'[^']+)[""][\S\s]*$");
+            _includeRegex = new Regex(@"^[\s]*.include[\s]*[""](?'incname'[^""]+)[""][\S\s]*$");
         }
 
         [TaskAttribute("installdir")]

@@ -641,9 +641,9 @@ namespace LorlaVex.Elf.Parser
                         PointerModifier pointerModifier = typeModifier as PointerModifier;
                         if (pointerModifier.SizeInBytesSpecified)
                         {
-                            return pointerModifier.SizeInBytes;
+                            return pointerModifier.SizeInBytes * arrayMultiplier;
                         }
-                        return codeAddressSize;
+                        return codeAddressSize * arrayMultiplier;
                     }
                 } // end foreach typemodifier
             }

@@ -74,6 +74,26 @@ namespace LorlaVex.ASAP2.Tests
         }
 
         [Test]
+        public void MissingAsap1bFileOnlyWarns()
+        {
+            string folder = FolderWithSample();
+
+            StringAssert.Contains("BYTE_ORDER LITTLE_ENDIAN", Generate(folder, "-asap1b nothere.xml"));
+            StringAssert.Contains("ASAP1B_CCP file does not exist: nothere.xml", File.ReadAllText(Path.Combine(folder, "out.a2l.log")));
+        }
+
+        [Test]
+        public void DoubleTokenSwitchIsSkippedAndTheRestParsed()
+        {
+            string folder = FolderWithSample();
+
+            ProgramResult result = ProgramRunner.Run(Exe, "--x -m VarDecs.xml -o out.a2l", folder);
+
+            Assert.AreEqual(0, result.ExitCode, result.Error);
+            Assert.IsTrue(File.Exists(Path.Combine(folder, "out.a2l")));
+        }
+
+        [Test]
         public void MissingTemplateIsRefused()
         {
             string folder = FolderWithSample();
@@ -99,6 +119,17 @@ namespace LorlaVex.ASAP2.Tests
             string virtualSpace = Generate(FolderWith(varDecs), "-u VirtualCalSpace");
             StringAssert.Contains("/begin MEASUREMENT inFlash ", virtualSpace);
             StringAssert.Contains("/begin CHARACTERISTIC writable \"\" VALUE 0x80000000 ", virtualSpace);
+        }
+
+        [Test]
+        public void MapWithOnePrelookupForRowAndColumnTakesItsFullSize()
+        {
+            string a2l = Generate(FolderWith(
+                "<VarDec Name='Ax' Class='OrdArray' Type='UInt8' Storage='Flash' Access='RW RW RW RW' OrdArrayLen='3' Table='0' Item='0' />" +
+                "<VarDec Name='Sq' Class='Map' Type='UInt8' Storage='Flash' Access='RW RW RW RW' RowLen='3' ColLen='3' RowPrelookup='Ax' ColPrelookup='Ax' Table='0' Item='1' />" +
+                "<VarDec Name='After' Class='Var' Type='UInt8' Storage='Flash' Access='RW RW RW RW' Table='0' Item='2' />"), "-u VirtualCalSpace");
+
+            StringAssert.Contains("/begin CHARACTERISTIC After \"\" VALUE 0x8000000C ", a2l);
         }
 
         [Test]

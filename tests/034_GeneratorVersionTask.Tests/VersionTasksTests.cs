@@ -67,6 +67,14 @@ namespace GeneratorVersionTask.Tests {
         }
 
         [Test]
+        public void GeneratorVersionStampsVersionsWithMultiDigitParts() {
+            Write("App/Properties/AssemblyInfo.cs", Original.Replace("1.2.0.0", "1.12.0.0"));
+            Execute(new GeneratorVersionTasks.GeneratorVersionTask { ResourceDir = _wc });
+            Assert.That(File.ReadAllText(Path.Combine(_wc, "App/Properties/AssemblyInfo.cs")), Does.Contain(
+                "[assembly: AssemblyVersion(\"1.12.0.2\")]\r\n[assembly: AssemblyFileVersion(\"1.12.0.2\")]"));
+        }
+
+        [Test]
         public void RevertVersionRevertsEveryAssemblyInfo() {
             Write("App/Properties/AssemblyInfo.cs", Original.Replace("1.2.0.0", "1.2.0.9"));
             Execute(new RevertVersionTask { ResourceDir = _wc });

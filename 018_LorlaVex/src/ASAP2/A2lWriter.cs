@@ -70,10 +70,13 @@ namespace LorlaVex.ASAP2
                         System.IO.Path.GetFullPath(template))));
                 }
 
-                xslt.Load(
-                    XmlReader.Create(template, settings),
-                    new XsltSettings(true, false),
-                    new XmlUrlResolver());
+                using (var templateReader = XmlReader.Create(template, settings))
+                {
+                    xslt.Load(
+                        templateReader,
+                        new XsltSettings(true, false),
+                        new XmlUrlResolver());
+                }
 
                 var xsltArgs = new XsltArgumentList();
                 // The template receives this as $asap1b_ccp in the empty namespace; it may be an

@@ -107,6 +107,10 @@ namespace LorlaVex.ASAP2
                 Console.Error.WriteLine(e.Message + Environment.NewLine + "See log file:" + Options.LogfilePath);
                 Environment.ExitCode = 1;
             }
+            finally
+            {
+                messages.Write();
+            }
         }
 
         /// <summary>
@@ -239,7 +243,8 @@ namespace LorlaVex.ASAP2
                 // text is exactly MSB_LAST.
                 LorlaVex.ASAP2.DataModel.ByteOrder endianness = LorlaVex.ASAP2.DataModel.ByteOrder.LITTLE_ENDIAN;
 
-                if (!string.IsNullOrEmpty(Options.Asap1bCcp))
+                // A missing file is left to Write, which only warns about it.
+                if (!string.IsNullOrEmpty(Options.Asap1bCcp) && File.Exists(Options.Asap1bCcp))
                 {
                     var doc = new XmlDocument();
                     doc.Load(Options.Asap1bCcp);

@@ -272,7 +272,8 @@ namespace LorlaVex.ASAP2
 						{
 							rowVarDec = p;
 						}
-						else if (p.Name == v.ColPrelookup)
+						// Row and column may use the same prelookup.
+						if (p.Name == v.ColPrelookup)
 						{
 							colVarDec = p;
 						}

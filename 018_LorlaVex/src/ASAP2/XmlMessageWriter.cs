@@ -28,8 +28,7 @@ namespace LorlaVex.ASAP2
 
 		~XmlMessageWriter()
 		{
-			// The log is written only from the finalizer, so it is written only when the garbage
-			// collector finalizes this object.
+			// Only reached when Write was never called, because Write suppresses finalization.
 			Write();
 		}
 
@@ -125,8 +124,9 @@ namespace LorlaVex.ASAP2
 			}
 		}
 
-		private void Write()
+		public void Write()
 		{
+			GC.SuppressFinalize(this);
 			if (!String.IsNullOrEmpty(logPath))
 			{
 				// Overwrites any existing file at the log path.

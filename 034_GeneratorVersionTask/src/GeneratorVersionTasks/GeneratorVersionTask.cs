@@ -97,7 +97,7 @@ namespace GeneratorVersionTasks
         }
 
         private string ChangeVersion(string input, string name, string newValue) {
-            string regexVerString = string.Format(@"(.*{0}\(\""(\d\.)(\d\.)(\d\.)(?<Rev>[\d]+)\"")", name);
+            string regexVerString = string.Format(@"(.*{0}\(\""(\d+\.)(\d+\.)(\d+\.)(?<Rev>[\d]+)\"")", name);
             Regex regVersion = new Regex(regexVerString,  RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled);
             Match matchVersion = regVersion.Match(input);
             if(matchVersion.Success) {
