@@ -136,9 +136,8 @@ namespace Microsoft.CRM.ThirdParty.Extensions
         {
             if (entity.Properties.Contains(property))
             {
-                // UserTime is used, not UniversalTime. This does not mirror
-                // AssignDateTimeValueForField, which stores through FromUniversal.
-                return ((CrmDateTime)entity.Properties[property]).UserTime;
+                // UniversalTime mirrors AssignDateTimeValueForField, which stores through FromUniversal.
+                return ((CrmDateTime)entity.Properties[property]).UniversalTime;
             }
             return DateTime.MinValue;
         }

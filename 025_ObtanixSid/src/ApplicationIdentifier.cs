@@ -55,14 +55,12 @@ namespace Obtanix.Sid
             var appId = obj as ApplicationIdentifier;
             if (appId == null)
                 return false;
-            // Equality ignores case, but GetHashCode below is case-sensitive. Two ids that differ
-            // only in case can compare equal yet hash differently.
             return String.Equals(_appIdString, appId._appIdString, StringComparison.InvariantCultureIgnoreCase);
         }
 
         public override int GetHashCode()
         {
-            return _appIdString.GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(_appIdString);
         }
 
         public string AsFilenameWithoutExtension

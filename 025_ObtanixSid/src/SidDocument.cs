@@ -118,9 +118,8 @@ namespace Obtanix.Sid
             }
             catch (Exception e)
             {
-                // Initialization errors are only traced; the reader then stays null and later
-                // parsing fails with a NullReferenceException instead of a format error.
                 Trace.WriteLine("Error initializing SID document. " + e.Message);
+                throw new FormatException("Invalid SID format.", e);
             }
         }
 
@@ -395,8 +394,8 @@ namespace Obtanix.Sid
 
         public List<CommandSecurityLevelDescriptor> CommandSecurityLevelDescriptors
         {
-            // Throws a NullReferenceException when the document has no security element.
-            get { return this.SecurityDescriptor.CommandSecurityLevelDescriptors; }
+            // Without a security element these are the levels read from the document itself.
+            get { return this.SecurityDescriptor == null ? _commandSecurityLevelDescriptors : this.SecurityDescriptor.CommandSecurityLevelDescriptors; }
         }
 
         public bool SupportsServlinkSecurity
@@ -576,7 +575,8 @@ namespace Obtanix.Sid
                 var xmlDoc = new XmlDocument();
                 // The first node must be the XML declaration; anything else, including a comment
                 // before it, is rejected.
-                XmlNodeType nodeType = xmlDoc.ReadNode(_xmlReader).NodeType;
+                // A reader closed by an earlier failed attempt gives no node, which is refused too.
+                XmlNodeType? nodeType = xmlDoc.ReadNode(_xmlReader)?.NodeType;
                 if (nodeType != XmlNodeType.XmlDeclaration)
                 {
                     throw new XmlException("Missing declaration element in SID file.");
@@ -585,9 +585,9 @@ namespace Obtanix.Sid
                 // move into the sid attributes node
                 _serviceIntDefNode = xmlDoc.ReadNode(_xmlReader);
 
-                _sidAttributes = new SidAttributesDescriptor(_serviceIntDefNode);
+                var sidAttributes = new SidAttributesDescriptor(_serviceIntDefNode);
 
-                if ((_sidAttributes.Schema == null) || !IsSupportedSchema(_sidAttributes.Schema))
+                if ((sidAttributes.Schema == null) || !IsSupportedSchema(sidAttributes.Schema))
                 {
                     if (_xmlReader != null)
                     {
@@ -596,8 +596,11 @@ namespace Obtanix.Sid
 
                     // A null schema is reported through the same message, with an empty version.
                     throw new XmlException(String.Format("Invalid SID file. Unsupported schema version({0}).",
-                        _sidAttributes.Schema));
+                        sidAttributes.Schema));
                 }
+
+                // Kept only once the schema is accepted, so a later access is refused again.
+                _sidAttributes = sidAttributes;
             }
             catch (XmlException xe)
             {
@@ -633,11 +636,6 @@ namespace Obtanix.Sid
                 return;
             }
 
-            // The flag is set before parsing, so after a failure later calls return silently with
-            // whatever descriptors were built and do not parse again (the reader is already
-            // closed).
-            _contentHasBeenParsed = true;
-
             try
             {
                 // Attributes may already be parsed through the SidAttributes getter; parsing them
@@ -648,6 +646,10 @@ namespace Obtanix.Sid
                 }
 
                 ParseContent();
+
+                // The flag is set only after parsing succeeds, so after a failure later calls
+                // parse again and fail the same way.
+                _contentHasBeenParsed = true;
             }
             catch (XmlException xmlEx)
             {

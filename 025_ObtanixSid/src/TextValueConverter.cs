@@ -12,7 +12,7 @@ namespace Obtanix.Sid
     {
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            if (destinationType == typeof(TextValue))
+            if (destinationType == typeof(string))
             {
                 return true;
             }

@@ -109,6 +109,7 @@ namespace Microsoft.Crm.Sdk
         }
 
         public DateTime UserTime { get { return universalTime.ToLocalTime(); } }
+        public DateTime UniversalTime { get { return universalTime; } }
         object IWrappedValue.PlainValue { get { return universalTime; } }
     }
 }

@@ -88,7 +88,19 @@ namespace Microsoft.CRM.ThirdParty.Extensions.Tests
             Assert.That(entity.GetMoneyValueFor("revenue"), Is.EqualTo(12.5m));
             Assert.That(entity.GetIntegerValueFor("numberofemployees"), Is.EqualTo(40));
             Assert.That(entity.GetLookupAsGuidValueOfPropertyFor("primarycontactid"), Is.EqualTo(lookup.Value));
-            Assert.That(entity.GetDateTimeValueFor("lastusedincampaign"), Is.EqualTo(when.ToLocalTime()));
+            Assert.That(entity.GetDateTimeValueFor("lastusedincampaign"), Is.EqualTo(when));
+        }
+
+        [Test]
+        public void an_assigned_date_reads_back_as_the_same_universal_time()
+        {
+            var entity = new DynamicEntity("account");
+            var when = new DateTime(2008, 5, 1, 10, 30, 0, DateTimeKind.Utc);
+            entity.AssignDateTimeValueForField("lastusedincampaign", when);
+
+            DateTime read = entity.GetDateTimeValueFor("lastusedincampaign");
+            Assert.That(read, Is.EqualTo(when));
+            Assert.That(read.Kind, Is.EqualTo(DateTimeKind.Utc));
         }
 
         [Test]

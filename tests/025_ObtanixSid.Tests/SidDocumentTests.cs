@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -251,6 +253,13 @@ namespace Obtanix.Sid.Tests
         }
 
         [Test]
+        public void CommandLevelsAreReadWithoutASecurityElement()
+        {
+            var sid = Sid("<CommandSecurityLevels><Command Name=\"Flash\" Level=\"3\"/></CommandSecurityLevels>");
+            Assert.AreEqual(new[] { "Flash" }, sid.CommandSecurityLevelDescriptors.Select(c => c.Name).ToArray());
+        }
+
+        [Test]
         public void PasswordSecurityNeedsLevels()
         {
             var sid = Sid("<SecurityProtocols><Authentication><Password/></Authentication></SecurityProtocols>");
@@ -308,6 +317,67 @@ namespace Obtanix.Sid.Tests
             Assert.IsNotNull(Parameter(sid, "Motor.Max..Speed"));
             Assert.IsNotNull(Parameter(sid, "Top"));
             Assert.AreEqual("4", ((ConstantDescriptor)sid.ConstantDescriptors[new ParameterName("Motor.Drive.Poles")]).Value.AsString());
+        }
+
+        [Test]
+        public void IdentifiersDifferingOnlyInCaseAreOneKey()
+        {
+            var ids = new HashSet<ApplicationIdentifier> { new ApplicationIdentifier("Pump-Ctrl/1.0", ".sid") };
+            Assert.IsTrue(ids.Contains(new ApplicationIdentifier("PUMP-CTRL/1.0", ".sid")));
+        }
+
+        [Test]
+        public void TimerOfASizeWithoutDefaultsChecksItsRange()
+        {
+            var timer = new TimerDescriptor(12, 1f);
+            Assert.IsFalse(timer.IsRangeConstrained(null, null));
+            Assert.IsTrue(timer.IsRangeConstrained(new RangeLimitDescriptor(true, new TextValue("0")), null));
+        }
+
+        [Test]
+        public void RawWgTimeFractionIsMilliseconds()
+        {
+            var wgTime = new WgTimeDescriptor(WgTimeDescriptor.WgTimeType.TimeSpan);
+            Assert.AreEqual(0, wgTime.Compare(new TextValue("5 500"), wgTime.CreateValue("5 500")));
+        }
+
+        [Test]
+        public void WgTimeSpanIsFormattedFromTheBaseTime()
+        {
+            var wgTime = new WgTimeDescriptor(WgTimeDescriptor.WgTimeType.TimeSpan);
+            Assert.AreEqual("1970-01-02 01:00:00",
+                wgTime.Format(wgTime.CreateValue("90000 0"), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+        }
+
+        [Test]
+        public void TextValueConverterConvertsToEveryTypeItOffers()
+        {
+            var value = new TextValue("7");
+            var converter = TypeDescriptor.GetConverter(value);
+            foreach (var type in new[] { typeof(string), typeof(TextValue) })
+            {
+                if (converter.CanConvertTo(type))
+                {
+                    Assert.DoesNotThrow(() => converter.ConvertTo(value, type), type.Name);
+                }
+            }
+        }
+
+        [Test]
+        public void UnreadableStreamIsAFormatError()
+        {
+            var closed = new MemoryStream();
+            closed.Close();
+            Assert.Throws<FormatException>(() => new SidDocument(closed));
+        }
+
+        [Test]
+        public void StringSizeCountsThePreamble()
+        {
+            var text = new StringDescriptor(Encoding.Unicode, 20);
+            Assert.AreEqual("Enter up to 8 characters.", text.WriteConstraintAsString());
+            Assert.IsTrue(text.IsValid("12345678"));
+            Assert.IsFalse(text.IsValid("123456789"));
         }
     }
 }

@@ -54,7 +54,7 @@ namespace Obtanix.Sid.Descriptors
                     Trace.WriteLine(
                         string.Format(
                         "Unexpected range attribute ({0}) in Data Item ({1}) in SID file.",
-                        rangeLimitNodeAttr,
+                        rangeLimitNodeAttr.Name,
                         dataItemName),
                     "SID Parser");
                 }
@@ -76,7 +76,7 @@ namespace Obtanix.Sid.Descriptors
             {
                 throw new XmlException(
                     string.Format("Unexpected range type node ({0}) in Data Item ({1}) in SID file.",
-                    rangeLimitNode.ChildNodes[0],
+                    rangeLimitNode.ChildNodes[0].Name,
                     dataItemName
                     ));
             }
@@ -198,13 +198,9 @@ namespace Obtanix.Sid.Descriptors
                 object.Equals(_parameterName, other._parameterName);
         }
 
-        /// <summary>
-        /// This uses the object-identity hash while Equals compares by value, so equal descriptors
-        /// can hash differently in a hash table.
-        /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _inclusive.GetHashCode() ^ (_value == null ? 0 : _value.GetHashCode()) ^ (_parameterName == null ? 0 : _parameterName.GetHashCode());
         }
 
     }

@@ -113,8 +113,8 @@ namespace Obtanix.Sid.Descriptors
 
         /// <summary>
         /// A value fails if a round trip through the encoding changes it, meaning some character
-        /// cannot be encoded. A value passes if its bytes, plus a null byte when terminated, fit
-        /// within MaxSize. Example: in ASCII with MaxSize 8, "abcdefg" is 7 bytes plus 1 and fits.
+        /// cannot be encoded. A value passes if the preamble and its bytes, plus a null byte when
+        /// terminated, fit within MaxSize. Example: in ASCII with MaxSize 8, "abcdefg" is 7 bytes plus 1 and fits.
         /// </summary>
         public bool IsValid(string value)
         {
@@ -123,7 +123,7 @@ namespace Obtanix.Sid.Descriptors
                 return false;
             }
 
-            int byteCount = _encoding.GetByteCount(_nullTerminated ? (value + '\0') : value);
+            int byteCount = _encoding.GetPreamble().Length + _encoding.GetByteCount(_nullTerminated ? (value + '\0') : value);
 
             return (byteCount <= _maxSize);
         }

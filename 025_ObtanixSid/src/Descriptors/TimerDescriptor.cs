@@ -119,13 +119,12 @@ namespace Obtanix.Sid.Descriptors
         }
 
         /// <summary>
-        /// For a size with no defaults this dereferences null, so it only works for sizes 8, 16 and
-        /// 32.
+        /// For a size with no defaults (null), any given limit counts as a constraint.
         /// </summary>
         public bool IsRangeConstrained(RangeLimitDescriptor minimum, RangeLimitDescriptor maximum)
         {
-            return (!this.DefaultMinimumRangeLimit().Equals(minimum) ||
-                !this.DefaultMaximumRangeLimit().Equals(maximum));
+            return (!object.Equals(this.DefaultMinimumRangeLimit(), minimum) ||
+                !object.Equals(this.DefaultMaximumRangeLimit(), maximum));
         }
 
         public void WriteValueToStream(TextValue value, DataStream dataStream)

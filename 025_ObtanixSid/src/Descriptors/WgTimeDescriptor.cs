@@ -107,10 +107,8 @@ namespace Obtanix.Sid.Descriptors
                 if (Regex.IsMatch(inputValue.AsString(), wgTimeInvariantPattern))
                 {
                     string[] atoi = inputValue.AsString().Split(' ');
-                    // Here the fraction is divided by 1,000,000, but CreateValue(string) adds the
-                    // second number as milliseconds. Example: "5 500" gives 5.0005 s here but 5.5
-                    // s there.
-                    var dateTime = BaseTime.AddSeconds(double.Parse(atoi[0]) + (double.Parse(atoi[1])/1000000.0));
+                    // The second number is milliseconds, as in CreateValue(string): "5 500" is 5.5 s.
+                    var dateTime = BaseTime.AddSeconds(double.Parse(atoi[0]) + (double.Parse(atoi[1])/1000.0));
 
                     // A result still in the year 1970 is treated as an elapsed time span, not a
                     // date.
@@ -220,7 +218,11 @@ namespace Obtanix.Sid.Descriptors
 
         public string Format(TextValue value, string formatString, IFormatProvider provider)
         {
-            return value.AsDateTime().ToString(formatString, provider);
+            // A time span is shown as its offset from BaseTime, as ReadValueFromStream reads it.
+            IComparable comparableValue = ToIComparable(value);
+            DateTime dateTime = (comparableValue is TimeSpan) ?
+                BaseTime.Add((TimeSpan)comparableValue) : value.AsDateTime();
+            return dateTime.ToString(formatString, provider);
         }
 
         #endregion
@@ -303,7 +305,7 @@ namespace Obtanix.Sid.Descriptors
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _type.GetHashCode();
         }
 
         /// <summary>
