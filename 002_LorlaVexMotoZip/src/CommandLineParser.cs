@@ -145,20 +145,24 @@ namespace LorlaVex.MotoZip
 			// each switch
 			while (parse.Length > 0)
 			{
-				// find the next switch token (using 1 as an offset index to skip this switches forward slash)
+				// find the next switch token (skipping this switch's own leading token(s))
 				// using a plus one to find the next forward slash (at least in theory)
 				// we move forward because if we did not it would keep returning the one
 				// at index 0 as the next switch token
-				int nextSwitch = this.NextSwitchPosition(parse.Substring(1));
+				// tokens right after the switch's own token (as in "--x") belong to the switch
+				int lead = parse.Length - parse.TrimStart(switchTokens).Length;
+				int nextSwitch = this.NextSwitchPosition(parse.Substring(lead));
+
+				if (nextSwitch >= 0)
+					nextSwitch += lead - 1;
 
 				// move through the parse string until we find the next switch
 				// then move back a character to trim any empty spaces from
 				// the switch
 				string thisSwitch = parse;
 
-				// NextSwitchPosition was searched from index 1, so its result is relative to that
-				// substring and stops one character early in parse, at the whitespace before the
-				// next token. For "-i a.zip -u" the token is at 8 of "i a.zip -u", and
+				// nextSwitch is relative to the text after the first token, so it stops one
+				// character early in parse, at the whitespace before the next token. For "-i a.zip -u" the token is at 8 of "i a.zip -u", and
 				// parse.Substring(0, 8) is "-i a.zip".
 				if (nextSwitch >= 0)
 					thisSwitch = parse.Substring(0, nextSwitch).Trim();

@@ -278,7 +278,7 @@ namespace LorlaVex.MotoZip
 				if (String.IsNullOrEmpty(Path.GetDirectoryName(value)))
 				{
 					// A bare file name or wildcard is resolved against the current directory.
-					Options.Source = Path.Combine(Path.GetFullPath("."), value);
+					Options.Source = '"' + Path.Combine(Path.GetFullPath("."), value) + '"';
 					return;
 				}
 

@@ -147,11 +147,15 @@ namespace Obtanix
       while (str1.Length > 0)
       {
         string str2 = str1;
-        // The search starts one character in so the leading token of the current switch is not
-        // found again; the result is relative to str1.Substring(1), one less than the true index.
-        int num2 = this.NextSwitchPosition(str1.Substring(1));
+        // The search starts past the leading token(s) of the current switch (as in "--x") so they are
+        // not found again; the result is made relative to str1.Substring(1), one less than the true index.
+        int lead = str1.Length - str1.TrimStart(this.switchTokens).Length;
+        int num2 = this.NextSwitchPosition(str1.Substring(lead));
         if (num2 >= 0)
+        {
+          num2 += lead - 1;
           str2 = str1.Substring(0, num2).Trim();
+        }
         // The switch name runs up to the first whitespace, and the rest is its argument text; for
         // "-padj 0x100,16,4" the name is "padj".
         int length = str2.Length;

@@ -150,13 +150,16 @@ namespace Obtanix
             {
                 string nextCommand = toParse;
 
-                // The search starts one character in so it skips the token this switch begins
-                // with. The index it returns is one short of the real position in toParse, so
-                // nextCommand keeps one character less than the whole gap (the gap's last
-                // character is whitespace) and the Trim that follows covers that.
-                int nextIndex = NextSwitchPosition(toParse.Substring(1));
+                // The search starts past the token(s) this switch begins with (as in "--x"),
+                // which belong to the switch. The index is then made one short of the real position
+                // in toParse, so nextCommand keeps one character less than the whole gap (the gap's
+                // last character is whitespace) and the Trim that follows covers that.
+                int lead = toParse.Length - toParse.TrimStart(switchTokens).Length;
+                int nextIndex = NextSwitchPosition(toParse.Substring(lead));
                 if (nextIndex >= 0)
                 {
+                    nextIndex += lead - 1;
+
                     // Example: for "-wapp a.wapp -sb b.sr", the search finds "-" at 12 of the
                     // shifted text, and the cut is "-wapp a.wapp".
                     nextCommand = toParse.Substring(0, nextIndex).Trim();

@@ -107,6 +107,7 @@ namespace Obtanix
 
 				if (hr != 0)
 				{
+					CSAEWinInteropWrapper.CSAEClose(softBootImage);
 					throw new ApplicationException("Softboot region: failed to convert binary to srecord");
 				}
 
@@ -117,6 +118,7 @@ namespace Obtanix
 				hr = CSAEWinInteropWrapper.CSAEWrite(softBootImage, prefix + Options.SoftBootPath);
 				if (hr != 0)
 				{
+					CSAEWinInteropWrapper.CSAEClose(softBootImage);
 					throw new ApplicationException(String.Format("Saving Softboot srecord file failed with error code 0x{0:X8}", hr));
 				}
 
@@ -141,6 +143,7 @@ namespace Obtanix
 
                 if (hr != 0)
                 {
+                    CSAEWinInteropWrapper.CSAEClose(applicationImage);
                     throw new ApplicationException("Application region: failed to convert binary to srecord");
                 }
 			}
@@ -152,6 +155,7 @@ namespace Obtanix
 				int hr = CSAEWinInteropWrapper.CSAEWrite(applicationImage, prefix + Options.ApplicationPath);
 				if (hr != 0)
 				{
+					CSAEWinInteropWrapper.CSAEClose(applicationImage);
 					throw new ApplicationException(String.Format("Saving Application srecord file failed with error code 0x{0:X8}", hr));
 				}
 

@@ -147,6 +147,7 @@ namespace LorlaVex {
         public void Parse() {
             // Clear out any values from the last parse.
             executablePath = string.Empty;
+            unrecognizedSwitches.Clear();
 
             string remainsOfCommandLine = commandLine;
 
@@ -181,7 +182,7 @@ namespace LorlaVex {
             // Now that we have the path to the executable, find the first command switch to start munching.
             int nextSwitch = NextSwitchPosition(remainsOfCommandLine);
             // With no switch token after the path, no handler fires and unrecognizedSwitches stays
-            // untouched.
+            // empty.
             if (nextSwitch != -1) {
                 remainsOfCommandLine = remainsOfCommandLine.Substring(nextSwitch).Trim();
             } else {
@@ -195,8 +196,12 @@ namespace LorlaVex {
                 string inParse = remainsOfCommandLine;
 
                 // If we find another switch along the way, only handle the chunk between switch tokens.
-                int nextSwitchInParse = NextSwitchPosition(remainsOfCommandLine.Substring(1));
+                // Tokens right after the switch's own token (as in "--x") belong to the switch.
+                int lead = remainsOfCommandLine.Length - remainsOfCommandLine.TrimStart(switchTokens).Length;
+                int nextSwitchInParse = NextSwitchPosition(remainsOfCommandLine.Substring(lead));
                 if (nextSwitchInParse >= 0) {
+                    nextSwitchInParse += lead - 1;
+
                     // Because the offset is one short, the chunk stops a character before the next
                     // token, and the trailing Trim drops that character when it is the usual
                     // separating space.

@@ -205,7 +205,10 @@ namespace VelbeMex
                                             // Only attributes present in the merge entry are
                                             // compared. Extra attributes on the existing redirect
                                             // are ignored and never cause a rewrite.
-                                            XmlAttribute srcAttr = dependentAssembly["bindingRedirect"].Attributes[attr.Name];
+                                            // An entry without a bindingRedirect (only a codeBase,
+                                            // say) counts as different.
+                                            XmlElement redirect = dependentAssembly["bindingRedirect"];
+                                            XmlAttribute srcAttr = redirect == null ? null : redirect.Attributes[attr.Name];
 
                                             if (srcAttr == null || srcAttr.Value != attr.Value)
                                             {

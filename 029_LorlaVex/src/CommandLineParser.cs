@@ -197,12 +197,14 @@ namespace LorlaVex
             while (work.Length > 0)
             {
                 string workpart = work;
-                // The search starts one character in so the switch token at the head of work is
-                // not found again; the returned index is therefore one short of the true position
-                // in work.
-                int nextSwitch = this.NextSwitchPosition(work.Substring(1));
+                // The search starts past the switch token(s) at the head of work (as in "--x"),
+                // which belong to the switch, so they are not found again; the index is then made
+                // one short of the true position in work.
+                int lead = work.Length - work.TrimStart(this.switchTokens).Length;
+                int nextSwitch = this.NextSwitchPosition(work.Substring(lead));
                 if (nextSwitch >= 0)
                 {
+                    nextSwitch += lead - 1;
                     //trim this switch and its parameters
                     workpart = work.Substring(0, nextSwitch).Trim();
                 }
@@ -230,10 +232,8 @@ namespace LorlaVex
 
                     foreach (var registeredSwitch in registeredSwitches)
                     {
-                        // Each registered key is used as a regular expression anchored at both
-                        // ends, so a key holding regex characters matches more than itself, and
-                        // one switch can fire several handlers.
-                        if (Regex.IsMatch(commandSwitch, "^" + registeredSwitch.Key + "$", options))
+                        // Each registered key is matched literally as a whole name, such as "?".
+                        if (Regex.IsMatch(commandSwitch, "^" + Regex.Escape(registeredSwitch.Key) + "$", options))
                         {
                             string commandValue = string.Empty;
                             if (checkPosition < workpart.Length)

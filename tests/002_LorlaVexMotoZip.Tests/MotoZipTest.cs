@@ -102,6 +102,28 @@ namespace LorlaVex.MotoZip.Tests
         }
 
         [Test]
+        public void DoubleDashSwitchIsSkippedAndTheRestStillRuns()
+        {
+            string folder = NewFolderWithData();
+
+            ProgramResult result = ProgramRunner.Run(Exe, "--verbose -i one.zip -s data/b.log", folder);
+            Assert.AreEqual(0, result.ExitCode, result.Error);
+            CollectionAssert.AreEqual(new[] { "b.log" }, Entries(Path.Combine(folder, "one.zip")));
+        }
+
+        [Test]
+        public void BareWildcardIsFoundInAFolderWithSpaces()
+        {
+            string root = NewFolderWithData();
+            string folder = Path.Combine(root, "my data");
+            Directory.Move(Path.Combine(root, "data"), folder);
+
+            ProgramResult result = ProgramRunner.Run(Exe, "-i wild.zip -s *.txt", folder);
+            Assert.AreEqual(0, result.ExitCode, result.Output + result.Error);
+            CollectionAssert.AreEqual(new[] { "a.txt" }, Entries(Path.Combine(folder, "wild.zip")));
+        }
+
+        [Test]
         public void MissingImageIsRefusedBeforeExtraction()
         {
             string folder = ProgramRunner.NewFolder();

@@ -55,6 +55,17 @@ namespace Obtanix.Tests
         }
 
         [Test]
+        public void DoubleDashSwitchIsSkippedAndTheRestStillRuns()
+        {
+            string folder = FolderWithSample();
+
+            ProgramResult result = ProgramRunner.Run(Exe, "--verbose -m VarDecs.xml -padj 0x40001000,0x10,0x100", folder);
+
+            Assert.AreEqual(0, result.ExitCode, result.Error);
+            Assert.AreEqual(0x40001100u, Find(MotoTuneDll.Load(Path.Combine(folder, "VarDecs.xml")), "EngineSpeed").OfflineAddress);
+        }
+
+        [Test]
         public void FirstMatchingRangeWinsEndIsInclusiveAndNadjSubtracts()
         {
             string folder = ProgramRunner.NewFolder();

@@ -67,6 +67,18 @@ namespace Obtanix.Tests
         }
 
         [Test]
+        public void DoubleDashSwitchIsSkippedAndTheRestStillRuns()
+        {
+            string folder = ProgramRunner.NewFolder();
+            WriteWapp(folder, "fw.wapp", new WAppFirmware.DataBlock(0x8000, SoftBoot));
+
+            ProgramResult result = ProgramRunner.Run(Exe, "--verbose -wapp fw.wapp", folder);
+
+            Assert.AreEqual(0, result.ExitCode, result.Error);
+            AssertBlock(SRecordFile.Read(Path.Combine(folder, "fw_sb.sr")), 0x8000, SoftBoot);
+        }
+
+        [Test]
         public void EmptySoftBootBlockWritesNoSoftBootFile()
         {
             string folder = ProgramRunner.NewFolder();

@@ -141,6 +141,14 @@ namespace LorlaVex.Elf.Parser.Tests
         }
 
         [Test]
+        public void DoubleDashSwitchIsSkippedAndTheRestStillRuns()
+        {
+            Document document = Run("--verbose -i sample.elf -o dash.xml", "dash.xml");
+
+            Assert.AreEqual(".data", document.GlobalSymbolDictionary["counter"].Section);
+        }
+
+        [Test]
         public void MissingInputShowsUsageAndFails()
         {
             ProgramResult result = ProgramRunner.Run(exe, "-i missing.elf", folder);
@@ -150,6 +158,17 @@ namespace LorlaVex.Elf.Parser.Tests
             StringAssert.Contains("Please provide the path to an ELF file.", result.Error);
             StringAssert.Contains("usage:", result.Output);
             Assert.IsFalse(File.Exists(Path.Combine(folder, "missing.elf.xml")));
+        }
+
+        [Test]
+        public void ArrayOfPointersCountsEveryElement()
+        {
+            File.WriteAllText(Path.Combine(folder, "pointers.c"), "int value;\nint *table[3] = { &value };\nint main(void) { return *table[0]; }\n");
+            ProgramRunner.Tool(folder, "gcc", "-m32 -gdwarf-4 -O0 -nostdlib -static -Wl,-e,main pointers.c -o pointers.elf");
+
+            Document document = Run("-i pointers.elf", "pointers.elf.xml");
+
+            Assert.AreEqual(12UL, document.CompilationUnits.Single().Variables.Single(v => v.Name == "table").SizeInBytes);
         }
 
         [Test]

@@ -115,6 +115,29 @@ namespace LorlaVex.Tests
         }
 
         [Test]
+        public void DoubleDashSwitchIsSkippedAndTheRestStillRuns()
+        {
+            ProgramResult result = ProgramRunner.Run(resolver, "--verbose -i VarDecs.xml -e sample.xml -o dash.xml", folder);
+
+            Assert.AreEqual(0, result.ExitCode, result.Output + result.Error);
+            Assert.AreEqual(nm["counter"], VarDec(MotoTuneDll.Load(Path.Combine(folder, "dash.xml")), "Counter").OnlineAddress);
+        }
+
+        [Test]
+        public void SwitchNamesAreMatchedLiterally()
+        {
+            string seen = string.Empty;
+            CommandLineParser parser = new CommandLineParser("resolver.exe -? -ix a.xml");
+            parser.AddSwitch("?", delegate(string @switch, string value) { seen += "?"; });
+            parser.AddSwitch("i.", delegate(string @switch, string value) { seen += "i."; });
+
+            parser.Parse();
+
+            Assert.AreEqual("?", seen);
+            CollectionAssert.AreEqual(new[] { "-ix a.xml" }, parser.UnrecognizedSwitches);
+        }
+
+        [Test]
         public void MissingElfXmlShowsUsageAndFails()
         {
             ProgramResult result = ProgramRunner.Run(resolver, "-i VarDecs.xml -e missing.xml", folder);

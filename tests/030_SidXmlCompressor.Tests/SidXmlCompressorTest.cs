@@ -29,6 +29,17 @@ namespace SidXmlCompressor.Tests
         }
 
         [Test]
+        public void DoubleDashSwitchIsSkippedAndTheRestStillRuns()
+        {
+            string folder = ProgramRunner.NewFolder();
+            File.WriteAllText(Path.Combine(folder, "x.sid"), "<?xml version=\"1.0\"?><Sid/>");
+
+            ProgramResult result = ProgramRunner.Run(Exe, "--verbose -sid x.sid", folder);
+            Assert.AreEqual(0, result.ExitCode, result.Error);
+            Assert.IsTrue(File.Exists(Path.Combine(folder, "x_crypt.sid")));
+        }
+
+        [Test]
         public void FileWithoutXmlDeclarationIsRefused()
         {
             string folder = ProgramRunner.NewFolder();

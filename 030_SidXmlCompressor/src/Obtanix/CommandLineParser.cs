@@ -205,10 +205,14 @@ namespace Obtanix
                 // Parse command switch and their optional paramters
                 string switchString = commandLine;
 
-                // Get the next switch (if any) to offset substring
-                int nextSwitch = NextSwitchPosition(commandLine.Substring(1));
+                // Get the next switch (if any) to offset substring; tokens right after the
+                // switch's own token (as in "--x") belong to the switch
+                int lead = commandLine.Length - commandLine.TrimStart(switchTokens).Length;
+                int nextSwitch = NextSwitchPosition(commandLine.Substring(lead));
                 if (nextSwitch >= 0)
                 {
+                    nextSwitch += lead - 1;
+
                     // Slice the string
                     switchString = commandLine.Substring(0, nextSwitch).Trim();
                 }

@@ -67,8 +67,8 @@ namespace SidXmlCompressor
                 fileSizeBytes = (int)filestream.Length;
                 MemoryStream memoryStreamTemp = new MemoryStream(fileSizeBytes);
 
-                // Read the source file into a byte array.
-                filestream.Read(memoryStreamTemp.GetBuffer(), 0, fileSizeBytes);
+                // Read the whole source file into the byte array.
+                filestream.CopyTo(memoryStreamTemp);
                 memoryStreamTemp.Position = 0;
                 memoryStream = memoryStreamTemp;
             }
@@ -77,9 +77,10 @@ namespace SidXmlCompressor
             {
                 byte[] data = memoryStream.GetBuffer();
 
-                // The 10-byte header written on compress must match exactly. Both the header check
-                // and the XML checks read fixed indices and throw on files shorter than that.
-                if (data[0] == 0x16 &&
+                // The 10-byte header written on compress must match exactly; a shorter file is
+                // refused.
+                if (data.Length >= 10 &&
+                    data[0] == 0x16 &&
                     data[1] == 0x3A &&
                     data[2] == 0xB5 &&
                     data[3] == 0x1F &&
@@ -97,15 +98,26 @@ namespace SidXmlCompressor
 
                     byte[] buffer = new byte[1024 * 1024];
                     int decompressBytes = 0;
-                    do
+                    try
                     {
-                        decompressBytes = gzip.Read(buffer, 0, 1024 * 1024);
-                        if (decompressBytes > 0)
+                        do
                         {
-                            stream.Write(buffer, 0, decompressBytes);
+                            decompressBytes = gzip.Read(buffer, 0, 1024 * 1024);
+                            if (decompressBytes > 0)
+                            {
+                                stream.Write(buffer, 0, decompressBytes);
+                            }
                         }
+                        while (decompressBytes > 0);
                     }
-                    while (decompressBytes > 0);
+                    catch
+                    {
+                        // A corrupt payload leaves no partial output file behind.
+                        gzip.Close();
+                        stream.Close();
+                        File.Delete(Options.OutputPath);
+                        throw;
+                    }
                     gzip.Close();
                     stream.Close();
                 }
@@ -156,7 +168,8 @@ ERROR: Failed to compress due to unrecognizd file contents
         private static bool IsXmlUtf16ByteMarker(MemoryStream input)
         {
             byte[] data = input.GetBuffer();
-            return data[0] == 0xFF && data[1] == 0xFE &&
+            return data.Length >= 12 &&
+                data[0] == 0xFF && data[1] == 0xFE &&
                 data[2] == '<' && data[3] == 0x00 &&
                 data[4] == '?' && data[5] == 0x00 &&
                 data[6] == 'x' && data[7] == 0x00 &&
@@ -167,7 +180,8 @@ ERROR: Failed to compress due to unrecognizd file contents
         private static bool IsXmlUtf8ByteMarker(MemoryStream input)
         {
             byte[] data = input.GetBuffer();
-            return data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF &&
+            return data.Length >= 8 &&
+                    data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF &&
                     data[3] == '<' && data[4] == '?' && data[5] == 'x' &&
                     data[6] == 'm' && data[7] == 'l';
         }
@@ -178,7 +192,8 @@ ERROR: Failed to compress due to unrecognizd file contents
 
             // Without a byte order mark, this requires "<?xml " followed by a space at the very
             // start of the file.
-            return data[0] == '<' && data[1] == '?' && data[2] == 'x' && 
+            return data.Length >= 6 &&
+                    data[0] == '<' && data[1] == '?' && data[2] == 'x' && 
                     data[3] == 'm' && data[4] == 'l' && data[5] == ' ';
         }
 
