@@ -145,11 +145,10 @@ namespace LorlaVex.MotoZip
 			// each switch
 			while (parse.Length > 0)
 			{
-				// find the next switch token (skipping this switch's own leading token(s))
-				// using a plus one to find the next forward slash (at least in theory)
+				// find the next switch token (skipping this switch's own leading token(s),
+				// as in "--x", which belong to the switch)
 				// we move forward because if we did not it would keep returning the one
 				// at index 0 as the next switch token
-				// tokens right after the switch's own token (as in "--x") belong to the switch
 				int lead = parse.Length - parse.TrimStart(switchTokens).Length;
 				int nextSwitch = this.NextSwitchPosition(parse.Substring(lead));
 
@@ -161,9 +160,10 @@ namespace LorlaVex.MotoZip
 				// the switch
 				string thisSwitch = parse;
 
-				// nextSwitch is relative to the text after the first token, so it stops one
-				// character early in parse, at the whitespace before the next token. For "-i a.zip -u" the token is at 8 of "i a.zip -u", and
-				// parse.Substring(0, 8) is "-i a.zip".
+				// nextSwitch is made relative to the text after the first token, so it stops one
+				// character early in parse, at the whitespace before the next token. For
+				// "-i a.zip -u" the token is at 8 of "i a.zip -u", and parse.Substring(0, 8) is
+				// "-i a.zip".
 				if (nextSwitch >= 0)
 					thisSwitch = parse.Substring(0, nextSwitch).Trim();
 

@@ -199,11 +199,12 @@ namespace Obtanix.MotoDatabase
         }
 
         /// <summary>
-        /// Actual write method, called at the end of the program's run and from the destructor,
-        /// where exceptions are thrown quietly
+        /// Actual write method, called at the end of the program's run; the destructor, where
+        /// exceptions are thrown quietly, only writes a log that was not written then
         /// </summary>
         internal void Write() 
         {
+            GC.SuppressFinalize(this);
             // A writer made by the protected constructor has no path and writes nothing.
             if (!string.IsNullOrEmpty(logPath)) {
                 // StreamWriter overwrites any existing file at this path.
