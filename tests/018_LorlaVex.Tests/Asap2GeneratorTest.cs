@@ -94,6 +94,18 @@ namespace LorlaVex.ASAP2.Tests
         }
 
         [Test]
+        public void LogInAMissingFolderIsReportedAfterTheA2lIsWritten()
+        {
+            string folder = FolderWithSample();
+
+            ProgramResult result = ProgramRunner.Run(Exe, "-m VarDecs.xml -o out.a2l -l nofolder/log.xml", folder);
+
+            Assert.AreEqual(1, result.ExitCode);
+            StringAssert.StartsWith("Failed to write log file: ", result.Error);
+            Assert.IsTrue(File.Exists(Path.Combine(folder, "out.a2l")));
+        }
+
+        [Test]
         public void MissingTemplateIsRefused()
         {
             string folder = FolderWithSample();

@@ -109,7 +109,16 @@ namespace LorlaVex.ASAP2
             }
             finally
             {
-                messages.Write();
+                // A log that cannot be written is reported like the other failures, not thrown.
+                try
+                {
+                    messages.Write();
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("Failed to write log file: " + e.Message);
+                    Environment.ExitCode = 1;
+                }
             }
         }
 

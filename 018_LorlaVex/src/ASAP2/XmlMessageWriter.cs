@@ -29,7 +29,14 @@ namespace LorlaVex.ASAP2
 		~XmlMessageWriter()
 		{
 			// Only reached when Write was never called, because Write suppresses finalization.
-			Write();
+			// A log that cannot be written is dropped here, as an exception would end the process.
+			try
+			{
+				Write();
+			}
+			catch (Exception)
+			{
+			}
 		}
 
 		public int Errors
