@@ -1,5 +1,5 @@
 // Stand-in for CDUnZipSNET, the unzip (extract) class of the DynaZip .NET component, a commercial
-// Windows zip library that no registry serves. Only the members that 002_LorlaVexMotoZip uses are
+// Windows zip library that no registry serves. Only the members that LorlaVex.MotoZip uses are
 // here; own code written from that caller, handing the zip work to DotNetZip (Ionic.Zip).
 // Setting ActionDZ runs the action; ErrorCode then tells how it went.
 using System;

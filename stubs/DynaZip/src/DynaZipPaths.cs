@@ -1,6 +1,6 @@
 // Stand-in for part of the DynaZip .NET component (a commercial Windows zip library that no
 // registry serves): the path and wildcard rules that CDZipSNET and CDUnZipSNET of this stand-in
-// share. Own code, written from the callers in 002_LorlaVexMotoZip.
+// share. Own code, written from the callers in LorlaVex.MotoZip.
 using System;
 using System.Collections.Generic;
 using System.IO;
