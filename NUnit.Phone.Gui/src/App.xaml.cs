@@ -16,7 +16,7 @@ namespace NUnit.Phone.Gui
         {
             this.InitializeComponent();
 
-            // The tests of 046_NUnitPhoneTest are compiled into this app (see the project file).
+            // The tests of NUnit.Phone.Test are compiled into this app (see the project file).
             // They must be added before MainView first reads TestManager.Instance.RootTest.
             TestManager.Instance.AddAssembly(typeof(global::NUnit.Phone.Test.SimpleTest).Assembly);
 
