@@ -106,24 +106,24 @@ namespace NAnt.llvmClang.Tasks {
 			// Each subkey name is treated as one version string.
 			string [] subkeyNames = rkLLVM.GetSubKeyNames ();
 			for (int i = 0; i < subkeyNames.Length; ++i) {
-				string stripped;
-				RegistryKey rkVS; 
+				string version;
+				RegistryKey rkVersion; 
 
-				stripped = subkeyNames[i]; 
-				rkVS = rkLLVM.OpenSubKey (stripped);
+				version = subkeyNames[i]; 
+				rkVersion = rkLLVM.OpenSubKey (version);
 				bool ok = false;
 				try {
 					if (VersionType == VersionStyle.Underscores)
-						stripped = stripped.Replace(".", "_");
+						version = version.Replace(".", "_");
 					// A version key without INSTALL_DIR throws here; the exception is swallowed
 					// and that version is skipped.
-					string dir = rkVS.GetValue ("INSTALL_DIR").ToString();
-					if (!_versions.ContainsKey (stripped)) {
+					string dir = rkVersion.GetValue ("INSTALL_DIR").ToString();
+					if (!_versions.ContainsKey (version)) {
 						// InstallDir and ProductVersion hold the names of the properties to set,
 						// not their values; the nested tasks see them once for each version.
 						Properties[InstallDir] = dir;
-						Properties[ProductVersion] = stripped;
-						_versions.Add (stripped, dir);
+						Properties[ProductVersion] = version;
+						_versions.Add (version, dir);
 						ok = true;
 					}
 				}
@@ -132,7 +132,7 @@ namespace NAnt.llvmClang.Tasks {
 				}
 
 				// close the version key
-				rkVS.Close();
+				rkVersion.Close();
 				// found property?
 				if (ok) {
 					// The child tasks run once per new version, after the version key is closed.

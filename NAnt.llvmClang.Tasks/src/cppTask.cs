@@ -252,22 +252,22 @@ namespace NAnt.llvmClang.Tasks
                     }
                 }
                 // C and C++ files checks deps
-                FileInfo depsFile = new FileInfo(objfile);
-                if (!depsFile.Exists) {
+                FileInfo objFileInfo = new FileInfo(objfile);
+                if (!objFileInfo.Exists) {
                     Log(Level.Verbose, "'{0}' has no object file - recompiling.", Path.GetFileName(srcFileName));
                     return false;
                 }
-                FileInfo tempDepsFile = new FileInfo(depfile);
-                if (!tempDepsFile.Exists) {
+                FileInfo depFileInfo = new FileInfo(depfile);
+                if (!depFileInfo.Exists) {
                     Log(Level.Verbose, "'{0}' has no dependancy file - recompiling.", Path.GetFileName(srcFileName));
                     return false;
                 }
                 // There is a deps file. Lets have a look fot it.
-                FileStream sr = new FileStream(depfile, FileMode.Open, FileAccess.Read);
-                StreamReader depsStreamReader = new StreamReader(sr);
+                FileStream depsStream = new FileStream(depfile, FileMode.Open, FileAccess.Read);
+                StreamReader depsStreamReader = new StreamReader(depsStream);
                 string depsList = depsStreamReader.ReadToEnd();
                 depsStreamReader.Close();
-                sr.Close();
+                depsStream.Close();
 
                 return !AreAnyObjDepsOutOfDate(depsList, objfile);
             }

@@ -192,20 +192,20 @@ namespace NAnt.llvmClang.Tasks {
             // Only the file name of OutputFile is kept and is placed in OutputDir, so any
             // directory given in "output" is ignored; IsUpToDate and the -o argument both use this
             // path.
-            string objFile = Path.Combine(Path.GetFullPath(OutputDir.FullName), Path.GetFileName(OutputFile.FullName));
-			if (!IsUpToDate(objFile))
+            string elfFile = Path.Combine(Path.GetFullPath(OutputDir.FullName), Path.GetFileName(OutputFile.FullName));
+			if (!IsUpToDate(elfFile))
 			{
-                Log(Level.Info, "Linking {0}", Path.GetFileName(objFile));
+                Log(Level.Info, "Linking {0}", Path.GetFileName(elfFile));
 
 				// generate output filename
-                _compilerArgs = "-o \"" + objFile + "\" ";
+                _compilerArgs = "-o \"" + elfFile + "\" ";
 
                 if (MapFile != null)
                 {
                     // As with the output file, the map file always lands in OutputDir under its
                     // bare file name.
-                    string listfilename = Path.Combine(Path.GetFullPath(OutputDir.FullName), Path.GetFileName(MapFile.FullName));
-                    _compilerArgs = _compilerArgs + "-Wl,-Map=\"" + listfilename + "\" ";
+                    string mapFileName = Path.Combine(Path.GetFullPath(OutputDir.FullName), Path.GetFileName(MapFile.FullName));
+                    _compilerArgs = _compilerArgs + "-Wl,-Map=\"" + mapFileName + "\" ";
                 }
 
                 if (LinkerScriptFile != null)
@@ -323,13 +323,13 @@ namespace NAnt.llvmClang.Tasks {
         // Checks the last write time of the output file against the
         // object files and libraries; any newer input requires relinking.
         //
-        private bool IsUpToDate(string ElfFilePath)
+        private bool IsUpToDate(string elfFilePath)
         {
             // Check if file exists
-            if (File.Exists(ElfFilePath))
+            if (File.Exists(elfFilePath))
             {
                 // Check file date stamp
-                DateTime elfWriteTime = File.GetLastWriteTime(ElfFilePath);
+                DateTime elfWriteTime = File.GetLastWriteTime(elfFilePath);
                 // Precheck the object array first
                 foreach (string file in Objects.FileNames)
                     {
@@ -338,7 +338,7 @@ namespace NAnt.llvmClang.Tasks {
                         // timestamp counts as up to date.
                         if (sourceWriteTime.CompareTo(elfWriteTime) > 0)
                         {
-                            Log(Level.Verbose, "'{0}' is newer than '{1}' relinking.", Path.GetFileName(file), Path.GetFileName(ElfFilePath));
+                            Log(Level.Verbose, "'{0}' is newer than '{1}' relinking.", Path.GetFileName(file), Path.GetFileName(elfFilePath));
                             return false;
                         }
                     }
@@ -352,7 +352,7 @@ namespace NAnt.llvmClang.Tasks {
                         DateTime sourceWriteTime = File.GetLastWriteTime(file);
                         if (sourceWriteTime.CompareTo(elfWriteTime) > 0)
                         {
-                            Log(Level.Verbose, "'{0}' is newer than '{1}' relinking.", Path.GetFileName(file), Path.GetFileName(ElfFilePath));
+                            Log(Level.Verbose, "'{0}' is newer than '{1}' relinking.", Path.GetFileName(file), Path.GetFileName(elfFilePath));
                             return false;
                         }
                     }
@@ -361,7 +361,7 @@ namespace NAnt.llvmClang.Tasks {
             }
             else
             {
-                Log(Level.Verbose, "'{0}' does not exist - linking.", Path.GetFileName(ElfFilePath));
+                Log(Level.Verbose, "'{0}' does not exist - linking.", Path.GetFileName(elfFilePath));
                 return false;
             }
         }
