@@ -265,9 +265,8 @@ namespace NUnit.Phone.Core.Impl
             // give null, and {true, true} give true.
             if (e.PropertyName == "IsSelected")
             {
-                bool partially = false;
-                bool none_selected = false;
-                bool selected = true;
+                bool anySelected = false;
+                bool anyUnselected = false;
 
                 foreach (ITest test in Children)
                 {
@@ -275,11 +274,11 @@ namespace NUnit.Phone.Core.Impl
 
                     if (selection == false)
                     {
-                        none_selected = true;
+                        anyUnselected = true;
                     }
-                    else if (selection == selected)
+                    else if (selection == true)
                     {
-                        partially = true;
+                        anySelected = true;
                     }
                     else
                     {
@@ -288,11 +287,11 @@ namespace NUnit.Phone.Core.Impl
                     }
                 }
 
-                // Here no child is null. The flag named partially is set when at least one child
-                // is true, and none_selected when at least one is false.
-                if (partially)
+                // Here no child is null. anySelected is set when at least one child is true, and
+                // anyUnselected when at least one is false.
+                if (anySelected)
                 {
-                    if (none_selected)
+                    if (anyUnselected)
                     {
                         this.IsSelected = null;
                     }
