@@ -125,12 +125,12 @@ namespace NUnit.Phone.Gui
             var identifier = TestManager.Instance.RootTest.Id;
             if (this.Page.NavigationContext.QueryString.ContainsKey("testid"))
             {
-                var temp = this.Page.NavigationContext.QueryString["testid"];
-                if (!string.IsNullOrEmpty(temp))
+                var testId = this.Page.NavigationContext.QueryString["testid"];
+                if (!string.IsNullOrEmpty(testId))
                 {
                     // A non-numeric testid makes TryParse set identifier to 0 rather than keep the
                     // root id.
-                    int.TryParse(temp, out identifier);
+                    int.TryParse(testId, out identifier);
                 }
             }
 

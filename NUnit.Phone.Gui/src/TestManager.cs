@@ -154,9 +154,9 @@ namespace NUnit.Phone.Gui
 
             if (reference.HasChildren)
             {
-                foreach (var children in reference.Tests)
+                foreach (var child in reference.Tests)
                 {
-                    var result = RetrieveTest(children, identifier);
+                    var result = RetrieveTest(child, identifier);
                     if (result != null)
                     {
                         return result;
@@ -204,13 +204,13 @@ namespace NUnit.Phone.Gui
                 }
                 else
                 {
-                    var other = new TestSuite("global");
+                    var globalSuite = new TestSuite("global");
                     foreach (var assembly in this.assemblies)
                     {
-                        other.Add(TestLoader.Load(assembly));
+                        globalSuite.Add(TestLoader.Load(assembly));
                     }
 
-                    suite = other;
+                    suite = globalSuite;
                 }
 
                 this.rootTest = suite;
