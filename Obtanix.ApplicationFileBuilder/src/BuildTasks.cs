@@ -175,10 +175,10 @@ namespace Obtanix.ApplicationFileBuilder
 				// The soft boot stream is not added to the list closed in finally.
 				Stream softBootSRecordFileStream = new FileStream(softBootSRecordFilePath, FileMode.Open, FileAccess.Read);
 
-				SoftBootApplicationFileBuilder sofTableApplicationFileBuilder = new SoftBootApplicationFileBuilder(applicationFilePath, softBootSRecordFileStream, applicationSRecordFileStreams, platformIds, SidIdFromSidPath(sidFilePath));
+				SoftBootApplicationFileBuilder softBootApplicationFileBuilder = new SoftBootApplicationFileBuilder(applicationFilePath, softBootSRecordFileStream, applicationSRecordFileStreams, platformIds, SidIdFromSidPath(sidFilePath));
 
 				applicationFileStream = new FileStream(applicationFilePath, FileMode.Create, FileAccess.Write, FileShare.None);
-				sofTableApplicationFileBuilder.BuildApplicationFile(applicationFileStream);
+				softBootApplicationFileBuilder.BuildApplicationFile(applicationFileStream);
 			}
 			finally
 			{
