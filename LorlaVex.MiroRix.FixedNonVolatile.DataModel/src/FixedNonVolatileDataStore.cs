@@ -77,7 +77,7 @@ namespace LorlaVex.MiroRix.FixedNonVolatile.DataModel
         }
 
         [XmlIgnore]
-        public string FormatttedDimensions
+        public string FormattedDimensions
         {
             get
             {

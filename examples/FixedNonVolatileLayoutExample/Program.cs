@@ -10,7 +10,7 @@ class Program
         FixedNonVolatileLayout layout = FixedNonVolatileLayout.Load(args[0]);
         foreach (FixedNonVolatileDataStore store in layout.DataStores)
         {
-            Console.WriteLine("{0}: {1} {2}", store.Name, store.Datatype, store.FormatttedDimensions);
+            Console.WriteLine("{0}: {1} {2}", store.Name, store.Datatype, store.FormattedDimensions);
         }
         layout.Save(args[0]);
     }

@@ -36,7 +36,7 @@ namespace LorlaVex.MiroRix.FixedNonVolatile.DataModel.Tests
             Assert.That(loaded.DataStores[0].Name, Is.EqualTo("Odometer"));
             Assert.That(loaded.DataStores[0].Datatype, Is.EqualTo(DataType.uint32));
             Assert.That(loaded.DataStores[0].Init, Is.True);
-            Assert.That(loaded.DataStores[0].FormatttedDimensions, Is.EqualTo("1x1"));
+            Assert.That(loaded.DataStores[0].FormattedDimensions, Is.EqualTo("1x1"));
             Assert.That(loaded.DataStores[1].Datatype, Is.EqualTo(DataType.single));
             Assert.That(loaded.DataStores[1].Dimensions, Is.EqualTo(new uint[] { 4, 8 }));
         }
@@ -48,7 +48,7 @@ namespace LorlaVex.MiroRix.FixedNonVolatile.DataModel.Tests
         {
             var store = new FixedNonVolatileDataStore { SerializedDimensions = text };
 
-            Assert.That(store.FormatttedDimensions, Is.EqualTo(expected));
+            Assert.That(store.FormattedDimensions, Is.EqualTo(expected));
         }
 
         [Test]
