@@ -86,7 +86,7 @@ namespace MotoCoderQuery
         {
             get
             {
-                return Path.Combine(MOTOCODER_DIR, "Modules");
+                return Path.Combine(MOTOCODER_DIR, Constants.ModuleDirName);
             }
         }
 
@@ -94,7 +94,7 @@ namespace MotoCoderQuery
         /// Defaults to the process environment variable, so queries work before any caller assigns
         /// the property.
         /// </summary>
-        private static string motoCoderDir = Environment.GetEnvironmentVariable("MOTOCODER_DIR");
+        private static string motoCoderDir = Environment.GetEnvironmentVariable(Constants.MOTOCODER_DIR);
         /// <summary>
         /// Cache of module names without path or extension, used only when released-only mode is
         /// on.
@@ -349,7 +349,7 @@ namespace MotoCoderQuery
                             hrefDocument.Load(hrefPath);
                             // With no xpath attribute, the include defaults to every child of the
                             // root element of the included file.
-                            string xpath = xpathNode == null ? "/*/*" : xpathNode.InnerText;
+                            string xpath = xpathNode == null ? Constants.IncludeXMLDefaultXpath : xpathNode.InnerText;
                             XmlNodeList xmlNodes = null;
                             try
                             {
@@ -359,7 +359,7 @@ namespace MotoCoderQuery
                             {
                                 // An xpath that fails to evaluate marks the include so later
                                 // passes skip it. The element stays in the document.
-                                includeNode.Attributes.Append(xmlDocument.CreateAttribute("MotoCoderQueryIgnore"));
+                                includeNode.Attributes.Append(xmlDocument.CreateAttribute(Constants.MotoCoderQueryIgnoreAttribute));
                             }
                             if (xmlNodes != null)
                             {
