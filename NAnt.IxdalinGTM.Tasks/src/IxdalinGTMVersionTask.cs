@@ -69,33 +69,33 @@ namespace NAnt.IxdalinGTM.Tasks {
         }
 
         private void ExecuteVersions(RegistryKey rkGTM) {
-            string[] versions = rkGTM.GetSubKeyNames();
-            for (int i = 0; i < versions.Length; i++) {
-                string tmpfolder = versions[i];
-                RegistryKey rkIxdalin = rkGTM.OpenSubKey(tmpfolder);
+            string[] subkeyNames = rkGTM.GetSubKeyNames();
+            for (int i = 0; i < subkeyNames.Length; i++) {
+                string version = subkeyNames[i];
+                RegistryKey rkVersion = rkGTM.OpenSubKey(version);
                 bool dotaskbody = false;
                 try {
                     // Keyed after the rename, so with underscores "1.2" and "1_2" count as the
                     // same version.
                     if (VersionType == VersionStyle.Underscores)
-                        tmpfolder = tmpfolder.Replace(".", "_");
+                        version = version.Replace(".", "_");
 
                     // A subkey without INSTALL_DIR throws here; the empty catch skips that version
                     // and leaves dotaskbody false.
-                    string installfolder = rkIxdalin.GetValue("INSTALL_DIR").ToString();
-                    if (!_versions.ContainsKey(tmpfolder)) {
+                    string installfolder = rkVersion.GetValue("INSTALL_DIR").ToString();
+                    if (!_versions.ContainsKey(version)) {
                         // InstallDir and ProductVersion hold property names, not values; the
                         // nested tasks read the values through those properties.
                         Properties[InstallDir] = installfolder;
-                        Properties[ProductVersion] = tmpfolder;
-                        _versions.Add(tmpfolder, installfolder);
+                        Properties[ProductVersion] = version;
+                        _versions.Add(version, installfolder);
                         dotaskbody = true;
                     }
                 }
                 catch {
                 }
 
-                rkIxdalin.Close();
+                rkVersion.Close();
 
                 // The nested tasks run outside the try so their failures are not swallowed by the
                 // empty catch.

@@ -221,24 +221,24 @@ namespace NAnt.IxdalinGTM.Tasks {
         /// <summary>
         /// finds the included file, either in a configured includedir or in the install
         /// </summary>
-        /// <param name="IncludeFileName">the file to find the full path name for</param>
+        /// <param name="includeFileName">the file to find the full path name for</param>
         /// <returns>Full string path to the included file or null</returns>
-        private string FindInclude(string IncludeFileName) {
+        private string FindInclude(string includeFileName) {
             string path_from_install = Path.Combine(InstallDir.FullName, "Include");
 
-            Log(Level.Debug, "Looking for '{0}' in '{1}'...", IncludeFileName, path_from_install);
-            string out_path = Path.Combine(path_from_install, IncludeFileName);
+            Log(Level.Debug, "Looking for '{0}' in '{1}'...", includeFileName, path_from_install);
+            string out_path = Path.Combine(path_from_install, includeFileName);
             // The first match wins, so a file in the install Include hides a same-named one in a
             // configured directory.
             if (new FileInfo(out_path).Exists) {
-                Log(Level.Debug, "Found '{0}' in '{1}'...", IncludeFileName, path_from_install);
+                Log(Level.Debug, "Found '{0}' in '{1}'...", includeFileName, path_from_install);
                 return out_path;
             }
 
             // try each of the configured directories for the file
             foreach (string tmpIncludeDir in IncludeDirs.DirectoryNames) {
-                Log(Level.Debug, "Looking for '{0}' in '{1}'...", IncludeFileName, tmpIncludeDir);
-                out_path = Path.Combine(tmpIncludeDir, IncludeFileName);
+                Log(Level.Debug, "Looking for '{0}' in '{1}'...", includeFileName, tmpIncludeDir);
+                out_path = Path.Combine(tmpIncludeDir, includeFileName);
                 if (new FileInfo(out_path).Exists) {
                     Log(Level.Debug, "Found '{0}' in '{1}'...", out_path, tmpIncludeDir);
                     return out_path;
