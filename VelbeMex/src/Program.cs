@@ -208,9 +208,9 @@ namespace VelbeMex
                                             // An entry without a bindingRedirect (only a codeBase,
                                             // say) counts as different.
                                             XmlElement redirect = dependentAssembly["bindingRedirect"];
-                                            XmlAttribute srcAttr = redirect == null ? null : redirect.Attributes[attr.Name];
+                                            XmlAttribute dstAttr = redirect == null ? null : redirect.Attributes[attr.Name];
 
-                                            if (srcAttr == null || srcAttr.Value != attr.Value)
+                                            if (dstAttr == null || dstAttr.Value != attr.Value)
                                             {
                                                 // We found something different
                                                 assemblyBinding.ReplaceChild(dstXmlDoc.ImportNode(node, true),
