@@ -8,7 +8,7 @@ using NUnit.Framework;
 namespace BRADADEX.Web.Tests
 {
     /// <summary>
-    /// Requests 052's Default.aspx from ASP.NET, hosted in a temporary copy of the site whose
+    /// Requests BRADADEX.Web's Default.aspx from ASP.NET, hosted in a temporary copy of the site whose
     /// web.config is the shipped one.
     /// </summary>
     [TestFixture]
