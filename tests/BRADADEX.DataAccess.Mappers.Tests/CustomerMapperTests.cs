@@ -8,7 +8,7 @@ using NUnit.Framework;
 namespace BRADADEX.DataAccess.Mappers.Tests
 {
     /// <summary>
-    /// The mapper against the database created from 049's BRADADEX.sql (see README).
+    /// The mapper against the database created from BRADADEX.DataAccess's BRADADEX.sql (see README).
     /// </summary>
     [TestFixture]
     public class CustomerMapperTests
