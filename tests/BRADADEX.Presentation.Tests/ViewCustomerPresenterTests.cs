@@ -11,7 +11,7 @@ namespace BRADADEX.Presentation.Tests
 {
     /// <summary>
     /// The presenter joined as the page joins it: the real task and mapper on the database created
-    /// from 049's BRADADEX.sql, the customer list a WebLookupList over a drop-down.
+    /// from BRADADEX.DataAccess's BRADADEX.sql, the customer list a WebLookupList over a drop-down.
     /// </summary>
     [TestFixture]
     public class ViewCustomerPresenterTests
