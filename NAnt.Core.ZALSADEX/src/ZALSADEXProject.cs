@@ -10,33 +10,33 @@ using log4net;
 namespace NAnt.Core {
     [Serializable()]
     public class ZALSADEXProject : Project {
-        private int _parent_handler;
-        private object _parent_cnt;
+        private int _parentHandler;
+        private object _parentControl;
         /// <summary>
         /// The base constructor runs before these fields are set, so anything it does while loading
         /// sees ParentHandler as 0 and ParentControl as null.
         /// </summary>
-        public ZALSADEXProject(XmlDocument doc, Level threshold, int indentLevel, IntPtr handler, object parent_cnt) : base(doc, threshold, indentLevel) {
+        public ZALSADEXProject(XmlDocument doc, Level threshold, int indentLevel, IntPtr handler, object parentControl) : base(doc, threshold, indentLevel) {
             // IntPtr.ToInt32 throws OverflowException in a 64-bit process when the handle does not
             // fit in 32 bits, so construction fails rather than storing a truncated handle.
-            _parent_handler = handler.ToInt32();
-            _parent_cnt = parent_cnt;
+            _parentHandler = handler.ToInt32();
+            _parentControl = parentControl;
         }
-        public ZALSADEXProject(XmlDocument doc, Level threshold, int indentLevel, XmlNode configurationNode, IntPtr handler, object parent_cnt) : base(doc, threshold, indentLevel, configurationNode) {
-            _parent_handler = handler.ToInt32();
-            _parent_cnt = parent_cnt;
+        public ZALSADEXProject(XmlDocument doc, Level threshold, int indentLevel, XmlNode configurationNode, IntPtr handler, object parentControl) : base(doc, threshold, indentLevel, configurationNode) {
+            _parentHandler = handler.ToInt32();
+            _parentControl = parentControl;
         }
-        public ZALSADEXProject(string uriOrFilePath, Level threshold, int indentLevel, IntPtr handler, object parent_cnt) : base(uriOrFilePath, threshold, indentLevel) {
-            _parent_handler = handler.ToInt32();
-            _parent_cnt = parent_cnt;
+        public ZALSADEXProject(string uriOrFilePath, Level threshold, int indentLevel, IntPtr handler, object parentControl) : base(uriOrFilePath, threshold, indentLevel) {
+            _parentHandler = handler.ToInt32();
+            _parentControl = parentControl;
         }
-        public ZALSADEXProject(string uriOrFilePath, Level threshold, int indentLevel, System.Xml.XmlNode configurationNode, IntPtr handler, object parent_cnt) : base(uriOrFilePath, threshold, indentLevel, configurationNode) {
-            _parent_handler = handler.ToInt32();
-            _parent_cnt = parent_cnt;
+        public ZALSADEXProject(string uriOrFilePath, Level threshold, int indentLevel, System.Xml.XmlNode configurationNode, IntPtr handler, object parentControl) : base(uriOrFilePath, threshold, indentLevel, configurationNode) {
+            _parentHandler = handler.ToInt32();
+            _parentControl = parentControl;
         }
         public int ParentHandler {
             get {
-                return _parent_handler;
+                return _parentHandler;
             }
         }
         /// <summary>
@@ -44,7 +44,7 @@ namespace NAnt.Core {
         /// </summary>
         public Object ParentControl {
             get {
-                return _parent_cnt;
+                return _parentControl;
             }
         }
     }

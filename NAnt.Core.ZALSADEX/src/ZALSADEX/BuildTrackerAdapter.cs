@@ -13,7 +13,7 @@ namespace NAnt.Core.ZALSADEX
         /// <summary>Initializes a new instance of the <see cref="BuildTrackerAdapter"/> class.</summary>
         public BuildTrackerAdapter(IWorkingProcessTracker tracker, Level threshold)
         {
-            tracker_ = tracker;
+            _tracker = tracker;
             _threshold = threshold;
         }
 
@@ -24,7 +24,7 @@ namespace NAnt.Core.ZALSADEX
         {
             // Messages below the threshold are dropped, so with Info the tracker gets only Info and above.
             if (e.MessageLevel >= _threshold)
-                tracker_.BuildLogMessage(e.Message);
+                _tracker.BuildLogMessage(e.Message);
         }
 
         /// <summary>Handles a ActionStarted event.</summary>
@@ -48,7 +48,7 @@ namespace NAnt.Core.ZALSADEX
             if (actionname == null)
                 return;
 
-            tracker_.ActionStarted(actionname);
+            _tracker.ActionStarted(actionname);
         }
 
         /// <summary>Handles a ActionFinished event.</summary>
@@ -72,7 +72,7 @@ namespace NAnt.Core.ZALSADEX
             if (actionname == null)
                 return;
 
-            tracker_.ActionFinished(actionname);
+            _tracker.ActionFinished(actionname);
         }
 
         /// <summary>Handles a BuildFinished event.</summary>
@@ -85,7 +85,7 @@ namespace NAnt.Core.ZALSADEX
             if (ex == null)
             {
                 // A null error tells the tracker the build succeeded.
-                tracker_.BuildFinished(null);
+                _tracker.BuildFinished(null);
                 return;
             }
 
@@ -125,7 +125,7 @@ namespace NAnt.Core.ZALSADEX
                 error += "Please send bug report to the development team.";
             }
 
-            tracker_.BuildFinished(error);
+            _tracker.BuildFinished(error);
         }
 
         #endregion
@@ -133,7 +133,7 @@ namespace NAnt.Core.ZALSADEX
         #region Private member variables
 
         /// <summary>The building process message tracker.</summary>
-        private IWorkingProcessTracker tracker_ = null;
+        private IWorkingProcessTracker _tracker = null;
 
         /// <summary>Record the error threshold level.</summary>
         private Level _threshold = Level.Info;
