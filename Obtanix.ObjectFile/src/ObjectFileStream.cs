@@ -50,14 +50,14 @@ namespace Obtanix.ObjectFile
 
 		public string ReadString()
 		{
-			byte tempChar = ReadByte();
+			byte character = ReadByte();
 			var result = string.Empty;
 			// Reads up to a zero byte; each byte becomes one char, so text is treated as
 			// single-byte characters.
-			while (tempChar != 0)
+			while (character != 0)
 			{
-				result = result + ((char)tempChar);
-				tempChar = ReadByte();
+				result = result + ((char)character);
+				character = ReadByte();
 			}
 
 			return result;

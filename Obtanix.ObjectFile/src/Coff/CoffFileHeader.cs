@@ -18,9 +18,9 @@ namespace Obtanix.ObjectFile.Coff
 		private CoffFileOptionalHeader _optionalHeader;
 		private short _versionId;
 
-		public CoffFileHeader(CoffFileInputStream in_Renamed)
+		public CoffFileHeader(CoffFileInputStream inputStream)
 		{
-			_versionId = in_Renamed.ReadUnsignedInteger16();
+			_versionId = inputStream.ReadUnsignedInteger16();
 			// Only the three known version IDs are accepted; anything else is rejected as a format
 			// error.
 			if(_versionId != TI_COFF_1_TYPE && _versionId!= TI_COFF_2_TYPE && _versionId!= PIC_COFF_TYPE)
@@ -29,29 +29,29 @@ namespace Obtanix.ObjectFile.Coff
 			}
 			// Some 16-bit header fields are read unsigned and then stored in short fields; values
 			// above 32767 come out negative.
-			_sectionCount = in_Renamed.ReadUnsignedInteger16();
-			_createdTime = in_Renamed.ReadInteger32();
-			_symbolTableOffset = in_Renamed.ReadInteger32();
+			_sectionCount = inputStream.ReadUnsignedInteger16();
+			_createdTime = inputStream.ReadInteger32();
+			_symbolTableOffset = inputStream.ReadInteger32();
 			if(_symbolTableOffset<0)
 			{
 				throw new FormatException();
 			}
-			_symbolTableEntryCount = in_Renamed.ReadInteger32();
+			_symbolTableEntryCount = inputStream.ReadInteger32();
 			if(_symbolTableEntryCount<0)
 			{
 				throw new FormatException();
 			}
-			_optionalHeaderSize = in_Renamed.ReadUnsignedInteger16();
-			_flags = in_Renamed.ReadUnsignedInteger16();
+			_optionalHeaderSize = inputStream.ReadUnsignedInteger16();
+			_flags = inputStream.ReadUnsignedInteger16();
 			// Only the two version IDs in this check have a target ID field; the third format's
 			// header is 2 bytes shorter.
 			if (_versionId == TI_COFF_1_TYPE || _versionId == TI_COFF_2_TYPE)										
 			{
-				_targetId = in_Renamed.ReadUnsignedInteger16();
+				_targetId = inputStream.ReadUnsignedInteger16();
 			}			
 			if(_optionalHeaderSize>0)
 			{
-				_optionalHeader = new CoffFileOptionalHeader(this, in_Renamed);
+				_optionalHeader = new CoffFileOptionalHeader(this, inputStream);
 			}
 		}
 		

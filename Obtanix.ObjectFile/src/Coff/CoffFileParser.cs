@@ -50,8 +50,8 @@ namespace Obtanix.ObjectFile.Coff
             // definition builder needs it to pick the target variant.
             InitializeBuilders();
             _file.Seek(_header.SymbolTableOffset(), SeekOrigin.Begin);
-            _in = new SymbolTableEntryInputStream(new CoffFileInputStream(_file), _header.SymbolTableEntryCount());
-            while (!_in.EndOfSymbolTable())
+            _symbolTableInputStream = new SymbolTableEntryInputStream(new CoffFileInputStream(_file), _header.SymbolTableEntryCount());
+            while (!_symbolTableInputStream.EndOfSymbolTable())
             {
                 SymbolTableEntry entry = ExtractEntry();
                 // Every entry is offered to all seven builders in order; each builder ignores the
@@ -78,7 +78,7 @@ namespace Obtanix.ObjectFile.Coff
         /// </summary>
         private SymbolTableEntry ExtractEntry()
         {
-            byte[] symbolTableEntry = _in.GetNextEntry();
+            byte[] symbolTableEntry = _symbolTableInputStream.GetNextEntry();
             string name = ExtractName(symbolTableEntry);
             int value = SymbolTableEntryInputStream.ExtractInt32(symbolTableEntry, 8);
             int sectionNumber = SymbolTableEntryInputStream.ExtractInt16(symbolTableEntry, 12);
@@ -89,7 +89,7 @@ namespace Obtanix.ObjectFile.Coff
             auxillaryEntry = SymbolAuxEntry.Create(_header, storageClass, type, (int)valuesCount);
             for (int i = 0; i < auxillaryEntry.Length; ++i)
             {
-                auxillaryEntry[i].Stream = _in.GetNextEntry();
+                auxillaryEntry[i].Stream = _symbolTableInputStream.GetNextEntry();
             }
             string[] initialValue = null;
             // The Hashtable returns null for sections that were not kept, such as those without
@@ -165,15 +165,15 @@ namespace Obtanix.ObjectFile.Coff
             return result;
         }
         
-        private SectionHeader ExtractSection(CoffFileHeader header, CoffFileInputStream in_Renamed)
+        private SectionHeader ExtractSection(CoffFileHeader header, CoffFileInputStream inputStream)
         {
             byte[] name = new byte[8];
             for (int i = 0; i < 8; i++)
             {
-                name[i] = (byte) in_Renamed.ReadInteger8();
+                name[i] = (byte) inputStream.ReadInteger8();
             }
             string parsedName = ExtractName(name);
-            return SectionHeader.Create(header, parsedName, in_Renamed);
+            return SectionHeader.Create(header, parsedName, inputStream);
         }
         
         /// <summary>
@@ -195,7 +195,7 @@ namespace Obtanix.ObjectFile.Coff
         private CoffFileHeader _header;
         private string _currentFileName = string.Empty;
         private readonly IObjectFileParserListener _coffFileParserListener;
-        private SymbolTableEntryInputStream _in;
+        private SymbolTableEntryInputStream _symbolTableInputStream;
         private CoffFileInputStream _initializationDataInputStream;
         private StringTable _stringTable;
         private Builder[] _builders;

@@ -11,13 +11,13 @@ namespace Obtanix.ObjectFile.ELF
         {
             inStream.Seek(stringTableHeader.SectionBeginOffset);
             // This is the end offset in the file, not a size; the loop stops at the section's end.
-            uint tableSize = stringTableHeader.SectionEndOffset;
+            uint tableEndOffset = stringTableHeader.SectionEndOffset;
             uint offset;
-            while (inStream.Stream.Position < tableSize)
+            while (inStream.Stream.Position < tableEndOffset)
             {
                 offset = (uint)inStream.Stream.Position - stringTableHeader.SectionBeginOffset;
-                string theString = inStream.ReadString();
-                _strings.Add(offset, theString);
+                string text = inStream.ReadString();
+                _strings.Add(offset, text);
             }
         }
         public string StringAt(uint index)

@@ -18,13 +18,13 @@ namespace Obtanix.ObjectFile.ELF
 				// Without a string section the table stays empty and every lookup returns null.
 				return;
 			}
-			var inStr = new CompilationStream(inStream);
-			inStr.Seek(debugStringTableSectionHeader.SectionBeginOffset);
-			while (inStr.Position < debugStringTableSectionHeader.SectionEndOffset)
+			var compilationStream = new CompilationStream(inStream);
+			compilationStream.Seek(debugStringTableSectionHeader.SectionBeginOffset);
+			while (compilationStream.Position < debugStringTableSectionHeader.SectionEndOffset)
 			{
-				var offset = inStr.Position - debugStringTableSectionHeader.SectionBeginOffset;
-				var tempStr = inStr.ReadString();
-				_stringTable.Add(offset, tempStr);
+				var offset = compilationStream.Position - debugStringTableSectionHeader.SectionBeginOffset;
+				var text = compilationStream.ReadString();
+				_stringTable.Add(offset, text);
 			}
 		}
 

@@ -92,24 +92,24 @@ namespace Obtanix.ObjectFile.Coff.TICoff1
 
 		public override uint CalculateArrayAddress(long arrayAddress, int[] arrayElementIndices, int[] dimensionSizes)
 		{
-			var temp = 0;
+			var offset = 0;
 			// Row-major flattening: for dimensions {3,4} and indices {1,2}, the offset is 1*4+2 =
 			// 6 elements.
 			for (var elementIndex = arrayElementIndices.Length - 1; elementIndex >= 0; elementIndex--) 
 			{
-				var prod = 1;
+				var product = 1;
 
-				for (var elementIndexForProd = elementIndex + 1; elementIndexForProd < dimensionSizes.Length; elementIndexForProd++)
+				for (var dimensionIndex = elementIndex + 1; dimensionIndex < dimensionSizes.Length; dimensionIndex++)
 				{
-					prod = prod * dimensionSizes[elementIndexForProd];
+					product = product * dimensionSizes[dimensionIndex];
 				}
 
-				temp = temp + arrayElementIndices[elementIndex] * prod;
+				offset = offset + arrayElementIndices[elementIndex] * product;
 			}
 
 			// Division by 2 converts bytes to 16-bit addressable words, so a 4-byte element at
 			// offset 6 adds 12 words.
-			return (uint)(arrayAddress + (this.WidthInBytes * temp) / 2);
+			return (uint)(arrayAddress + (this.WidthInBytes * offset) / 2);
 		}
 
 		public override string ReadValue(CoffFileInputStream stream)
