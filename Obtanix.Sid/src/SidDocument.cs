@@ -24,7 +24,6 @@ namespace Obtanix.Sid
         /// SupportedSidVersions.
         /// </summary>
         private const string SidSchemaPattern = @"^Sid(?<ver>\d+)\.xsd$";
-        private const long GZipCompressedFormat = -4442398799591818730L;
 
         public static readonly int[] SupportedSidVersions = new[]
         {
@@ -134,11 +133,9 @@ namespace Obtanix.Sid
 
                 // If the sid version cannot be read then the Sid file is not compressed. Return the
                 // original stream                
-                long format = (long)sidFormattedStream.FormatType;
-                // The constant is compared against FormattedStream.FormatType; any other value is
-                // treated as an uncompressed file and the caller's stream is rewound and returned
-                // as is.
-                if (format == GZipCompressedFormat)
+                // Any format type other than GZipXmlSid is treated as an uncompressed file and the
+                // caller's stream is rewound and returned as is.
+                if (sidFormattedStream.FormatType == FormattedStream.FormatTypes.GZipXmlSid)
                 {
                     return sidGzipStream;
                 }
