@@ -113,14 +113,14 @@ namespace MotoCoderQuery
                             firstTime = false;
                         }
                         rc += string.Format("'{0}', ", fi.Name);
-                        List<string> lstv = new List<string>();
+                        List<string> values = new List<string>();
                         foreach (object thisObj in src)
                         {
                             // A null field value throws here. The field classes start every field
                             // as an empty string to avoid that.
-                            lstv.Add(fi.GetValue(thisObj).ToString());
+                            values.Add(fi.GetValue(thisObj).ToString());
                         }
-                        rc += Expr2Str(lstv, false);
+                        rc += Expr2Str(values, false);
                     }
                     rc += ")";
                 }

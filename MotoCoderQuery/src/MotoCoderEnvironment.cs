@@ -288,17 +288,16 @@ namespace MotoCoderQuery
                 // validate module exists
                 if (Array.IndexOf(Modules, module) < 0)
                 {
-                    string sb = string.Empty;
+                    string moduleNames = string.Empty;
                     // Modules is read again here, which rescans and refilters the list just to
                     // build the error message.
                     foreach (string _module in Modules)
                     {
-                        sb += _module + ",";
+                        moduleNames += _module + ",";
                     }
-                    string mods = sb;
-                    mods = mods.TrimEnd(new char[] { ',' });
+                    moduleNames = moduleNames.TrimEnd(new char[] { ',' });
                     throw new ApplicationException(string.Format("{0} is not a member of {1}",
-                        module, mods));
+                        module, moduleNames));
                 }
             }
 
@@ -590,16 +589,16 @@ namespace MotoCoderQuery
                     // see if the version carries its own attributes;
                     HardwareVersion hw = new HardwareVersion();
 
-                    System.Xml.XPath.XPathNavigator xpni_versionNode = xpni.Current.SelectSingleNode("HwMaj");
-                    hw.MajorName = xpni_versionNode.GetAttribute("name", "");
-                    hw.MajorValue = xpni_versionNode.GetAttribute("value", "");
+                    System.Xml.XPath.XPathNavigator versionNode = xpni.Current.SelectSingleNode("HwMaj");
+                    hw.MajorName = versionNode.GetAttribute("name", "");
+                    hw.MajorValue = versionNode.GetAttribute("value", "");
 
                     // HwMin is not required by the XPath; a Module without it keeps empty minor fields.
-                    xpni_versionNode = xpni.Current.SelectSingleNode("HwMin");
-                    if (xpni_versionNode != null)
+                    versionNode = xpni.Current.SelectSingleNode("HwMin");
+                    if (versionNode != null)
                     {
-                        hw.MinorName = xpni_versionNode.GetAttribute("name", "");
-                        hw.MinorValue = xpni_versionNode.GetAttribute("value", "");
+                        hw.MinorName = versionNode.GetAttribute("name", "");
+                        hw.MinorValue = versionNode.GetAttribute("value", "");
                     }
 
                     rc.Add(hw);
