@@ -119,91 +119,91 @@ namespace Obtanix
     {
       // Reset here because the unquoted branch appends to this field one character at a time.
       this.executablePath = string.Empty;
-      string str1 = this.commandLine;
+      string remaining = this.commandLine;
       // A leading quote marks a quoted executable path that may contain spaces; the text after the
       // closing quote is what gets scanned for switches.
-      if (str1[0] == '"')
+      if (remaining[0] == '"')
       {
-        int num = str1.IndexOf('"', 1);
-        if (num == -1)
+        int closingQuote = remaining.IndexOf('"', 1);
+        if (closingQuote == -1)
           throw new InvalidOperationException("Unbalanced quotes detected on command line.");
-        this.executablePath = str1.Substring(1, num - 1);
-        str1 = str1.Substring(num + 1);
+        this.executablePath = remaining.Substring(1, closingQuote - 1);
+        remaining = remaining.Substring(closingQuote + 1);
       }
       else
       {
-        // Scans the untrimmed field, while str1 gets cut by the collected length; both strings are
-        // the same here, so the lengths agree.
+        // Scans the untrimmed field, while remaining gets cut by the collected length; both strings
+        // are the same here, so the lengths agree.
         int index = 0;
         while (index < this.commandLine.Length && !char.IsWhiteSpace(this.commandLine[index]))
           this.executablePath += this.commandLine[index++];
-        str1 = str1.Substring(this.executablePath.Length);
+        remaining = remaining.Substring(this.executablePath.Length);
       }
-      int num1 = this.NextSwitchPosition(str1);
-      if (num1 != -1)
-        str1 = str1.Substring(num1).Trim();
+      int firstSwitch = this.NextSwitchPosition(remaining);
+      if (firstSwitch != -1)
+        remaining = remaining.Substring(firstSwitch).Trim();
       else
         return;
-      while (str1.Length > 0)
+      while (remaining.Length > 0)
       {
-        string str2 = str1;
+        string switchText = remaining;
         // The search starts past the leading token(s) of the current switch (as in "--x") so they are
-        // not found again; the result is made relative to str1.Substring(1), one less than the true index.
-        int lead = str1.Length - str1.TrimStart(this.switchTokens).Length;
-        int num2 = this.NextSwitchPosition(str1.Substring(lead));
-        if (num2 >= 0)
+        // not found again; the result is made relative to remaining.Substring(1), one less than the true index.
+        int lead = remaining.Length - remaining.TrimStart(this.switchTokens).Length;
+        int nextSwitch = this.NextSwitchPosition(remaining.Substring(lead));
+        if (nextSwitch >= 0)
         {
-          num2 += lead - 1;
-          str2 = str1.Substring(0, num2).Trim();
+          nextSwitch += lead - 1;
+          switchText = remaining.Substring(0, nextSwitch).Trim();
         }
         // The switch name runs up to the first whitespace, and the rest is its argument text; for
         // "-padj 0x100,16,4" the name is "padj".
-        int length = str2.Length;
-        for (int index = 0; index < str2.Length; ++index)
+        int nameLength = switchText.Length;
+        for (int index = 0; index < switchText.Length; ++index)
         {
-          if (char.IsWhiteSpace(str2[index]))
+          if (char.IsWhiteSpace(switchText[index]))
           {
-            length = index;
+            nameLength = index;
             break;
           }
         }
-        if (length > 0)
+        if (nameLength > 0)
         {
-          bool flag = false;
+          bool matched = false;
           RegexOptions options = !this.caseInsensitive ? RegexOptions.None : RegexOptions.IgnoreCase;
           // Drops the leading switch token, so "-m" and "/m" both match the key "m".
-          string input = str2.Substring(0, length).Substring(1);
+          string switchName = switchText.Substring(0, nameLength).Substring(1);
           foreach (KeyValuePair<string, CommandLineParser.CommandLineParserEvent> registeredSwitch in this.registeredSwitches)
           {
             // Every registered pattern is tried, and each match fires, so one switch can trigger
             // more than one handler.
-            if (Regex.IsMatch(input, "^" + registeredSwitch.Key + "$", options))
+            if (Regex.IsMatch(switchName, "^" + registeredSwitch.Key + "$", options))
             {
-              string originalString = string.Empty;
-              if (length < str2.Length)
-                originalString = Regex.Replace(str2.Substring(length).Trim(), "\"", string.Empty);
+              string argument = string.Empty;
+              if (nameLength < switchText.Length)
+                argument = Regex.Replace(switchText.Substring(nameLength).Trim(), "\"", string.Empty);
               if (registeredSwitch.Value.IsSimpleSwitch)
               {
-                registeredSwitch.Value.Fire(input, new string[1]{ originalString });
+                registeredSwitch.Value.Fire(switchName, new string[1]{ argument });
               }
               else
               {
                 // List switches split on commas with empty entries dropped, so "1,,2" gives two
                 // values.
-                string[] strArray = originalString.Split(this.listDelimiters, StringSplitOptions.RemoveEmptyEntries);
-                for (int index = 0; index < strArray.Length; ++index)
-                  strArray[index] = strArray[index].Trim();
-                registeredSwitch.Value.Fire(input, strArray);
+                string[] values = argument.Split(this.listDelimiters, StringSplitOptions.RemoveEmptyEntries);
+                for (int index = 0; index < values.Length; ++index)
+                  values[index] = values[index].Trim();
+                registeredSwitch.Value.Fire(switchName, values);
               }
-              flag = true;
+              matched = true;
             }
           }
-          if (!flag)
-            this.unrecognizedSwitches.Add(str2);
+          if (!matched)
+            this.unrecognizedSwitches.Add(switchText);
         }
         // Advances by the chunk just handled; this string must begin where the next switch starts
         // or the loop would reprocess text.
-        str1 = str1.Substring(str2.Length).Trim();
+        remaining = remaining.Substring(switchText.Length).Trim();
       }
     }
 
@@ -214,29 +214,29 @@ namespace Obtanix
     /// </summary>
     private int NextSwitchPosition(string inParse)
     {
-      int num1 = -1;
-      bool flag = false;
+      int position = -1;
+      bool afterNonWhiteSpace = false;
       for (int index = 0; index < inParse.Length; ++index)
       {
-        if (!flag && Array.IndexOf<char>(this.switchTokens, inParse[index]) >= 0)
+        if (!afterNonWhiteSpace && Array.IndexOf<char>(this.switchTokens, inParse[index]) >= 0)
         {
-          num1 = index;
+          position = index;
           break;
         }
         if (inParse[index] == '"')
         {
-          int num2 = inParse.IndexOf('"', index + 1);
-          if (num2 == -1)
+          int closingQuote = inParse.IndexOf('"', index + 1);
+          if (closingQuote == -1)
             throw new InvalidOperationException("Unbalanced quotes detected on command line.");
-          if (num2 + 1 >= inParse.Length)
+          if (closingQuote + 1 >= inParse.Length)
             break;
-          index = num2 + 1;
+          index = closingQuote + 1;
         }
-        // The flag records whether the last character was not whitespace, so "a-b" does not split
-        // at the dash.
-        flag = !char.IsWhiteSpace(inParse[index]);
+        // Records whether the last character was not whitespace, so "a-b" does not split at the
+        // dash.
+        afterNonWhiteSpace = !char.IsWhiteSpace(inParse[index]);
       }
-      return num1;
+      return position;
     }
 
     /// <summary>
