@@ -30,12 +30,12 @@ namespace Obtanix
       }
       else if (!File.Exists(Options.MotoTuneDllPath))
       {
-        Console.Error.WriteLine("{0} does not exist", (object) Options.MotoTuneDllPath);
+        Console.Error.WriteLine("{0} does not exist", Options.MotoTuneDllPath);
         Environment.ExitCode = 1;
       }
       else
       {
-        MotoTuneDll motoTuneDll = (MotoTuneDll) null;
+        MotoTuneDll motoTuneDll = null;
         try
         {
           motoTuneDll = MotoTuneDll.Load(Options.MotoTuneDllPath);
@@ -53,7 +53,7 @@ namespace Obtanix
         }
         else
         {
-          uint num = 0;
+          uint adjustedCount = 0;
           foreach (VarDec varDec in motoTuneDll.VarDecs)
           {
             foreach (AddressOffset addressOffset in Options.AddressOffsets)
@@ -65,13 +65,13 @@ namespace Obtanix
                 // Computed in long so a negative offset does not wrap before the cast, e.g. 0x1000
                 // + (-0x10) = 0xFF0; a result outside uint range still wraps in the cast.
                 varDec.OfflineAddress = (uint) ((long) varDec.OnlineAddress + (long) addressOffset.Offset);
-                ++num;
+                ++adjustedCount;
                 break;
               }
             }
           }
           if (Options.VerboseMessages)
-            Console.WriteLine("\nAdjusted {0} VarDecs\n", (object) num);
+            Console.WriteLine("\nAdjusted {0} VarDecs\n", adjustedCount);
           try
           {
             // Overwrites the input file in place.
@@ -79,7 +79,7 @@ namespace Obtanix
           }
           catch (Exception ex)
           {
-            Console.Error.WriteLine("\nFailed to save MotoTuneDLL xml file.\n{0}", (object) ex.Message);
+            Console.Error.WriteLine("\nFailed to save MotoTuneDLL xml file.\n{0}", ex.Message);
             Environment.ExitCode = 1;
           }
         }
@@ -103,15 +103,15 @@ namespace Obtanix
         Options.AddressOffsets.Add(addressOffset);
       }
       else
-        Console.Error.WriteLine("\nIncorrectly specified {0} switch\n", (object) @switch);
+        Console.Error.WriteLine("\nIncorrectly specified {0} switch\n", @switch);
     }
 
     private static uint ParseInteger(string src)
     {
-      uint num = 0;
+      uint value = 0;
       if (src != null && src.Length > 0)
-        num = !src.ToLower().StartsWith("0x") ? Convert.ToUInt32(src) : Convert.ToUInt32(src, 16);
-      return num;
+        value = !src.ToLower().StartsWith("0x") ? Convert.ToUInt32(src) : Convert.ToUInt32(src, 16);
+      return value;
     }
 
     private static void ShowUsage()
