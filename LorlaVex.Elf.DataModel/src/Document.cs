@@ -90,12 +90,12 @@ namespace LorlaVex.Elf.DataModel
         /// </summary>
         public static Document Load(string filename)
         {
-            using (TextReader quickReader = new StreamReader(filename))
+            using (TextReader reader = new StreamReader(filename))
             {
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.DtdProcessing = DtdProcessing.Prohibit;
                 settings.XmlResolver = null;
-                using (XmlReader xmlReader = XmlReader.Create(quickReader, settings))
+                using (XmlReader xmlReader = XmlReader.Create(reader, settings))
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(Document));
                     return (Document)serializer.Deserialize(xmlReader);
@@ -111,10 +111,10 @@ namespace LorlaVex.Elf.DataModel
             namespaces.Add("", "");
 
             // StreamWriter overwrites an existing file at this path.
-            using (TextWriter quickWriter = new StreamWriter(filename))
+            using (TextWriter writer = new StreamWriter(filename))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(Document));
-                serializer.Serialize(quickWriter, this, namespaces);
+                serializer.Serialize(writer, this, namespaces);
             }
         }
 
