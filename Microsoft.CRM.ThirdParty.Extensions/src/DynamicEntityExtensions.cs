@@ -155,14 +155,14 @@ namespace Microsoft.CRM.ThirdParty.Extensions
         /// <summary>
         /// Tests to see if a property is in an old entity but not in a current entity.
         /// </summary>
-        public static bool PropertyExistedButNotChanged(DynamicEntity current_employee_entity,
-                                                        DynamicEntity old_employee_entity, string property)
+        public static bool PropertyExistedButNotChanged(DynamicEntity current_entity,
+                                                        DynamicEntity old_entity, string property)
         {
             // This returns false only when the property was in the old entity and is absent now,
             // which means it was removed. In every other case it returns true, including when
             // neither entity has the property.
-            bool written_in_previous = old_employee_entity.Properties.Contains(property);
-            bool written_in_now = current_employee_entity.Properties.Contains(property);
+            bool written_in_previous = old_entity.Properties.Contains(property);
+            bool written_in_now = current_entity.Properties.Contains(property);
             bool property_exists_with_changes = true;
             if (written_in_previous && !written_in_now)
             {
@@ -174,11 +174,11 @@ namespace Microsoft.CRM.ThirdParty.Extensions
         /// <summary>
         /// Tests to see if a property exists in both a current entity and an old entity.
         /// </summary>
-        public static bool BothContainProperty(DynamicEntity current_employee_entity, DynamicEntity old_employee_entity,
+        public static bool BothContainProperty(DynamicEntity current_entity, DynamicEntity old_entity,
                                                string property)
         {
-            bool written_in_current = current_employee_entity.Properties.Contains(property);
-            bool written_in_previous = old_employee_entity.Properties.Contains(property);
+            bool written_in_current = current_entity.Properties.Contains(property);
+            bool written_in_previous = old_entity.Properties.Contains(property);
             // Presence only. Values are not compared, so a true result does not mean the value
             // changed.
             if (written_in_current)
@@ -194,13 +194,13 @@ namespace Microsoft.CRM.ThirdParty.Extensions
         /// <summary>
         /// Tests to see if a property exists in a current entity but not in an old entity.
         /// </summary>
-        public static bool PropertyAdded(DynamicEntity current_employee_entity, DynamicEntity old_employee_entity,
+        public static bool PropertyAdded(DynamicEntity current_entity, DynamicEntity old_entity,
                                          string property)
         {
             // This is true only when the property is absent from the old entity and present in the
             // current one.
-            bool written_in_previous = old_employee_entity.Properties.Contains(property);
-            bool written_in_now = current_employee_entity.Properties.Contains(property);
+            bool written_in_previous = old_entity.Properties.Contains(property);
+            bool written_in_now = current_entity.Properties.Contains(property);
             bool property_exists_with_changes = false;
             if (!written_in_previous)
             {
