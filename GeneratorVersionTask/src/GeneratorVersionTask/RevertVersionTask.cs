@@ -24,11 +24,11 @@ namespace GeneratorVersionTask
             try {
                 // Matches AssemblyInfo.cs at any depth, not only under Properties, so any such
                 // file with local edits is reverted too.
-                string[] projFiles = Directory.GetFiles(sourcePath, "AssemblyInfo.cs", SearchOption.AllDirectories);
-                foreach(string projectFile in projFiles) {
-                    string CommandTemplate = string.Format("revert \"{0}\"", projectFile);
+                string[] assemblyInfoFiles = Directory.GetFiles(sourcePath, "AssemblyInfo.cs", SearchOption.AllDirectories);
+                foreach(string assemblyInfoFile in assemblyInfoFiles) {
+                    string argumentText = string.Format("revert \"{0}\"", assemblyInfoFile);
                     base.Arguments.Clear();
-                    base.Arguments.Add(new Argument(CommandTemplate));
+                    base.Arguments.Add(new Argument(argumentText));
                     base.ExecuteTask();
                 }
             } catch(Exception e) {

@@ -18,7 +18,7 @@ namespace GeneratorVersionTasks
     public class GeneratorVersionTask : AbstractSvnTask
     {       
         private string sourcePath;
-        private StringBuilder stringBuilduer;
+        private StringBuilder svnOutput;
         
         /// <summary>
         /// The revision number ends its line, with or without a carriage return.
@@ -31,8 +31,8 @@ namespace GeneratorVersionTasks
 
         public GeneratorVersionTask()
         {
-            stringBuilduer = new StringBuilder();
-            textWriter = new StringWriter(stringBuilduer);
+            svnOutput = new StringBuilder();
+            textWriter = new StringWriter(svnOutput);
         }
 
         [TaskAttribute("basedir", Required = true)]
@@ -42,7 +42,7 @@ namespace GeneratorVersionTasks
         }
 
         /// <summary>
-        /// Svn output is captured into stringBuilduer; the setter ignores assignments so NAnt
+        /// Svn output is captured into svnOutput; the setter ignores assignments so NAnt
         /// cannot redirect it elsewhere.
         /// </summary>
         public override TextWriter OutputWriter {
@@ -65,15 +65,15 @@ namespace GeneratorVersionTasks
                 foreach(string projectFile in projFiles) {
                     string dirPath  = Path.GetDirectoryName(projectFile);
                     Console.WriteLine(dirPath);
-                    string CommandTemplate = string.Format("info \"{0}\"", dirPath);
+                    string argumentText = string.Format("info \"{0}\"", dirPath);
                     base.Arguments.Clear();
-                    base.Arguments.Add(new Argument(CommandTemplate));
+                    base.Arguments.Add(new Argument(argumentText));
 
                     // Cleared before each run so the regex sees only this project's "svn info"
                     // output, not text from earlier projects.
-                    stringBuilduer.Length = 0;
+                    svnOutput.Length = 0;
                     base.ExecuteTask();
-                    string revString = GetSvnRevision(stringBuilduer.ToString());
+                    string revString = GetSvnRevision(svnOutput.ToString());
                     // A project whose revision cannot be read keeps its AssemblyInfo.cs unchanged.
                     if(!string.IsNullOrEmpty(revString)) {
                         UpdateVersion(dirPath, revString);
@@ -101,14 +101,14 @@ namespace GeneratorVersionTasks
             Regex regVersion = new Regex(regexVerString,  RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled);
             Match matchVersion = regVersion.Match(input);
             if(matchVersion.Success) {
-                Capture RevValueCap = matchVersion.Groups["Rev"];
-                string oldValue = RevValueCap.Value;
+                Capture revCapture = matchVersion.Groups["Rev"];
+                string oldValue = revCapture.Value;
                 System.Console.WriteLine(oldValue);
-                StringBuilder stringBulider = new StringBuilder(input);
+                StringBuilder stringBuilder = new StringBuilder(input);
                 // The replacement is confined to the captured span, so an identical number
                 // elsewhere in the file is untouched.
-                stringBulider.Replace(oldValue, newValue, RevValueCap.Index, RevValueCap.Length);
-                return stringBulider.ToString(); 
+                stringBuilder.Replace(oldValue, newValue, revCapture.Index, revCapture.Length);
+                return stringBuilder.ToString(); 
             } else {
                 System.Console.WriteLine("Not Match");
                 return input;
