@@ -7,9 +7,9 @@ namespace Obtanix.Sid
     /// </summary>
     public interface ISidDifferencesCallback
     {
-        void ParameterRemoved(IParameterDescriptor otherParameterDescriptor);
+        void ParameterRemoved(IParameterDescriptor referenceParameterDescriptor);
 
-        void ParameterAdded(IParameterDescriptor referenceParameterDescriptor);
+        void ParameterAdded(IParameterDescriptor otherParameterDescriptor);
 
         void ParameterChanged(IParameterDescriptor referenceParameterDescriptor, IParameterDescriptor otherParameterDescriptor, IEnumerable<ParameterDifferenceType> differences);
     }

@@ -12,9 +12,9 @@ namespace Obtanix.Sid
     /// </summary>
     public class SecurityDescriptor
     {
-        public SecurityDescriptor(string schemaVersion, XmlNode securityNode, string sidDirectory, XcpApplicationProtocolConfiguration xcpApplicationProtocolConfiguration, List<CommandSecurityLevelDescriptor> commandSecuirtyLevelDescriptors = null)
+        public SecurityDescriptor(string schemaVersion, XmlNode securityNode, string sidDirectory, XcpApplicationProtocolConfiguration xcpApplicationProtocolConfiguration, List<CommandSecurityLevelDescriptor> commandSecurityLevelDescriptors = null)
         {
-            CommandSecurityLevelDescriptors = commandSecuirtyLevelDescriptors;
+            CommandSecurityLevelDescriptors = commandSecurityLevelDescriptors;
             ServlinkAuthenticationType = AuthenticationTypes.None;
             // An element name not listed here leaves both authentication types as None, without
             // any error.

@@ -19,12 +19,12 @@ namespace Obtanix.Sid
 
         #region ISidDifferencesCallback
 
-        public void ParameterRemoved(IParameterDescriptor otherParameterDescriptor)
+        public void ParameterRemoved(IParameterDescriptor referenceParameterDescriptor)
         {
             throw new System.NotSupportedException();
         }
 
-        public void ParameterAdded(IParameterDescriptor referenceParameterDescriptor)
+        public void ParameterAdded(IParameterDescriptor otherParameterDescriptor)
         {
             throw new System.NotSupportedException();
         }

@@ -97,14 +97,14 @@ namespace ObtanixSidExample
 
         private class PrintingCallback : ISidDifferencesCallback
         {
-            public void ParameterRemoved(IParameterDescriptor otherParameterDescriptor)
+            public void ParameterRemoved(IParameterDescriptor referenceParameterDescriptor)
             {
-                Console.WriteLine("  removed {0}", otherParameterDescriptor.Name);
+                Console.WriteLine("  removed {0}", referenceParameterDescriptor.Name);
             }
 
-            public void ParameterAdded(IParameterDescriptor referenceParameterDescriptor)
+            public void ParameterAdded(IParameterDescriptor otherParameterDescriptor)
             {
-                Console.WriteLine("  added   {0}", referenceParameterDescriptor.Name);
+                Console.WriteLine("  added   {0}", otherParameterDescriptor.Name);
             }
 
             public void ParameterChanged(IParameterDescriptor referenceParameterDescriptor, IParameterDescriptor otherParameterDescriptor, IEnumerable<ParameterDifferenceType> differences)

@@ -104,14 +104,14 @@ namespace Obtanix.Sid.Tests
         {
             public readonly List<string> Events = new List<string>();
 
-            public void ParameterRemoved(IParameterDescriptor otherParameterDescriptor)
+            public void ParameterRemoved(IParameterDescriptor referenceParameterDescriptor)
             {
-                Events.Add("removed " + otherParameterDescriptor.Name);
+                Events.Add("removed " + referenceParameterDescriptor.Name);
             }
 
-            public void ParameterAdded(IParameterDescriptor referenceParameterDescriptor)
+            public void ParameterAdded(IParameterDescriptor otherParameterDescriptor)
             {
-                Events.Add("added " + referenceParameterDescriptor.Name);
+                Events.Add("added " + otherParameterDescriptor.Name);
             }
 
             public void ParameterChanged(IParameterDescriptor referenceParameterDescriptor, IParameterDescriptor otherParameterDescriptor, IEnumerable<ParameterDifferenceType> differences)

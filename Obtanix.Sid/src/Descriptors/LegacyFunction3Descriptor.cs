@@ -92,11 +92,11 @@ namespace Obtanix.Sid.Descriptors
 
             // Only the first value in the Hashtable is kept. If there are several items, which one
             // comes first is not defined.
-            var enume = invokeDataItems.Values.GetEnumerator();
+            var enumerator = invokeDataItems.Values.GetEnumerator();
 
-            enume.MoveNext();
+            enumerator.MoveNext();
 
-            _invokeParameterDescriptor = (ParameterDescriptor)enume.Current;
+            _invokeParameterDescriptor = (ParameterDescriptor)enumerator.Current;
         }
 
         public LegacyFunction3Descriptor(string name, ParameterDescriptor invokeParameterDescriptor)

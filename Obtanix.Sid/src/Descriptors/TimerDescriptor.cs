@@ -114,8 +114,8 @@ namespace Obtanix.Sid.Descriptors
         {
             // Accepts only an optional culture plus sign followed by digits, so negative numbers,
             // decimals and group separators are rejected.
-            string patstring = @"^" + Regex.Escape(inputValue.CultureInfo.NumberFormat.PositiveSign) + "?\\d+$";
-            return (Regex.IsMatch(inputValue.AsString(), patstring));
+            string pattern = @"^" + Regex.Escape(inputValue.CultureInfo.NumberFormat.PositiveSign) + "?\\d+$";
+            return (Regex.IsMatch(inputValue.AsString(), pattern));
         }
 
         /// <summary>

@@ -106,9 +106,9 @@ namespace Obtanix.Sid.Descriptors
             {
                 if (Regex.IsMatch(inputValue.AsString(), wgTimeInvariantPattern))
                 {
-                    string[] atoi = inputValue.AsString().Split(' ');
+                    string[] parts = inputValue.AsString().Split(' ');
                     // The second number is milliseconds, as in CreateValue(string): "5 500" is 5.5 s.
-                    var dateTime = BaseTime.AddSeconds(double.Parse(atoi[0]) + (double.Parse(atoi[1])/1000.0));
+                    var dateTime = BaseTime.AddSeconds(double.Parse(parts[0]) + (double.Parse(parts[1])/1000.0));
 
                     // A result still in the year 1970 is treated as an elapsed time span, not a
                     // date.
@@ -235,9 +235,9 @@ namespace Obtanix.Sid.Descriptors
         /// </summary>
         public TextValue CreateValue(string value)
         {
-            string [] atoi = value.Split(' ');
-            var dateTime = BaseTime.AddSeconds(UInt32.Parse(atoi[0]));
-            dateTime = dateTime.AddMilliseconds(UInt32.Parse(atoi[1]));
+            string [] parts = value.Split(' ');
+            var dateTime = BaseTime.AddSeconds(UInt32.Parse(parts[0]));
+            dateTime = dateTime.AddMilliseconds(UInt32.Parse(parts[1]));
             return CreateValue(dateTime);
         }
 
