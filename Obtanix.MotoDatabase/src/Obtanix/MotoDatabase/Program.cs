@@ -96,7 +96,7 @@ namespace Obtanix.MotoDatabase
 			// try to load the source as a .MotoTuneDll XML file.
 			try
 			{
-				var motoTuneDllVarDecs = LoadMotoTuneDll(Options.MotoTuneXmlPath, (IMessageCollector) messageWriter);
+				var motoTuneDllVarDecs = LoadMotoTuneDll(Options.MotoTuneXmlPath, messageWriter);
 				var sortedVarDecs = SortVarDecsIntoTables(motoTuneDllVarDecs);
 
         if (Options.XcpTableDB_C)
@@ -109,7 +109,7 @@ namespace Obtanix.MotoDatabase
           // The XCP tables use the original VarDecs rather than the sorted ones, so the
           // gap-filling clones never reach them.
           GenerateXcpTableDB_C(sb, Options.XcpTableDB_C_Name, sortedVarDecs, motoTuneDllVarDecs.VarDecs, messageWriter);
-          Write(sb, Path.Combine(Options.OutputPath, Options.XcpTableDB_C_Name), (IMessageCollector)messageWriter);
+          Write(sb, Path.Combine(Options.OutputPath, Options.XcpTableDB_C_Name), messageWriter);
 
           if(!string.IsNullOrEmpty(Options.UpdatedMotoTuneXmlPath))
           {
@@ -125,7 +125,7 @@ namespace Obtanix.MotoDatabase
 
 					GenerateTableDB_C(sb, Options.TableDB_C_Name, sortedVarDecs, messageWriter);
 
-					Write(sb, Path.Combine(Options.OutputPath, Options.TableDB_C_Name), (IMessageCollector) messageWriter);
+					Write(sb, Path.Combine(Options.OutputPath, Options.TableDB_C_Name), messageWriter);
 				}
 
 				if(!Options.NoDatabase_C && !Options.XcpTableDB_C)
@@ -141,7 +141,7 @@ namespace Obtanix.MotoDatabase
 
 					GenerateDatabase_C(sb, Options.Database_C_Name, sortedVarDecs, table0Rev, messageWriter);
 
-					Write(sb, Path.Combine(Options.OutputPath, Options.Database_C_Name), (IMessageCollector) messageWriter);
+					Write(sb, Path.Combine(Options.OutputPath, Options.Database_C_Name), messageWriter);
 				}
 
 
@@ -1649,7 +1649,7 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
         case TDB_DataModel.ClassID.Var:
         case TDB_DataModel.ClassID.BitVar:
         case TDB_DataModel.ClassID.EnumVar:
-          return (uint)Converters.SizeOfTypeID(v.Type);
+          return Converters.SizeOfTypeID(v.Type);
         
         case TDB_DataModel.ClassID.Table:
           // The table's element count comes from the OrdArrayLen of its prelookup, but the element
@@ -1657,7 +1657,7 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
           foreach(TDB_DataModel.VarDec vardec in VarDecs)
           {
             if (vardec.Name == v.Prelookup)
-              return (uint)(vardec.OrdArrayLen * Converters.SizeOfTypeID(v.Type));
+              return vardec.OrdArrayLen * Converters.SizeOfTypeID(v.Type);
           }
           messageWriter.Add(new Message(MessageCategory.Error, 
             string.Format("Could not follow prelookup '{0}' of table {1}", v.Prelookup, v.Name)));
@@ -1685,10 +1685,10 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
           break;
 
         case TDB_DataModel.ClassID.OrdArray:
-          return (uint)(v.OrdArrayLen * Converters.SizeOfTypeID(v.Type));
+          return v.OrdArrayLen * Converters.SizeOfTypeID(v.Type);
 
         case TDB_DataModel.ClassID.Text:
-          return (uint)(v.TextLen);
+          return v.TextLen;
 
         default:
           messageWriter.Add(new Message(MessageCategory.Error,
