@@ -93,9 +93,9 @@ namespace Obtanix.Utility
 		    {
                 WaitForData();
                 Position = _readPosition;
-                int data = base.Read(buffer, offset, count);
+                int bytesRead = base.Read(buffer, offset, count);
                 _readPosition = Position;
-                return data;
+                return bytesRead;
 		    }
 	    }
 
