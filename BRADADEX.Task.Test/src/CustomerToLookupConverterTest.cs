@@ -12,7 +12,7 @@ using BRADADEX.DTO;
 namespace BRADADEX.Task.Test
 {
     [TestFixture]
-    public class CustomerLookupDTOConverterTest
+    public class CustomerToLookupConverterTest
     {
         private Mockery mockery;
         [SetUp]
