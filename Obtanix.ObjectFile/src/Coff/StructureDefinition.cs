@@ -48,11 +48,11 @@ namespace Obtanix.ObjectFile.Coff
 		{
 		    switch (header.VersionId)
 		    {
-		        case 193:
+		        case CoffFileHeader.TI_COFF_1_TYPE:
 		            return new TICoff1.TICoff1StructureDefinition(members, tagIndex, builders);
-                case 194:
+                case CoffFileHeader.TI_COFF_2_TYPE:
                     return new TICoff2.TICoff2StructureDefinition(members, tagIndex, builders);
-                case 4660:
+                case CoffFileHeader.PIC_COFF_TYPE:
                     return new Pic.PicStructureDefinition(members, tagIndex, builders);
                 default:
                     return null;
