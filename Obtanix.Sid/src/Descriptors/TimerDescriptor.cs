@@ -168,7 +168,7 @@ namespace Obtanix.Sid.Descriptors
 
         public IConvertible ConvertToPrimitive(TextValue value)
         {
-            return (IConvertible)value.AsTimeSpan().TotalSeconds;
+            return value.AsTimeSpan().TotalSeconds;
         }
 
         #endregion

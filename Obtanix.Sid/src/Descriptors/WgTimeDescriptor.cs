@@ -284,7 +284,7 @@ namespace Obtanix.Sid.Descriptors
             object dataValue = this.ToIComparable(value);
             if (dataValue is TimeSpan)
             {
-                return (IConvertible)((TimeSpan)dataValue).TotalSeconds;
+                return ((TimeSpan)dataValue).TotalSeconds;
             }
             return (IConvertible)dataValue;
         }
