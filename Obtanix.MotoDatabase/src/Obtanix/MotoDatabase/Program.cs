@@ -1078,8 +1078,7 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
 			// not read as a negated integer that overflows int.
 			if (v.Min < -2147483647.0 && Math.Truncate(v.Min) == v.Min)
 			{
-				var minValue = v.Min;
-				return minValue.ToString("F");
+				return v.Min.ToString("F");
       }
       return v.Min.ToString("G");
 		}
@@ -1205,10 +1204,8 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
 			  );
 		}
 
-		private static string GenerateDatabaseEnumarrayTableEntry(TDB_DataModel.VarDec v, int thisIndexLable, int totalEnumVars)
+		private static string GenerateDatabaseEnumarrayTableEntry(TDB_DataModel.VarDec v, int arrayNumber, int totalEnumVars)
 		{
-			int arrayNumber = thisIndexLable;
-			
 			return string.Format("{{ \"{0}\", {1}, {2}, {3}, {4}, {5:G}, {6}, \"{7}\", {8}, {9}, {10}, VarDecEnum_{11}_1, VarDecEnum_{11}_2, VardecHeaderDec_{12} }},"
 			  , v.Name
 			  , DatabaseDataType(v.Type)
@@ -1263,10 +1260,10 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
 			return enumBuilder.ToString();
 		}
 
-		private static string GenerateEnumarrayDefinitionLists(TDB_DataModel.VarDec v, int thisIndexLable, int totalEnumVars)
+		private static string GenerateEnumarrayDefinitionLists(TDB_DataModel.VarDec v, int arrayNumber, int totalEnumVars)
 		{
 			var sb = new System.Text.StringBuilder();
-			sb.AppendFormat("ENUMDec_List VarDecEnum_{0}_1[{1}]=", (totalEnumVars + thisIndexLable), v.ColHeader.EnumDef.Items.Length);
+			sb.AppendFormat("ENUMDec_List VarDecEnum_{0}_1[{1}]=", (totalEnumVars + arrayNumber), v.ColHeader.EnumDef.Items.Length);
 			sb.AppendLine();
 			sb.AppendLine("{");
 
@@ -1293,7 +1290,7 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
 			//
 			// Generate 2nd Variable columnEnum definitions
 			//
-			sb.AppendFormat("ENUMDec_List VarDecEnum_{0}_2[{1}]=", (totalEnumVars + thisIndexLable), v.RowHeader.EnumDef.Items.Length);
+			sb.AppendFormat("ENUMDec_List VarDecEnum_{0}_2[{1}]=", (totalEnumVars + arrayNumber), v.RowHeader.EnumDef.Items.Length);
 			sb.AppendLine();
 			sb.AppendLine("{");
 
@@ -1333,7 +1330,7 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
 
 			foreach (var kvp in columnEnums)
 			{
-				sb.AppendFormat("ENUMDec_List VarDecEnum_{0}_3_{1}[{2}]=", (totalEnumVars + thisIndexLable), kvp.Key + 1, kvp.Value.Items.Length);
+				sb.AppendFormat("ENUMDec_List VarDecEnum_{0}_3_{1}[{2}]=", (totalEnumVars + arrayNumber), kvp.Key + 1, kvp.Value.Items.Length);
 				sb.AppendLine();
 				sb.AppendLine("{");
 
@@ -1357,7 +1354,7 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
 			//
 			// Prepare column headers to follow columnEnum data details, and using the data just identified in the loop above
 			//
-			sb.AppendFormat("HEADERDec_List VardecHeaderDec_{0} [{1}]=", thisIndexLable, v.ColLen);
+			sb.AppendFormat("HEADERDec_List VardecHeaderDec_{0} [{1}]=", arrayNumber, v.ColLen);
 			sb.AppendLine();
 			sb.AppendLine("{");
 
@@ -1366,7 +1363,7 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
 				if (columnEnums.ContainsKey(i))
 				{
           string colEnumDefaultStr = string.IsNullOrEmpty(columnEnums[i].Default) ? "Unknown" : columnEnums[i].Default;
-          sb.AppendFormat("{{VarDecEnum_{0}_3_{1}, {2}, \"{3}\"}},", (totalEnumVars + thisIndexLable), (i + 1), columnEnums[i].Items.Length, colEnumDefaultStr);
+          sb.AppendFormat("{{VarDecEnum_{0}_3_{1}, {2}, \"{3}\"}},", (totalEnumVars + arrayNumber), (i + 1), columnEnums[i].Items.Length, colEnumDefaultStr);
 
 					sb.AppendLine();
 				}
@@ -1505,8 +1502,7 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
 			{
 				// With more than four tokens, the first is dropped along with all but the last of
 				// the extras. Example: "X RO RW NA x RW" becomes "RO RW NA RW".
-				string[] tmpAccess = access;
-				access = new string[] { tmpAccess[1], tmpAccess[2], tmpAccess[3], tmpAccess[tmpAccess.Length - 1] };
+				access = new string[] { access[1], access[2], access[3], access[access.Length - 1] };
 			}
 
 			var access_string = "";
@@ -1604,14 +1600,14 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
         sortedVarDecList.Add((uint)((vardec.Table << 16) | (vardec.Item)), vardec);
       }
 
-      int addresssArrayIndex;
+      int addressArrayIndex;
       foreach (TDB_DataModel.VarDec vardec in sortedVarDecList.Values)
       {
         // Context storage and Text variables go to the characteristic range starting at
         // 0x80000000; everything else goes to the measurement range starting at 0x40000000.
-        addresssArrayIndex = (vardec.Storage == TDB_DataModel.Storage.Context) ? 0 : 1;
+        addressArrayIndex = (vardec.Storage == TDB_DataModel.Storage.Context) ? 0 : 1;
         if (vardec.Class == TDB_DataModel.ClassID.Text)
-          addresssArrayIndex = 0;
+          addressArrayIndex = 0;
 
         // A name seen before reuses the first address and does not advance the base, so each
         // distinct name takes space only once.
@@ -1621,11 +1617,11 @@ S_EriReqTblList const* GetERIRequestTablePtr(uint1 table)
         }
         else
         {
-          vardec.OnlineAddress = baseAddress[addresssArrayIndex];
+          vardec.OnlineAddress = baseAddress[addressArrayIndex];
           // Addresses are packed back to back with no alignment. Example: a 4-byte Var at
           // 0x80000000 puts the next characteristic at 0x80000004. A size of 0 from
           // CalculateVarDecSize makes the next variable share the same address.
-          baseAddress[addresssArrayIndex] += CalculateVarDecSize(vardec, VarDecs, messageWriter);
+          baseAddress[addressArrayIndex] += CalculateVarDecSize(vardec, VarDecs, messageWriter);
           VarDecSimpleNameList.Add(vardec.Name, vardec);
         }
       }
