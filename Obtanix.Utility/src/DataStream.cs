@@ -219,7 +219,7 @@ namespace Obtanix.Utility
             {
                 throw new IOException("Stream too short");
             }
-            return ((byte)_encodedStream.ReadByte() != 0);
+            return (_encodedStream.ReadByte() != 0);
         }
 
         public void WriteBoolean8(bool value)
