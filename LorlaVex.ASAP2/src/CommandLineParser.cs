@@ -164,11 +164,11 @@ namespace LorlaVex
 				// "--x") so they are not found again. The index is made one short of the next
 				// switch's real position.
 				int lead = inParse.Length - inParse.TrimStart(switchTokens).Length;
-				int nextNonWs = NextSwitchPosition(inParse.Substring(lead));
-				if (nextNonWs >= 0)
+				int nextSwitch = NextSwitchPosition(inParse.Substring(lead));
+				if (nextSwitch >= 0)
 				{
-					nextNonWs += lead - 1;
-					token = inParse.Substring(0, nextNonWs).Trim();
+					nextSwitch += lead - 1;
+					token = inParse.Substring(0, nextSwitch).Trim();
 				}
 
 				// Have token, evaluate against registered switches
@@ -246,12 +246,12 @@ namespace LorlaVex
 		private int NextSwitchPosition(string inParse)
 		{
 			int nextSwitchPosition = -1;
-			bool isWhiteSpace = false;
+			bool afterNonWhiteSpace = false;
 
 			for (int i = 0; i < inParse.Length; i++)
 			{
 				// first non-whitespace character outside of a quoted region
-				if (!isWhiteSpace && Array.IndexOf<char>(switchTokens, inParse[i]) >= 0)
+				if (!afterNonWhiteSpace && Array.IndexOf<char>(switchTokens, inParse[i]) >= 0)
 				{
 					nextSwitchPosition = i;
 					break;
@@ -277,7 +277,7 @@ namespace LorlaVex
 				}
 
 				// track whether or not the current parsed character is whitespace
-				isWhiteSpace = !Char.IsWhiteSpace(inParse[i]);
+				afterNonWhiteSpace = !Char.IsWhiteSpace(inParse[i]);
 			}
 
 			return nextSwitchPosition;

@@ -215,7 +215,7 @@ namespace LorlaVex.ASAP2 {
             }
         }
 
-        private void AddItemsFromRecord(VarDec varDec, bool p) {
+        private void AddItemsFromRecord(VarDec varDec, bool isCharacteristic) {
             LogWarning(String.Format("Records and Record Arrays are not supported." +
                                      "  No items generated for '{0}'", varDec.Name));
         }
@@ -511,7 +511,7 @@ namespace LorlaVex.ASAP2 {
         /// Emits a prelookup as axis points and records it by name so that curves and maps can
         /// reference it later.
         /// </summary>
-        private void AddPrelookup(VarDec varDec, ReadOnly ReadOnly) {
+        private void AddPrelookup(VarDec varDec, ReadOnly readOnly) {
 
             //ASAP1b Mandatory: Name, Long Identifier, Data Type, Conversion, Resolution, Accuracy, Limits
             var axisPts = new AxisPts();
@@ -542,7 +542,7 @@ namespace LorlaVex.ASAP2 {
             axisPts.MaxAxisPoints = (short)varDec.OrdArrayLen;
             axisPts.LowerLimit = varDec.Min;
             axisPts.UpperLimit = varDec.Max;
-            axisPts.ReadOnly = ReadOnly;
+            axisPts.ReadOnly = readOnly;
             AddFunction(varDec.Group, varDec.Name, false);
             a2l.Project.Modules[0].Add(axisPts);
 

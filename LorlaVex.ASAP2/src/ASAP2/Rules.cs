@@ -280,22 +280,22 @@ namespace LorlaVex.ASAP2
         }
 
         /// <summary>
-        /// Throws on null, and on input that is empty after trimming, because invalidId[0] is read.
+        /// Throws on null, and on input that is empty after trimming, because ident[0] is read.
         /// </summary>
         public static string ASAP2Ident(string source)
         {
             // Every character other than letters, digits, '.', '[' and ']' becomes '_'; e.g. " a-b
             // c " becomes "a_b_c".
-            var invalidId = Regex.Replace(
+            var ident = Regex.Replace(
                 source.Trim(), @"[^a-zA-Z0-9\.\[\]]", "_");
             // A leading digit or an exact keyword match is prefixed with '_': "2x" gives "_2x" and
             // "MAP" gives "_MAP".
-            if (char.IsDigit(invalidId[0])
-                || Array.IndexOf(ASAP2Keywords, invalidId) >= 0)
+            if (char.IsDigit(ident[0])
+                || Array.IndexOf(ASAP2Keywords, ident) >= 0)
             {
-                invalidId = '_' + invalidId;
+                ident = '_' + ident;
             }
-            return invalidId;
+            return ident;
         }
     }
 }
