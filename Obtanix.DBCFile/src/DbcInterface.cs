@@ -195,67 +195,67 @@ namespace Obtanix.DBCFile
             {
                 if (msg_list_ptr != IntPtr.Zero)
                 {
-                    IntPtr pAddressOfFunctionPtr = NativeMethods.GetProcAddress(pDll, "can_db_is_msg_attribute_defined");
-                    IntPtr pAddressOfFunctionPtr2 = NativeMethods.GetProcAddress(pDll, "can_db_get_msg_attrval");
-                    IntPtr pAddressOfFunctionPtr3 = NativeMethods.GetProcAddress(pDll, "can_db_is_attribute_defined_for_type");
-                    IntPtr pAddressOfFunctionPtr4 = NativeMethods.GetProcAddress(pDll, "can_db_get_attrdefault");
+                    IntPtr pIsMsgAttributeDefined = NativeMethods.GetProcAddress(pDll, "can_db_is_msg_attribute_defined");
+                    IntPtr pGetMsgAttrval = NativeMethods.GetProcAddress(pDll, "can_db_get_msg_attrval");
+                    IntPtr pIsAttributeDefinedForType = NativeMethods.GetProcAddress(pDll, "can_db_is_attribute_defined_for_type");
+                    IntPtr pGetAttrdefault = NativeMethods.GetProcAddress(pDll, "can_db_get_attrdefault");
 
                     // All four helper exports must exist before any message is read, so a parser
                     // lacking one yields an empty list plus a callback message.
-                    if (pAddressOfFunctionPtr == IntPtr.Zero)
+                    if (pIsMsgAttributeDefined == IntPtr.Zero)
                     {
                         UserMessageCallback("Error: Parser method not defined for \"can_db_is_msg_attribute_defined\"");
                         return messageList;
                     }
 
-                    if (pAddressOfFunctionPtr2 == IntPtr.Zero)
+                    if (pGetMsgAttrval == IntPtr.Zero)
                     {
                         UserMessageCallback("Error: Parser method not defined for \"can_db_get_msg_attrval\"");
                         return messageList;
                     }
 
-                    if (pAddressOfFunctionPtr3 == IntPtr.Zero)
+                    if (pIsAttributeDefinedForType == IntPtr.Zero)
                     {
                         UserMessageCallback("Error: Parser method not defined for \"can_db_is_attribute_defined_for_type\"");
                         return messageList;
                     }
 
-                    if (pAddressOfFunctionPtr4 == IntPtr.Zero)
+                    if (pGetAttrdefault == IntPtr.Zero)
                     {
                         UserMessageCallback("Error: Parser method not defined for \"can_db_get_attrdefault\"");
                         return messageList;
                     }
 
-                    can_db_is_msg_attribute_defined innerIsD = (can_db_is_msg_attribute_defined)Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionPtr, typeof(can_db_is_msg_attribute_defined));
-                    can_db_get_msg_attrval innerGetV = (can_db_get_msg_attrval)Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionPtr2, typeof(can_db_get_msg_attrval));
-                    can_db_is_attribute_defined_for_type appCanFDExists = (can_db_is_attribute_defined_for_type) Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionPtr3, typeof(can_db_is_attribute_defined_for_type));
-                    can_db_get_attrdefault appCanFDDefVal= (can_db_get_attrdefault) Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionPtr4, typeof(can_db_get_attrdefault));
+                    can_db_is_msg_attribute_defined isMsgAttributeDefined = (can_db_is_msg_attribute_defined)Marshal.GetDelegateForFunctionPointer(pIsMsgAttributeDefined, typeof(can_db_is_msg_attribute_defined));
+                    can_db_get_msg_attrval getMsgAttrval = (can_db_get_msg_attrval)Marshal.GetDelegateForFunctionPointer(pGetMsgAttrval, typeof(can_db_get_msg_attrval));
+                    can_db_is_attribute_defined_for_type isAttributeDefinedForType = (can_db_is_attribute_defined_for_type) Marshal.GetDelegateForFunctionPointer(pIsAttributeDefinedForType, typeof(can_db_is_attribute_defined_for_type));
+                    can_db_get_attrdefault getAttrdefault= (can_db_get_attrdefault) Marshal.GetDelegateForFunctionPointer(pGetAttrdefault, typeof(can_db_get_attrdefault));
 
                     // The slot holds the head of the message list; a zero head means the file
                     // defined no messages.
-                    IntPtr sym = Marshal.ReadIntPtr(msg_list_ptr);
-                    IntPtr attr = Marshal.ReadIntPtr(attr_def_list_ptr);
+                    IntPtr firstMsgPtr = Marshal.ReadIntPtr(msg_list_ptr);
+                    IntPtr attrDefList = Marshal.ReadIntPtr(attr_def_list_ptr);
 
                     // The database-wide default for CANFD_BRS is read once here and used for FD
                     // messages that do not set the attribute themselves.
-                    int app_band_exists = appCanFDExists(attr, can_db_obj_t.kObjMessage, "CANFD_BRS");
-                    bool app_band_def = false;
-                    if (app_band_exists > 0)
+                    int brsDefaultDefined = isAttributeDefinedForType(attrDefList, can_db_obj_t.kObjMessage, "CANFD_BRS");
+                    bool brsDefault = false;
+                    if (brsDefaultDefined > 0)
                     {
                         // The default is read as a string and only a leading "1" counts as
                         // enabled, so "0", "" or "10"-style values behave by that first character.
-                        can_db_attr_value_t result = appCanFDDefVal(attr, "CANFD_BRS");
+                        can_db_attr_value_t result = getAttrdefault(attrDefList, "CANFD_BRS");
                         string defValue = Marshal.PtrToStringAnsi(result.sval);
                         // A null string from the parser would throw here.
-                        app_band_def = defValue.StartsWith("1");
+                        brsDefault = defValue.StartsWith("1");
                     }
 
-                    if (sym != IntPtr.Zero)
+                    if (firstMsgPtr != IntPtr.Zero)
                     {
                         T1 msg;
 
                         // declare a pointer variable to hold the address of the node
-                        IntPtr curMsgPtr = sym;
+                        IntPtr curMsgPtr = firstMsgPtr;
 
                         // keep fetching messages until we encounter a null one
                         do
@@ -270,32 +270,32 @@ namespace Obtanix.DBCFile
                             currentMessage.Name = msg.name;
                             // The low 29 bits carry the identifier and bit 31 flags an extended
                             // frame, so 0x80000123 gives Identifier 0x123 with Extended true.
-                            currentMessage.Identifier = msg.id & 0x1FFFFFFF; // last 29 bits are for the message id
+                            currentMessage.Identifier = msg.id & (uint) EXTENDED_ID.MASK; // last 29 bits are for the message id
                             currentMessage.Comment = msg.comment;
                             currentMessage.Length = msg.bytcnt;
-                            currentMessage.Extended = (msg.id & 0x80000000) == 0x80000000;
+                            currentMessage.Extended = (msg.id & (uint) EXTENDED_ID.BIT) == (uint) EXTENDED_ID.BIT;
                             
-                            int exists = innerIsD(curMsgPtr, "GenMsgCycleTime");
+                            int exists = isMsgAttributeDefined(curMsgPtr, "GenMsgCycleTime");
                             if (exists != 0)
                             {
-                                can_db_attr_value_t result = innerGetV(curMsgPtr, "GenMsgCycleTime");
+                                can_db_attr_value_t result = getMsgAttrval(curMsgPtr, "GenMsgCycleTime");
                                 currentMessage.GenMsgCycleTime = result.dval;
                             }
 
-                            exists = innerIsD(curMsgPtr, "VFrameFormat");
+                            exists = isMsgAttributeDefined(curMsgPtr, "VFrameFormat");
                             if (exists != 0)
                             {
-                                can_db_attr_value_t result = innerGetV(curMsgPtr, "VFrameFormat");
+                                can_db_attr_value_t result = getMsgAttrval(curMsgPtr, "VFrameFormat");
                                 // Only VFrameFormat values above 1 are treated as CAN FD; values 0
                                 // and 1 leave UseCanFD false.
                                 currentMessage.UseCanFD = result.dval > 1.0;
 
                                 if (currentMessage.UseCanFD)
                                 {
-                                    exists = innerIsD(curMsgPtr, "CANFD_BRS");
+                                    exists = isMsgAttributeDefined(curMsgPtr, "CANFD_BRS");
                                     if (exists != 0)
                                     {
-                                        can_db_attr_value_t result2 = innerGetV(curMsgPtr, "CANFD_BRS");
+                                        can_db_attr_value_t result2 = getMsgAttrval(curMsgPtr, "CANFD_BRS");
                                         // Any positive per-message value turns bit rate switching
                                         // on.
                                         currentMessage.CanFD_BRS = result2.dval > 0.0;
@@ -304,7 +304,7 @@ namespace Obtanix.DBCFile
                                     {
                                         // Falls back to the database default only when the message
                                         // itself lacks the attribute.
-                                        currentMessage.CanFD_BRS = app_band_def;
+                                        currentMessage.CanFD_BRS = brsDefault;
                                     }
                                 }
                             }
@@ -917,7 +917,7 @@ namespace Obtanix.DBCFile
         #region enums
 
         /// <summary>
-        /// Same mask and flag values as the literals used when building message identifiers.
+        /// The identifier bits and the extended-frame flag of a message id.
         /// </summary>
         private enum EXTENDED_ID : uint
         {
