@@ -65,12 +65,11 @@ namespace SidXmlCompressor
             {
                 // The cast limits input to files under 2 GB.
                 fileSizeBytes = (int)filestream.Length;
-                MemoryStream memoryStreamTemp = new MemoryStream(fileSizeBytes);
+                memoryStream = new MemoryStream(fileSizeBytes);
 
                 // Read the whole source file into the byte array.
-                filestream.CopyTo(memoryStreamTemp);
-                memoryStreamTemp.Position = 0;
-                memoryStream = memoryStreamTemp;
+                filestream.CopyTo(memoryStream);
+                memoryStream.Position = 0;
             }
 
             if (Options.Decompress)
@@ -102,7 +101,7 @@ namespace SidXmlCompressor
                     {
                         do
                         {
-                            decompressBytes = gzip.Read(buffer, 0, 1024 * 1024);
+                            decompressBytes = gzip.Read(buffer, 0, buffer.Length);
                             if (decompressBytes > 0)
                             {
                                 stream.Write(buffer, 0, decompressBytes);
