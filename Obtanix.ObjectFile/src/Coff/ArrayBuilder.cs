@@ -20,7 +20,6 @@ namespace Obtanix.ObjectFile.Coff
 				return ;
 			if (entry.AuxillaryEntryCount == 0)
 				return ;
-			int arrayDimensionCount = ((AuxArrayEntry) entry.AuxillaryEntry).ArrayDimensionCount;
 			int[] dims = ((AuxArrayEntry) entry.AuxillaryEntry).ArrayDimensions;
 			listener.OnArray(entry.Name, entry.Value, entry.Type, dims, entry.InitialValues);
 		}
@@ -34,7 +33,6 @@ namespace Obtanix.ObjectFile.Coff
             if ((!entry.StorageClass.External) && (!entry.StorageClass.Static) && (!entry.StorageClass.MemberOfStruct))
                 return;
             if (!entry.Type.SupportedType) return;
-            int arrayDimensionCount = ((AuxArrayEntry)entry.AuxillaryEntry).ArrayDimensionCount;
             int[] dims = ((AuxArrayEntry)entry.AuxillaryEntry).ArrayDimensions;
             listener.OnArray(entry.Name, entry.Value, entry.Type, dims, entry.InitialValues);
         }

@@ -85,8 +85,7 @@ namespace Obtanix.ObjectFile.Coff
             SymbolType type = SymbolType.Create(_header, SymbolTableEntryInputStream.ExtractInt16(symbolTableEntry, 14));
             SymbolStorageClass storageClass = SymbolStorageClass.Create(_header, symbolTableEntry[16]);
             byte valuesCount = symbolTableEntry[17];
-            SymbolAuxEntry[] auxillaryEntry = new SymbolAuxEntry[valuesCount];
-            auxillaryEntry = SymbolAuxEntry.Create(_header, storageClass, type, (int)valuesCount);
+            SymbolAuxEntry[] auxillaryEntry = SymbolAuxEntry.Create(_header, storageClass, type, valuesCount);
             for (int i = 0; i < auxillaryEntry.Length; ++i)
             {
                 auxillaryEntry[i].Stream = _symbolTableInputStream.GetNextEntry();
@@ -154,7 +153,7 @@ namespace Obtanix.ObjectFile.Coff
             }
             else
             {
-                result = new string(string.Empty.ToCharArray());
+                result = string.Empty;
                 for (int i = 0; i < 8; i++)
                 {
                     if (symbolTableEntry[i] != 0)

@@ -58,7 +58,7 @@ namespace Obtanix.ObjectFile.ELF
         {
             // Any raw type value converts, named or not, so comparisons against the named members
             // just fail for unknown types.
-            get { return (SectionTypes)System.Enum.ToObject(typeof(SectionTypes), _sectionType); }
+            get { return (SectionTypes)_sectionType; }
         }
         #endregion Properties
 

@@ -182,10 +182,9 @@ namespace Obtanix.ObjectFile.ELF.Dwarf.Abbreviation
 				return;
 			}
 
-			var temp = new LEB128Value(inStream, false);
 			// Tag values outside the enum still convert without throwing and fall through to the
 			// not-used factory.
-			var tagCode = (TagCodes) Enum.ToObject(typeof (TagCodes), temp.Value);
+			var tagCode = (TagCodes)new LEB128Value(inStream, false).Value;
 			_tagCodeDelegate = GetTagCodeDelegate(tagCode);
 			// The children flag is a single byte, not a LEB128 value; only 0x01 counts as having
 			// children.

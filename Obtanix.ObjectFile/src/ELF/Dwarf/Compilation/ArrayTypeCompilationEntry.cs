@@ -96,8 +96,7 @@ namespace Obtanix.ObjectFile.ELF.Dwarf.Compilation
 
 		public Sid.Descriptors.EventStatusDescriptor BuildEventStatusDescriptor()
 		{
-			var descriptor = _typeEntry.BuildEventStatusDescriptor();
-			return descriptor;
+			return _typeEntry.BuildEventStatusDescriptor();
 		}
 
 		public Sid.Descriptors.IDataTypeDescriptor BuildDataTypeDescriptor()
