@@ -36,24 +36,24 @@ namespace Obtanix.MotoDatabase
 			Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
 
 			/// parse the command line switches and their arguments
-			var switchHandler = new CommandLineParser(Environment.CommandLine);
+			var commandLineParser = new CommandLineParser(Environment.CommandLine);
 			
-			switchHandler.CaseInsensitive = true; // ignore case when comparing switches
+			commandLineParser.CaseInsensitive = true; // ignore case when comparing switches
 
 			// process the source MotoTune.xml file
-			switchHandler.AddSwitch("m", MotoTuneXMLSwitch);
-			switchHandler.AddSwitch("l"							, (@switch, value) => { Options.LogfilePath = value; });
-			switchHandler.AddSwitch("o"							, (@switch, value) => { Options.OutputPath = value; });
-			switchHandler.AddSwitch("u"							, (@switch, value) => { Options.UpdatedMotoTuneXmlPath = value; });
+			commandLineParser.AddSwitch("m", MotoTuneXMLSwitch);
+			commandLineParser.AddSwitch("l"							, (@switch, value) => { Options.LogfilePath = value; });
+			commandLineParser.AddSwitch("o"							, (@switch, value) => { Options.OutputPath = value; });
+			commandLineParser.AddSwitch("u"							, (@switch, value) => { Options.UpdatedMotoTuneXmlPath = value; });
 			// Each value given to -includeFiles becomes one #include line, in the order given.
-			switchHandler.AddSwitch("includeFiles"	, (@switch, value) => { Options.IncludeFiles.AddRange(value); });
-			switchHandler.AddSwitch("xcptdb"				, (string @switch, string value) => { Options.XcpTableDB_C = true; });
-			switchHandler.AddSwitch("nodll"					, (string @switch, string value) => { Options.NoDatabase_C = true; });
-			switchHandler.AddSwitch("notdb"					, (string @switch, string value) => { Options.NoTableDB_C = true; });
-			switchHandler.AddSwitch("help"					, (string @switch, string value) => { ShowUsage(); });
+			commandLineParser.AddSwitch("includeFiles"	, (@switch, value) => { Options.IncludeFiles.AddRange(value); });
+			commandLineParser.AddSwitch("xcptdb"				, (string @switch, string value) => { Options.XcpTableDB_C = true; });
+			commandLineParser.AddSwitch("nodll"					, (string @switch, string value) => { Options.NoDatabase_C = true; });
+			commandLineParser.AddSwitch("notdb"					, (string @switch, string value) => { Options.NoTableDB_C = true; });
+			commandLineParser.AddSwitch("help"					, (string @switch, string value) => { ShowUsage(); });
 
 			// invoke the handling methods now that all switch handlers are registered and parsing rules are known
-			switchHandler.Parse();
+			commandLineParser.Parse();
 			
 
 			if (string.IsNullOrEmpty(Options.MotoTuneXmlPath))
@@ -132,10 +132,10 @@ namespace Obtanix.MotoDatabase
 				{
 					// The last Table0Revision element wins when there are several; int.Parse
 					// throws on a non-numeric value, which the outer catch reports.
-					var table0RevEL = Array.FindLast(motoTuneDllVarDecs.UnknownElements, element => element.Name == "Table0Revision");
+					var table0RevElement = Array.FindLast(motoTuneDllVarDecs.UnknownElements, element => element.Name == "Table0Revision");
 					// Without the element, table 0 is given revision 9; tables 1 to 7 are always
 					// given revision 1 in GenerateDatabaseTableRevLists.
-					int table0Rev   = table0RevEL == null ? 9 : int.Parse(table0RevEL.InnerText);
+					int table0Rev   = table0RevElement == null ? 9 : int.Parse(table0RevElement.InnerText);
 
 					var sb = new StringBuilder();
 
