@@ -15,7 +15,7 @@ namespace LorlaVex.MotoZip
 		/// Packing is the default; only -u switches to unpacking.
 		/// </summary>
 		public static bool Compress = true;
-		public static bool UsePassoword = false;
+		public static bool UsePassword = false;
 		public static string Password = null;
 		public static int CompressionFactor = 15;
 		public static string ZipComment = null;
@@ -25,8 +25,8 @@ namespace LorlaVex.MotoZip
 		{
 			get
 			{
-				Assembly ass = Assembly.GetExecutingAssembly();
-				FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(ass.Location);
+				Assembly assembly = Assembly.GetExecutingAssembly();
+				FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(assembly.Location);
 				string program = Path.GetFileName(versionInfo.FileName);
 
 				// This text goes through string.Format, so any literal brace added here must be

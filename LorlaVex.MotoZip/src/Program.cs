@@ -109,7 +109,7 @@ namespace LorlaVex.MotoZip
 
 				// encrypt the resulting zip image
 				compress.EncryptCode = Options.Password;
-				compress.EncryptFlag = Options.UsePassoword;
+				compress.EncryptFlag = Options.UsePassword;
 				compress.SEInfo = CDZipSNET.SEI.DZSEI_DEF_ON;
 				// compress to a specified zip image
 				compress.ActionDZ = CDZipSNET.DZACTION.DZACTION_ZIP;
@@ -155,7 +155,7 @@ namespace LorlaVex.MotoZip
 
 				// decrypt the image to extract the files
 				decompress.DecryptCode = Options.Password;
-				decompress.DecryptFlag = Options.UsePassoword;
+				decompress.DecryptFlag = Options.UsePassword;
 
 				// we want to read out the compressed image comment/version number?
 				if (Options.UseZipComment)
@@ -220,7 +220,7 @@ namespace LorlaVex.MotoZip
 			// An empty -p value leaves encryption off.
 			if (!string.IsNullOrEmpty(value))
 			{
-				Options.UsePassoword = true;
+				Options.UsePassword = true;
 				Options.Password = value;
 			}
 		}
