@@ -162,14 +162,14 @@ namespace Obtanix
             if (commandLine[0] == '"')
             {
                 // Executable path is wrapped with quotes, likely due to spaces.
-                int posClosingTag = commandLine.IndexOf('"', 1);
-                if (posClosingTag == -1)
+                int closingQuote = commandLine.IndexOf('"', 1);
+                if (closingQuote == -1)
                 {
                     throw new InvalidOperationException("Unbalanced quotes detected on command line.");
                 }
 
-                executablePath = commandLine.Substring(1, posClosingTag - 1);
-                commandLine = commandLine.Substring(posClosingTag + 1, commandLine.Length - posClosingTag - 1);
+                executablePath = commandLine.Substring(1, closingQuote - 1);
+                commandLine = commandLine.Substring(closingQuote + 1, commandLine.Length - closingQuote - 1);
             }
             else
             {
@@ -294,7 +294,7 @@ namespace Obtanix
 
         private int NextSwitchPosition(string inParse)
         {
-            int paramPos = -1;
+            int switchPos = -1;
 
             bool lastEntryWasWhiteSpace = true;
             for (int i = 0; i < inParse.Length; ++i)
@@ -303,22 +303,22 @@ namespace Obtanix
                 // dash inside a value such as "a-b" does not split it.
                 if (lastEntryWasWhiteSpace && Array.IndexOf(switchTokens, inParse[i]) >= 0)
                 {
-                    paramPos = i;
+                    switchPos = i;
                     break;
                 }
 
                 if (inParse[i] == '"')
                 {
                     // Quotes are used when paramters are separated by delimiters like a space
-                    int quoteClosingTag = inParse.IndexOf('"', i + 1);
-                    if (quoteClosingTag == -1)
+                    int closingQuote = inParse.IndexOf('"', i + 1);
+                    if (closingQuote == -1)
                     {
                         throw new InvalidOperationException("Unbalanced quotes detected on command line.");
                     }
 
                     // When the closing quote is the last character, nothing after it can start a
                     // switch.
-                    if (quoteClosingTag + 1 >= inParse.Length)
+                    if (closingQuote + 1 >= inParse.Length)
                     {
                         break;
                     }
@@ -326,13 +326,13 @@ namespace Obtanix
                     // Jumps past the closing quote so tokens inside quotes are never taken as
                     // switches. The loop's ++i then skips one more character, which is usually the
                     // whitespace after the quote.
-                    i = quoteClosingTag + 1;
+                    i = closingQuote + 1;
                    
                 }
                 lastEntryWasWhiteSpace = Char.IsWhiteSpace(inParse[i]);
             }
 
-            return paramPos;
+            return switchPos;
         }
 
         private class CommandLineParserEvent
