@@ -287,7 +287,7 @@ namespace LorlaVex.ASAP2 {
                     xAxisDescr.UpperLimit = varDec.ColLen;
                     var tmpIndicies = new List<double>();
                     for (int i = 0; i < varDec.ColLen; ++i) {
-                        tmpIndicies.Add((double)i);
+                        tmpIndicies.Add(i);
                     }
                     xAxisDescr.FixAxisParList = new FixAxisParList(tmpIndicies.ToArray());
 
@@ -320,7 +320,7 @@ namespace LorlaVex.ASAP2 {
                     yAxisDescr.UpperLimit = varDec.RowLen;
                     tmpIndicies = new List<double>();
                     for (int i = 0; i < varDec.RowLen; ++i) {
-                        tmpIndicies.Add((double)i);
+                        tmpIndicies.Add(i);
                     }
                     yAxisDescr.FixAxisParList = new FixAxisParList(tmpIndicies.ToArray());
 
@@ -578,7 +578,7 @@ namespace LorlaVex.ASAP2 {
 
             // Text is modelled as TextLen one-byte characters, which is why the limits are 0 to
             // 255.
-            characteristic.MatrixDim = new MatrixDim((short)varDec.TextLen, (short)1);
+            characteristic.MatrixDim = new MatrixDim((short)varDec.TextLen, 1);
             characteristic.Number = new Number((short)varDec.TextLen);
             characteristic.LowerLimit = 0;
             characteristic.UpperLimit = 255;
