@@ -76,7 +76,7 @@ namespace LorlaVex.Elf.DataModel
                 globalSymbolDictionary.Clear();
                 if (value != null)
                 {
-                    for (uint index = 0; (UInt64)index < (UInt64)value.Length; index++)
+                    for (uint index = 0; index < value.Length; index++)
                     {
                         globalSymbolDictionary.Add(value[index].Name, value[index]);
                     }
