@@ -99,12 +99,12 @@ namespace LorlaVex.Elf.Parser
 
             // Walk the debug information section to find and process compilation units
             binaryReader.BaseStream.Seek(debugInfoStart, SeekOrigin.Begin);
-            UInt32 completeHeaderLength = (UInt32)debugInfoStart;
-            while (completeHeaderLength < debugInfoStart + debug_info_size)
+            UInt32 headerStart = (UInt32)debugInfoStart;
+            while (headerStart < debugInfoStart + debug_info_size)
             {
                 // Fetch header and decode
                 CompilationUnitHeader compilationUnitHeader = Utilities.ReadStruct<CompilationUnitHeader>(binaryReader, isBigEndian);
-                DwarfDump.DumpCompilationUnitHeader(compilationUnitHeader, completeHeaderLength - (UInt32)debugInfoStart);
+                DwarfDump.DumpCompilationUnitHeader(compilationUnitHeader, headerStart - (UInt32)debugInfoStart);
                 
                 // Fetch network of abbreviations and build up lookup dictionary
                 if (abbrevLookups.ContainsKey(compilationUnitHeader.AbbrevOffset))
@@ -125,7 +125,7 @@ namespace LorlaVex.Elf.Parser
                 // Skip processing anything but compilation units (DW_TAG_compilation_unit)
                 if (dwTag == (uint)EntryTag.DW_TAG_compilation_unit)
                 {
-                    DebugInformationEntry debugInfoEntry = ProcessCompilationUnitTag(binaryReader, abbrevReader, debug_str_reader, compilationUnitHeader, completeHeaderLength - (UInt32)debugInfoStart, abbrevEntryIndex, abbrevLookup);
+                    DebugInformationEntry debugInfoEntry = ProcessCompilationUnitTag(binaryReader, abbrevReader, debug_str_reader, compilationUnitHeader, headerStart - (UInt32)debugInfoStart, abbrevEntryIndex, abbrevLookup);
                     if (debugInfoEntry != null)
                     {
                         debugInformationEntryList.Add(debugInfoEntry);
@@ -133,13 +133,13 @@ namespace LorlaVex.Elf.Parser
                 }
 
                 // Advance to next compilation unit and start over
-                UInt64 nextHeaderStart = (UInt64)completeHeaderLength + (UInt64)compilationUnitHeader.CompilationUnitSize + 4UL;
+                UInt64 nextHeaderStart = (UInt64)headerStart + (UInt64)compilationUnitHeader.CompilationUnitSize + 4UL;
                 if (nextHeaderStart >= (UInt64)(debugInfoStart + debug_info_size))
                 {
                     break;
                 }
-                completeHeaderLength = (UInt32)nextHeaderStart;
-                binaryReader.BaseStream.Seek(completeHeaderLength, SeekOrigin.Begin);
+                headerStart = (UInt32)nextHeaderStart;
+                binaryReader.BaseStream.Seek(headerStart, SeekOrigin.Begin);
             }
 
             //
@@ -656,19 +656,19 @@ namespace LorlaVex.Elf.Parser
                         return null;
                     }
                     Enumeration enumeration = typeDictionary.Enums[typeReference.Name];
-                    uint? totalSizeOfBytes3 = (enumeration.SizeInBytesSpecified) ? (uint)(enumeration.SizeInBytes * arrayMultiplier) : (uint?)null;
-                    if (totalSizeOfBytes3 == null)
+                    uint? enumerationSize = (enumeration.SizeInBytesSpecified) ? (uint)(enumeration.SizeInBytes * arrayMultiplier) : (uint?)null;
+                    if (enumerationSize == null)
                     {
                         return null;
                     }
-                    return totalSizeOfBytes3.Value;
+                    return enumerationSize.Value;
                 case TypeReference.TypeNamespace.Fundamental:
-                    uint? totalSizeOfBytes = (typeReference.SizeInBytesSpecified) ? (uint)(typeReference.SizeInBytes * arrayMultiplier) : (uint?)null;
-                    if (totalSizeOfBytes == null)
+                    uint? fundamentalSize = (typeReference.SizeInBytesSpecified) ? (uint)(typeReference.SizeInBytes * arrayMultiplier) : (uint?)null;
+                    if (fundamentalSize == null)
                     {
                         return null;
                     }
-                    return totalSizeOfBytes.Value;
+                    return fundamentalSize.Value;
                 case TypeReference.TypeNamespace.Subroutine:
                     return null;
                 case TypeReference.TypeNamespace.Union:
@@ -677,24 +677,24 @@ namespace LorlaVex.Elf.Parser
                         return null;
                     }
                     Union union = typeDictionary.Unions[typeReference.Name];
-                    uint? totalSizeOfBytes2 = (union.SizeInBytesSpecified) ? (uint)(union.SizeInBytes * arrayMultiplier) : (uint?)null;
-                    if (totalSizeOfBytes2 == null)
+                    uint? unionSize = (union.SizeInBytesSpecified) ? (uint)(union.SizeInBytes * arrayMultiplier) : (uint?)null;
+                    if (unionSize == null)
                     {
                         return null;
                     }
-                    return totalSizeOfBytes2.Value;
+                    return unionSize.Value;
                 case TypeReference.TypeNamespace.Struct:
                     if (!typeDictionary.Structs.ContainsKey(typeReference.Name))
                     {
                         return null;
                     }
                     Struct structure = typeDictionary.Structs[typeReference.Name];
-                    uint? totalSizeOfBytes4 = (structure.SizeInBytesSpecified) ? (uint)(structure.SizeInBytes * arrayMultiplier) : (uint?)null;
-                    if (totalSizeOfBytes4 == null)
+                    uint? structureSize = (structure.SizeInBytesSpecified) ? (uint)(structure.SizeInBytes * arrayMultiplier) : (uint?)null;
+                    if (structureSize == null)
                     {
                         return null;
                     }
-                    return totalSizeOfBytes4.Value;
+                    return structureSize.Value;
                 case TypeReference.TypeNamespace.TypeDefinition:
                     if (!typeDictionary.TypeDefs.ContainsKey(typeReference.Name))
                     {
