@@ -116,13 +116,13 @@ namespace Obtanix
             // path.
             if (toParse[0] == '\"')
             {
-                int commaIndex = toParse.IndexOf('\"', 1);
+                int closeQuoteIndex = toParse.IndexOf('\"', 1);
 
-                if (commaIndex == -1)
+                if (closeQuoteIndex == -1)
                     throw new InvalidOperationException("Unbalanced quotes detected on command line.");
 
-                executablePath = toParse.Substring(1, commaIndex - 1);
-                toParse = toParse.Substring(commaIndex + 1);
+                executablePath = toParse.Substring(1, closeQuoteIndex - 1);
+                toParse = toParse.Substring(closeQuoteIndex + 1);
             }
             else
             {

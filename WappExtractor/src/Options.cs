@@ -19,9 +19,9 @@ namespace Obtanix
             get
             {
                 var assembly = Assembly.GetExecutingAssembly();
-                var me = FileVersionInfo.GetVersionInfo(assembly.Location);
+                var versionInfo = FileVersionInfo.GetVersionInfo(assembly.Location);
 
-                string filename = Path.GetFileName(me.FileName);
+                string filename = Path.GetFileName(versionInfo.FileName);
                 string message = string.Format(
 @"{0} {1}- Extracts the WAPP file memory content 
     Version: {2}
@@ -38,7 +38,7 @@ where:
 When -sb and -app is not provided, they will be defaulted to same path and same 
     name of the application with ""_app"" and ""_sb"" inserted.  
 "
-                , filename, string.Empty,me.FileVersion);
+                , filename, string.Empty,versionInfo.FileVersion);
 
                 return message;
             }

@@ -89,10 +89,10 @@ namespace Obtanix
                 Console.WriteLine(platform);
             }
 
-			var softBootDb = (WAppFirmware.DataBlock)
+			var softBootDataBlock = (WAppFirmware.DataBlock)
 				info.GetValue("_softBootDataBlock", typeof(WAppFirmware.DataBlock));
 
-			if (softBootDb.Data != null && softBootDb.Data.Length > 0)
+			if (softBootDataBlock.Data != null && softBootDataBlock.Data.Length > 0)
 			{
 				if (softBootImage == IntPtr.Zero)
 				{
@@ -101,9 +101,9 @@ namespace Obtanix
 					softBootImage = CSAEWinInteropWrapper.CSAENew("sr://" + Path.GetRandomFileName());
 				}
 
-				int hr = CSAEWinInteropWrapper.CSAEInsertFlatBinaryImage(softBootImage, softBootDb.Address,
-											  Convert.ToByte(0x40), softBootDb.Data, 
-											  Convert.ToUInt32(softBootDb.Data.Length));
+				int hr = CSAEWinInteropWrapper.CSAEInsertFlatBinaryImage(softBootImage, softBootDataBlock.Address,
+											  Convert.ToByte(0x40), softBootDataBlock.Data, 
+											  Convert.ToUInt32(softBootDataBlock.Data.Length));
 
 				if (hr != 0)
 				{
@@ -125,10 +125,10 @@ namespace Obtanix
 				CSAEWinInteropWrapper.CSAEClose(softBootImage);
 			}
 
-			var appDbs = (WAppFirmware.DataBlock[])
+			var applicationDataBlocks = (WAppFirmware.DataBlock[])
 				info.GetValue("_applicationDataBlocks", typeof(WAppFirmware.DataBlock[]));
 
-			foreach (var db in appDbs)
+			foreach (var dataBlock in applicationDataBlocks)
 			{
 				// Every application block goes into one shared image, which is created on the
 				// first block.
@@ -137,9 +137,9 @@ namespace Obtanix
 					applicationImage = CSAEWinInteropWrapper.CSAENew("sr://" + Path.GetRandomFileName());
 				}
 
-                int hr = CSAEWinInteropWrapper.CSAEInsertFlatBinaryImage(applicationImage, db.Address,
-                                      Convert.ToByte(0x40), db.Data, 
-                                      Convert.ToUInt32(db.Data.Length));
+                int hr = CSAEWinInteropWrapper.CSAEInsertFlatBinaryImage(applicationImage, dataBlock.Address,
+                                      Convert.ToByte(0x40), dataBlock.Data, 
+                                      Convert.ToUInt32(dataBlock.Data.Length));
 
                 if (hr != 0)
                 {
