@@ -65,8 +65,7 @@ namespace MotoCoderSaxon
                     {
                         if ( getModuleFamilyPathResult != null)
                         {
-                            XdmValue targetAttr = getModuleFamilyPathResult;
-                            string targetPath = targetAttr.Unwrap().getStringValue();
+                            string targetPath = getModuleFamilyPathResult.Unwrap().getStringValue();
                             // A file name is appended so the folder becomes a base whose last
                             // segment is replaced, keeping the folder itself in the resolved URI.
                             Uri targetUri = new Uri((targetPath + @"/placeholder.txt"));

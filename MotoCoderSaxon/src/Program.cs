@@ -47,7 +47,7 @@ namespace MotoCoderSaxon
         /// Caches compiled stylesheets by path for nested transforms; paths are used as given, so
         /// two spellings of one file compile twice.
         /// </summary>
-        private static Dictionary<string,XsltExecutable> stlyesheetDictionary = new Dictionary<string,XsltExecutable>();
+        private static Dictionary<string,XsltExecutable> stylesheetDictionary = new Dictionary<string,XsltExecutable>();
         private static bool showTimeSwitch = false;
 
         static void Main(string[] args)
@@ -201,7 +201,7 @@ namespace MotoCoderSaxon
                         // integer 255.
                         if (paramValue.StartsWith("0x") && UInt32.TryParse(paramValue.Substring(2),NumberStyles.HexNumber,CultureInfo.InvariantCulture, out value))
                         {
-                            transformer.SetParameter(new QName("", "", paramParts[0]), new XdmAtomicValue((Int64)value));
+                            transformer.SetParameter(new QName("", "", paramParts[0]), new XdmAtomicValue(value));
                         }
                         else if (UInt32.TryParse(paramValue, NumberStyles.Any, CultureInfo.InvariantCulture, out value))
                         {
@@ -211,7 +211,7 @@ namespace MotoCoderSaxon
                             if (value == 1)
                                 transformer.SetParameter(new QName("", "", paramParts[0]), new XdmAtomicValue(true));
                             else
-                                transformer.SetParameter(new QName("", "", paramParts[0]), new XdmAtomicValue((Int64)value));
+                                transformer.SetParameter(new QName("", "", paramParts[0]), new XdmAtomicValue(value));
                         }
                         else
                         {
@@ -271,7 +271,7 @@ namespace MotoCoderSaxon
             Stopwatch timer = Stopwatch.StartNew();
 
 
-            if (!stlyesheetDictionary.ContainsKey(styleSheetWindowsPath))
+            if (!stylesheetDictionary.ContainsKey(styleSheetWindowsPath))
             {
 
                 // Compile the transform style sheet
@@ -294,14 +294,14 @@ namespace MotoCoderSaxon
                 }
 
                 // Save the compiled stylesheet object into the dictionary
-                stlyesheetDictionary[styleSheetWindowsPath] = executable;
+                stylesheetDictionary[styleSheetWindowsPath] = executable;
 
 
 
             }
             else  // Stylesheet already located, so use the cache
             {
-                transformer = stlyesheetDictionary[styleSheetWindowsPath].Load();
+                transformer = stylesheetDictionary[styleSheetWindowsPath].Load();
             }
 
             transformer.InitialContextNode = current;
