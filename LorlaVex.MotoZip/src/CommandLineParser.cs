@@ -107,14 +107,14 @@ namespace LorlaVex.MotoZip
 			if (parse[0] == '"')
 			{
 				// the executable path is quoted - find the closing quote
-				int c = parse.IndexOf('"', 1);
+				int closeQuote = parse.IndexOf('"', 1);
 
-				if (c == -1)
+				if (closeQuote == -1)
 					throw new InvalidOperationException("Unbalanced quotes detected on command line.");
 
-				this.executablePath = parse.Substring(1, c - 1);
+				this.executablePath = parse.Substring(1, closeQuote - 1);
 				// extract and remove the executable path from the string to parse
-				parse = parse.Substring(c + 1);
+				parse = parse.Substring(closeQuote + 1);
 			}
 			else
 			{
@@ -168,25 +168,25 @@ namespace LorlaVex.MotoZip
 					thisSwitch = parse.Substring(0, nextSwitch).Trim();
 
 				// find the first space character in thisSwitch
-				int w = thisSwitch.Length;
+				int switchEnd = thisSwitch.Length;
 
 				for (int s = 0; s < thisSwitch.Length; s++)
 				{
 					if (char.IsWhiteSpace(thisSwitch[s]))
 					{
-						w = s;
+						switchEnd = s;
 						break;
 					}
 				}
 
-				if (w > 0)
+				if (switchEnd > 0)
 				{
 					bool recognized = false;
 					RegexOptions options = caseInsensitive ? RegexOptions.IgnoreCase : RegexOptions.None;
 
 					// Drops the leading token character, so "-I" becomes "I"; handlers get the
 					// switch as typed, whatever the case setting.
-					string currentSwitch = thisSwitch.Substring(0, w).Substring(1);
+					string currentSwitch = thisSwitch.Substring(0, switchEnd).Substring(1);
 
 					foreach (KeyValuePair<string, CommandLineParserEvent> commandSwitch in registeredSwitches)
 					{
@@ -199,9 +199,9 @@ namespace LorlaVex.MotoZip
 
 							// The parameter is everything after the first whitespace, so spaces
 							// inside a value survive; every double quote is removed.
-							if (w < thisSwitch.Length)
+							if (switchEnd < thisSwitch.Length)
 								// remove all quotes from the string before processing
-								switchParam = Regex.Replace(thisSwitch.Substring(w).Trim(), "\"", string.Empty);
+								switchParam = Regex.Replace(thisSwitch.Substring(switchEnd).Trim(), "\"", string.Empty);
 
 							if (commandSwitch.Value.IsSimpleSwitch)
 							{
@@ -211,12 +211,12 @@ namespace LorlaVex.MotoZip
 							{
 								// List switches split on commas, drop empty items and trim each
 								// one.
-								string[] switches = switchParam.Split(listDelimiters, StringSplitOptions.RemoveEmptyEntries);
+								string[] switchParams = switchParam.Split(listDelimiters, StringSplitOptions.RemoveEmptyEntries);
 
-								for (int i2 = 0; i2 < switches.Length; i2++)
-									switches[i2] = switches[i2].Trim();
+								for (int i2 = 0; i2 < switchParams.Length; i2++)
+									switchParams[i2] = switchParams[i2].Trim();
 
-								commandSwitch.Value.Fire(currentSwitch, switches);
+								commandSwitch.Value.Fire(currentSwitch, switchParams);
 							}
 
 							recognized = true;
@@ -259,18 +259,18 @@ namespace LorlaVex.MotoZip
 				{
 					// find the close quote and move to the first position
 					// after that quote
-					int q = inParse.IndexOf('"', i + 1);
+					int closeQuote = inParse.IndexOf('"', i + 1);
 
-					if (q == -1)
+					if (closeQuote == -1)
 						throw new InvalidOperationException("Unbalanced quotes detected on command line.");
 
 					// if the quote was closed off at the end of the string
 					// then our work is done
-					if (q + 1 >= inParse.Length)
+					if (closeQuote + 1 >= inParse.Length)
 						break;
 
 					// otherwise move to the first character after the closed quote
-					i = q + 1;
+					i = closeQuote + 1;
 				}
 
 				afterText = !char.IsWhiteSpace(inParse[i]);
