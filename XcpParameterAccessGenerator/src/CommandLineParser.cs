@@ -76,16 +76,16 @@ namespace Obtanix
         }
         public void AddSwitches(IEnumerable<string> commandSwitches, SimpleSwitchHandler handler)
         {
-            foreach (string p in commandSwitches)
+            foreach (string commandSwitch in commandSwitches)
             {
-                this.AddSwitch(p, handler);
+                this.AddSwitch(commandSwitch, handler);
             }
         }
         public void AddSwitches(IEnumerable<string> commandSwitches, ListSwitchHandler handler)
         {
-            foreach (string p in commandSwitches)
+            foreach (string commandSwitch in commandSwitches)
             {
-                this.AddSwitch(p, handler);
+                this.AddSwitch(commandSwitch, handler);
             }
         }
         public void Parse()

@@ -91,28 +91,28 @@ namespace Obtanix
         /// when levels are one-based; write is taken from the first W token at or after that read
         /// token. When nothing matches, 255 is kept.
         /// </summary>
-        static void CalculateAccessLevels(string Access, out byte readAccess, out byte writeAccess)
+        static void CalculateAccessLevels(string access, out byte readAccess, out byte writeAccess)
         {
-            bool r = false;
-            bool w = false;
+            bool readFound = false;
+            bool writeFound = false;
             readAccess = 255;
             writeAccess = 255;
 
-            string[] tokens = Access.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] tokens = access.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
             for (int i = 0; i < tokens.Length; i++)
             {
-                if (!r && tokens[i].Contains("R"))
+                if (!readFound && tokens[i].Contains("R"))
                 {
                     // With one-based levels, for "- RW" read and write are both 2; with
                     // -useLevelZero both are 1.
                     readAccess = (byte)((Options.AccessLevelsOneJustified) ? i + 1 : i);
-                    r = true;
+                    readFound = true;
                 }
-                if (r && !w && tokens[i].Contains("W"))
+                if (readFound && !writeFound && tokens[i].Contains("W"))
                 {
                     writeAccess = (byte)((Options.AccessLevelsOneJustified) ? i + 1 : i);
-                    w = true;
+                    writeFound = true;
                 }
             }
         }
