@@ -236,19 +236,19 @@ namespace Obtanix
         }
       }
 
-      List<string> srcDataToRemove = new List<string>();
+      List<string> tempFilesToRemove = new List<string>();
 
       // compressed srecord to srecord...
       if (Path.GetExtension(Options.SoftBootPath).ToLower() == ".srz")
       {
         // appCount is reused here, and its value from the application parse is overwritten.
-        SortedDictionary<uint, MemoryRegion> sb = CSAEWinMemoryRegion.CSAEWinParseMemoryRegions
+        SortedDictionary<uint, MemoryRegion> softBootRegions = CSAEWinMemoryRegion.CSAEWinParseMemoryRegions
           ("srz://",
            Options.SoftBootPath,
            5u * 1024u,
            out appCount);
 
-        if (sb == null)
+        if (softBootRegions == null)
         {
           Environment.ExitCode = 1;
           return;
@@ -256,7 +256,7 @@ namespace Obtanix
 
         // The conversion below writes all regions into a single temp file, but only a single
         // region is accepted.
-        if (sb.Count != 1)
+        if (softBootRegions.Count != 1)
         {
           Console.Error.WriteLine("\nERROR: WAPP file generation can only accept softboot consists of a single logical memory region.");
           Environment.ExitCode = 1;
@@ -269,7 +269,7 @@ namespace Obtanix
         IntPtr context = CSAEWinInteropWrapper.CSAENew(
           "sr://" + tempFile);
 
-        foreach (MemoryRegion region in sb.Values)
+        foreach (MemoryRegion region in softBootRegions.Values)
         {
           CSAEWinInteropWrapper.CSAEInsertFlatBinaryImage(context, region.StartAddress , OUTPUT_PAGE_SIZE, region.MemoryData, region.MemoryDataLength);
         }
@@ -280,7 +280,7 @@ namespace Obtanix
         CSAEWinInteropWrapper.CSAEClose(context);
 
         // delete the temp file at the end of generation
-        srcDataToRemove.Add(tempFile);
+        tempFilesToRemove.Add(tempFile);
 
         // use it...
         Options.SoftBootPath = tempFile;
@@ -302,7 +302,7 @@ namespace Obtanix
             CSAEWinInteropWrapper.CSAEClose(context);
 
             // delete the temp file at the end of generation
-            srcDataToRemove.Add(tempFile);
+            tempFilesToRemove.Add(tempFile);
             // The path is replaced only after the temp file has been added to the delete list, so
             // it is always cleaned up.
             Options.ApplicationPaths[i] = tempFile;
@@ -332,7 +332,7 @@ namespace Obtanix
       {
         // Runs on both success and failure of the build; temp files are removed only once the
         // build has finished with them.
-        foreach (string path in srcDataToRemove)
+        foreach (string path in tempFilesToRemove)
           TryDelete(path);
       }
 
