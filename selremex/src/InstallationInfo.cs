@@ -20,18 +20,18 @@ namespace selremex
         /// </summary>
         public static Dictionary<string, string> MatlabMiroRixMapping = new Dictionary<string, string>();
 
-        private static string _mcsregistryroot;
-        private static string _mcslegacyregistryroot;
+        private static string _branelorRegistryRoot;
+        private static string _branelorLegacyRegistryRoot;
 
         public static string BRANELORRegistryRoot
         {
-            get { return _mcsregistryroot; }
-            set { _mcsregistryroot = value; }
+            get { return _branelorRegistryRoot; }
+            set { _branelorRegistryRoot = value; }
         }
         public static string BRANELORLegacyRegistryRoot
         {
-            get { return _mcslegacyregistryroot; }
-            set { _mcslegacyregistryroot = value; }
+            get { return _branelorLegacyRegistryRoot; }
+            set { _branelorLegacyRegistryRoot = value; }
         }
 
         /// <summary>
@@ -80,11 +80,11 @@ namespace selremex
                 MatlabMiroRixMapping[matlabInstall.Name] = mirorixVersion;
             }
             string ActiveRegistryRoot = Path.Combine(BRANELORRegistryRoot, "Active");
-            using (RegistryKey MyAction = Registry.LocalMachine.OpenSubKey(ActiveRegistryRoot+Path.DirectorySeparatorChar+matlabInstall.Name, RegistryKeyPermissionCheck.ReadWriteSubTree))
+            using (RegistryKey activeKey = Registry.LocalMachine.OpenSubKey(ActiveRegistryRoot+Path.DirectorySeparatorChar+matlabInstall.Name, RegistryKeyPermissionCheck.ReadWriteSubTree))
             {
-                if (MyAction != null)
+                if (activeKey != null)
                 {
-                    MyAction.SetValue("MIRORIX_VERSION", mirorixVersion);
+                    activeKey.SetValue("MIRORIX_VERSION", mirorixVersion);
                 }
             }
         }
@@ -100,12 +100,12 @@ namespace selremex
                 MatlabVersions[matlabInstall.Name].AssociatedCustomInstallDir = path;
             }
             string ActiveRegistryRoot = Path.Combine(BRANELORRegistryRoot, "Active");
-            using (RegistryKey MyAction = Registry.LocalMachine.OpenSubKey(ActiveRegistryRoot+Path.DirectorySeparatorChar+matlabInstall.Name, RegistryKeyPermissionCheck.ReadWriteSubTree))
+            using (RegistryKey activeKey = Registry.LocalMachine.OpenSubKey(ActiveRegistryRoot+Path.DirectorySeparatorChar+matlabInstall.Name, RegistryKeyPermissionCheck.ReadWriteSubTree))
             {
-                if (MyAction != null)
+                if (activeKey != null)
                 {
-                    MyAction.SetValue("MIRORIX_VERSION", "Custom");
-                    MyAction.SetValue("INSTALL_DIR", path);
+                    activeKey.SetValue("MIRORIX_VERSION", "Custom");
+                    activeKey.SetValue("INSTALL_DIR", path);
                 }
             }
         }

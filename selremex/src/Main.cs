@@ -104,19 +104,19 @@ namespace selremex
             #region btnVersions
             //Build buttons for all known mirorix versions.
             yCoord += 20;
-            foreach(MiroRixInstall mhw in InstallationInfo.MiroRixVersions.Values)
+            foreach(MiroRixInstall mirorixInstall in InstallationInfo.MiroRixVersions.Values)
             {
                 RadioButton btnVersion = new RadioButton();
-                btnVersion.Text = mhw.Name;
+                btnVersion.Text = mirorixInstall.Name;
                 btnVersion.Width = 300;
                 btnVersion.CheckedChanged += new EventHandler(mirorixVersionSelectButton_CheckedChanged);
                 btnVersion.Location = new System.Drawing.Point(10, yCoord);
 
                 // Names must be unique, because Add throws ArgumentException on a duplicate. The
                 // name is also the key used into MiroRixVersions and the mapping.
-                mirorixVersionButtons.Add(mhw.Name, btnVersion);
+                mirorixVersionButtons.Add(mirorixInstall.Name, btnVersion);
                 pn1.Controls.Add(btnVersion);
-                toolTip1.SetToolTip(btnVersion, String.Format("MiroRix located at \"{0}\" will enabled for the currently selected MATLAB version.", mhw.InstallDir));
+                toolTip1.SetToolTip(btnVersion, String.Format("MiroRix located at \"{0}\" will enabled for the currently selected MATLAB version.", mirorixInstall.InstallDir));
                 versionselectorHelp.SetHelpKeyword(btnVersion, @"InstalledRadioSelection.html");
                 versionselectorHelp.SetHelpNavigator(btnVersion, HelpNavigator.Topic);
 
@@ -366,10 +366,10 @@ namespace selremex
                     // A version stays in commonMirorixs only if it supports every installed
                     // MATLAB version. For example, with installs A and B, a version supporting
                     // only A is dropped and shown as not supported by all.
-                    foreach (MiroRixInstall mhw in InstallationInfo.MiroRixVersions.Values)
+                    foreach (MiroRixInstall mirorixInstall in InstallationInfo.MiroRixVersions.Values)
                         foreach (MatlabInstall matlabInstall in InstallationInfo.MatlabVersions.Values)
-                            if (!mhw.SupportedMatlabVersions.Contains(matlabInstall.Version) && commonMirorixs.Contains(mhw.Name))
-                                commonMirorixs.Remove(mhw.Name);
+                            if (!mirorixInstall.SupportedMatlabVersions.Contains(matlabInstall.Version) && commonMirorixs.Contains(mirorixInstall.Name))
+                                commonMirorixs.Remove(mirorixInstall.Name);
 
                     //Update buttons w/ text for all compatible.
                     foreach (string version in mirorixVersionButtons.Keys)
@@ -455,16 +455,16 @@ namespace selremex
 
             void cmbMATLABVersion_SelectedIndexChanged(object sender, EventArgs e)
             {
-                int xx = 0;
+                int index = 0;
                 // Finds the install at the selected position, relying on the combo having been
                 // filled in this same order. With SelectedIndex -1 nothing matches and the
                 // previous install stays selected.
                 foreach (MatlabInstall matlabInstall in InstallationInfo.MatlabVersions.Values)
                 {
-                    if (cmbMATLABVersion.SelectedIndex == xx)
+                    if (cmbMATLABVersion.SelectedIndex == index)
                         matlabInstallBeingEdited = matlabInstall;
 
-                    xx++;
+                    index++;
                 }
 
                 SelectMatlabVersion(matlabInstallBeingEdited);
@@ -544,11 +544,11 @@ namespace selremex
                 }
             }
 
-            private void SetMiroRixAssociation(string mhVersion)
+            private void SetMiroRixAssociation(string mirorixVersion)
             {
-                if (InstallationInfo.MiroRixVersions.ContainsKey(mhVersion))
+                if (InstallationInfo.MiroRixVersions.ContainsKey(mirorixVersion))
                 {
-                    MiroRixInstall mirorixInstall = InstallationInfo.MiroRixVersions[mhVersion];
+                    MiroRixInstall mirorixInstall = InstallationInfo.MiroRixVersions[mirorixVersion];
                     if (ckbUseSameMH.Checked)
                     {
                         foreach (MatlabInstall matlabInstall in InstallationInfo.MatlabVersions.Values)
@@ -591,30 +591,30 @@ namespace selremex
             private void SetAllUseSameMH(bool bUse)
             {
                 // Path.Combine joins with a backslash, which is also the registry key separator.
-                string mcsActiveVersionsKey = Path.Combine(InstallationInfo.BRANELORRegistryRoot, "Active");
+                string activeVersionsKey = Path.Combine(InstallationInfo.BRANELORRegistryRoot, "Active");
 
                 // Opens under HKLM for writing. If the key does not exist, nothing is saved. An
                 // int is stored as a DWORD of 1 or 0.
-                using (RegistryKey mcsregvw = Registry.LocalMachine.OpenSubKey(mcsActiveVersionsKey, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                using (RegistryKey activeKey = Registry.LocalMachine.OpenSubKey(activeVersionsKey, RegistryKeyPermissionCheck.ReadWriteSubTree))
                 {
-                    if (mcsregvw != null)
-                        mcsregvw.SetValue("MIRORIX_SHARED_USE", (bUse ? 1 :0));
+                    if (activeKey != null)
+                        activeKey.SetValue("MIRORIX_SHARED_USE", (bUse ? 1 :0));
                 }
             }
 
             private bool GetAllUseSameMH()
             {
-                string mcsActiveVersionsKey = Path.Combine(InstallationInfo.BRANELORRegistryRoot, "Active");
+                string activeVersionsKey = Path.Combine(InstallationInfo.BRANELORRegistryRoot, "Active");
                 
-                using (RegistryKey mcsregvw = Registry.LocalMachine.OpenSubKey(mcsActiveVersionsKey, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                using (RegistryKey activeKey = Registry.LocalMachine.OpenSubKey(activeVersionsKey, RegistryKeyPermissionCheck.ReadWriteSubTree))
                 {
-                    if (mcsregvw != null)
-                        if (mcsregvw.GetValue("MIRORIX_SHARED_USE") != null)
+                    if (activeKey != null)
+                        if (activeKey.GetValue("MIRORIX_SHARED_USE") != null)
                         {
                             // The cast needs a DWORD value, and any other type throws
                             // InvalidCastException. Any positive number counts as shared; zero or
                             // a negative value does not.
-                            int useSame = (int) mcsregvw.GetValue("MIRORIX_SHARED_USE");
+                            int useSame = (int) activeKey.GetValue("MIRORIX_SHARED_USE");
                             if (useSame > 0)
                                 return true;
                         }
