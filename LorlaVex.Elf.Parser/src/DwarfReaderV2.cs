@@ -80,7 +80,7 @@ namespace LorlaVex.Elf.Parser
             {
                 Elf32_Shdr shdrDebugStr = sectionHeaders[".debug_str"];
                 binaryReader.BaseStream.Seek(shdrDebugStr.sh_offset, SeekOrigin.Begin);
-                debug_str_reader = new BinaryReader(new MemoryStream(ReadBlock(binaryReader, (UInt64)shdrDebugStr.sh_size)));
+                debug_str_reader = new BinaryReader(new MemoryStream(ReadBlock(binaryReader, shdrDebugStr.sh_size)));
             }
 
             // First read the abbreviations into a memory stream
@@ -333,7 +333,6 @@ namespace LorlaVex.Elf.Parser
                             // Fetch the low/high code addresses for this function
                             if (currentEntry.Attributes.ContainsAttribute(Attribute.DW_AT_low_pc))
                             {
-                                AttributeEntry attributeEntry_LowPc = currentEntry.Attributes.AttributeEntry(Attribute.DW_AT_low_pc);
                                 subprogram.StartingAddress = currentEntry.Attributes.AttributeEntry(Attribute.DW_AT_low_pc).Value;
                             }
                             if (currentEntry.Attributes.ContainsAttribute(Attribute.DW_AT_high_pc))
@@ -989,10 +988,10 @@ namespace LorlaVex.Elf.Parser
                     switch (expression.Length)
                     {
                         case 1 + 2: // opcode (1 byte) + address (2 bytes)
-                            globalVariableAddress = (UInt32)this.ReadUint<UInt16>(expressionReader);
+                            globalVariableAddress = this.ReadUint<UInt16>(expressionReader);
                             break;
                         case 1 + 4: // opcode (1 byte) + address (4 bytes)
-                            globalVariableAddress = (UInt32)this.ReadUint<UInt32>(expressionReader);
+                            globalVariableAddress = this.ReadUint<UInt32>(expressionReader);
                             break;
                         default:
                             globalVariableAddress = null;
@@ -1331,33 +1330,33 @@ namespace LorlaVex.Elf.Parser
                 {
                     case AttributeForm.DW_FORM_data8:
                     case AttributeForm.DW_FORM_ref8:
-                        attributeEntry = new AttributeEntry(attrib, (UInt64)this.ReadUint<UInt64>(binaryReader));
+                        attributeEntry = new AttributeEntry(attrib, this.ReadUint<UInt64>(binaryReader));
                         break;
 
                     case AttributeForm.DW_FORM_data1:
                     case AttributeForm.DW_FORM_flag:
-                        attributeEntry = new AttributeEntry(attrib, (UInt64)this.ReadUint<byte>(binaryReader));
+                        attributeEntry = new AttributeEntry(attrib, this.ReadUint<byte>(binaryReader));
                         break;
 
                     case AttributeForm.DW_FORM_data2:
-                        attributeEntry = new AttributeEntry(attrib, (UInt64)this.ReadUint<UInt16>(binaryReader));
+                        attributeEntry = new AttributeEntry(attrib, this.ReadUint<UInt16>(binaryReader));
                         break;
 
                     case AttributeForm.DW_FORM_data4:
                     case AttributeForm.DW_FORM_sec_offset:
-                        attributeEntry = new AttributeEntry(attrib, (UInt64)this.ReadUint<UInt32>(binaryReader));
+                        attributeEntry = new AttributeEntry(attrib, this.ReadUint<UInt32>(binaryReader));
                         break;
 
                     case AttributeForm.DW_FORM_addr:
-                        attributeEntry = new AttributeEntry(attrib, (UInt64)(UInt32)ReadAddress(binaryReader, header), AttributeEntry.Type.Address);
+                        attributeEntry = new AttributeEntry(attrib, (UInt32)ReadAddress(binaryReader, header), AttributeEntry.Type.Address);
                         break;
 
                     case AttributeForm.DW_FORM_udata:
-                        attributeEntry = new AttributeEntry(attrib, (UInt64)(UInt32)ReadUnsignedLEB128(binaryReader));
+                        attributeEntry = new AttributeEntry(attrib, (UInt32)ReadUnsignedLEB128(binaryReader));
                         break;
 
                     case AttributeForm.DW_FORM_sdata:
-                        attributeEntry = new AttributeEntry(attrib, (UInt64)(UInt32)ReadSignedLEB128(binaryReader));
+                        attributeEntry = new AttributeEntry(attrib, (UInt32)ReadSignedLEB128(binaryReader));
                         break;
 
                     case AttributeForm.DW_FORM_string:
@@ -1377,11 +1376,11 @@ namespace LorlaVex.Elf.Parser
                         break;
 
                     case AttributeForm.DW_FORM_block2:
-                        attributeEntry = new AttributeEntry(attrib, binaryReader.ReadBytes((int)this.ReadUint<UInt16>(binaryReader)));
+                        attributeEntry = new AttributeEntry(attrib, binaryReader.ReadBytes(this.ReadUint<UInt16>(binaryReader)));
                         break;
 
                     case AttributeForm.DW_FORM_block4:
-                        attributeEntry = new AttributeEntry(attrib, ReadBlock(binaryReader, (UInt64)this.ReadUint<UInt32>(binaryReader)));
+                        attributeEntry = new AttributeEntry(attrib, ReadBlock(binaryReader, this.ReadUint<UInt32>(binaryReader)));
                         break;
 
                     case AttributeForm.DW_FORM_block:
@@ -1390,19 +1389,19 @@ namespace LorlaVex.Elf.Parser
                         break;
 
                     case AttributeForm.DW_FORM_ref1:
-                        attributeEntry = new AttributeEntry(attrib, (UInt64)(compilationHeaderStart + this.ReadUint<byte>(binaryReader)), AttributeEntry.Type.Reference);
+                        attributeEntry = new AttributeEntry(attrib, compilationHeaderStart + this.ReadUint<byte>(binaryReader), AttributeEntry.Type.Reference);
                         break;
 
                     case AttributeForm.DW_FORM_ref2:
-                        attributeEntry = new AttributeEntry(attrib, (UInt64)(compilationHeaderStart + this.ReadUint<UInt16>(binaryReader)), AttributeEntry.Type.Reference);
+                        attributeEntry = new AttributeEntry(attrib, compilationHeaderStart + this.ReadUint<UInt16>(binaryReader), AttributeEntry.Type.Reference);
                         break;
 
                     case AttributeForm.DW_FORM_ref4:
-                        attributeEntry = new AttributeEntry(attrib, (UInt64)(compilationHeaderStart + this.ReadUint<UInt32>(binaryReader)), AttributeEntry.Type.Reference);
+                        attributeEntry = new AttributeEntry(attrib, compilationHeaderStart + this.ReadUint<UInt32>(binaryReader), AttributeEntry.Type.Reference);
                         break;
 
                     case AttributeForm.DW_FORM_ref_addr:
-                        attributeEntry = new AttributeEntry(attrib, (UInt64)(UInt32)ReadAddress(binaryReader, header), AttributeEntry.Type.Reference);
+                        attributeEntry = new AttributeEntry(attrib, (UInt32)ReadAddress(binaryReader, header), AttributeEntry.Type.Reference);
                         break;
 
                     case AttributeForm.DW_FORM_flag_present:
