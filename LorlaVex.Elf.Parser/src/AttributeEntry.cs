@@ -65,11 +65,11 @@ namespace LorlaVex.Elf.Parser
         /// <summary>
         /// Value stays 0 for block entries.
         /// </summary>
-        public AttributeEntry(uint attr, byte[] arr)
+        public AttributeEntry(uint attr, byte[] block)
         {
             ParsedType = Type.Array;
             Attribute = attr;
-            BlockValue = arr;
+            BlockValue = block;
         }
 
         public AttributeEntry(uint attr, string text)
