@@ -59,23 +59,23 @@ namespace selremex
         {
             get
             {
-                string Name;
+                string friendlyName;
                 // Without a root only the version is shown, so an empty MatLabRoot never reaches
                 // DirectoryInfo.
                 if (!String.IsNullOrEmpty(this.MatLabRoot))
                 {
                     DirectoryInfo di = new DirectoryInfo(this.MatLabRoot);
-                    Name = "MATLAB " + this.Version + " (" + di.Name + ")";
+                    friendlyName = "MATLAB " + this.Version + " (" + di.Name + ")";
                 }
                 else
                 {
-                    Name = "MATLAB " + this.Version;
+                    friendlyName = "MATLAB " + this.Version;
                 }
                 if (this.ShowPlatform)
                 {
-                    Name += String.Format(" {0} Edition", this.MatLabPlatform);
+                    friendlyName += String.Format(" {0} Edition", this.MatLabPlatform);
                 }
-                return Name;
+                return friendlyName;
             }
         }
 	}
