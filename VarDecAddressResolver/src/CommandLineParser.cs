@@ -281,11 +281,11 @@ namespace LorlaVex
         private int NextSwitchPosition(string inParse)
         {
             int newStart = -1;
-            bool quotes = false;
+            bool insideParameter = false;
             for (int i = 0; i < inParse.Length; i++)
             {
-                // if we are inside quotes do not section
-                if (!quotes && (Array.IndexOf(this.switchTokens, inParse[i]) >= 0))
+                // if we are inside a parameter do not section
+                if (!insideParameter && (Array.IndexOf(this.switchTokens, inParse[i]) >= 0))
                 {
                     //Found a switch token
                     newStart = i;
@@ -315,7 +315,7 @@ namespace LorlaVex
 
                 // A switch token counts only at the start of a word: after any non-space character
                 // the next character is not treated as a switch, so "a-b" stays one value.
-                quotes = !char.IsWhiteSpace(inParse[i]);
+                insideParameter = !char.IsWhiteSpace(inParse[i]);
             }
 
             return newStart;

@@ -37,7 +37,7 @@ namespace LorlaVex
 
             // Unlike the path switches, this handler takes an array of values and expects exactly
             // two: the RAM section name, then its flash copy.
-            parser.AddSwitch("InitialisedRAM", ApplicationPathsSwitch);
+            parser.AddSwitch("InitialisedRAM", InitialisedRamSwitch);
 
             parser.Parse();
 
@@ -57,12 +57,12 @@ namespace LorlaVex
                 return;
             }
 
-            MotoTuneDll tduDoc;
+            MotoTuneDll tdbDocument;
             LorlaVex.Elf.DataModel.Document elfDocument;
             
             try
             {
-                tduDoc = MotoTuneDll.Load(Options.SourcePath);
+                tdbDocument = MotoTuneDll.Load(Options.SourcePath);
                 elfDocument = LorlaVex.Elf.DataModel.Document.Load(Options.ElfPath);
             }
             catch (Exception ex)
@@ -131,7 +131,7 @@ namespace LorlaVex
             }
 
             List<VarDec> failedVardecs = new List<VarDec>();
-            foreach (VarDec vard in tduDoc.VarDecs)
+            foreach (VarDec vard in tdbDocument.VarDecs)
             {
                 // A struct path, when present, takes precedence over the plain name as the symbol
                 // to resolve.
@@ -375,7 +375,7 @@ namespace LorlaVex
             }
 
             // Set RAM variables to Flash for non-failed vardecs
-            foreach (VarDec vard in tduDoc.VarDecs)
+            foreach (VarDec vard in tdbDocument.VarDecs)
             {
                 // Temp storage is excluded from the flash mapping, and failed vardecs keep
                 // whatever address they already had.
@@ -411,7 +411,7 @@ namespace LorlaVex
 
             List<string> addressUpdatedVardecs = new List<string>();
             Dictionary<ulong, VarDec> checkAddresses = new Dictionary<ulong, VarDec>();
-            foreach (VarDec vard in tduDoc.VarDecs)
+            foreach (VarDec vard in tdbDocument.VarDecs)
             {
                 // Only the first vardec with a given name takes part in the shared-address check;
                 // later ones with the same name are skipped.
@@ -441,7 +441,7 @@ namespace LorlaVex
 
             // Without -o, the output goes beside the input, for example "symbols.xml" becomes
             // "symbols.updated.xml".
-            tduDoc.Save(Options.OutputPath ?? Path.ChangeExtension(Options.SourcePath, ".updated.xml"));
+            tdbDocument.Save(Options.OutputPath ?? Path.ChangeExtension(Options.SourcePath, ".updated.xml"));
         }
 
         /// <summary>
@@ -626,13 +626,13 @@ namespace LorlaVex
         /// minus lower bound plus one, so int a[4][5] has 20 elements, and a 40-byte total gives a
         /// 2-byte step.
         /// </summary>
-        private static ulong CalculatePositionOffsetInArray(string arrayName, ulong workingAddress, TypeReference arrayTypeRefs, string bracketedIndexNotation, 
+        private static ulong CalculatePositionOffsetInArray(string arrayName, ulong workingAddress, TypeReference arrayType, string bracketedIndexNotation, 
                                                             LorlaVex.Elf.DataModel.CompilationUnit compilationUnit, ulong? arraySizeInBytes)
         {
             ulong arraySize = 1;
 
             bool failedToComputeDimensions = false;
-            foreach (Elf.DataModel.TypeModifier typeModifier in arrayTypeRefs.TypeModifiers)
+            foreach (Elf.DataModel.TypeModifier typeModifier in arrayType.TypeModifiers)
             {
                 if (failedToComputeDimensions)
                     break;
@@ -724,7 +724,7 @@ namespace LorlaVex
             {
                 if (!arraySizeInBytes.HasValue)
                 {
-                    ulong itemSize = SizeInBytesFollowingTypedef(arrayTypeRefs, compilationUnit);
+                    ulong itemSize = SizeInBytesFollowingTypedef(arrayType, compilationUnit);
                     workingAddress += position * itemSize;
                 }
                 else
@@ -872,7 +872,7 @@ namespace LorlaVex
         /// Any count other than two values is reported and ignored, and the run continues without
         /// that mapping.
         /// </summary>
-        private static void ApplicationPathsSwitch(string @switch, string[] value)
+        private static void InitialisedRamSwitch(string @switch, string[] value)
         {
             if (value != null && value.Length == 2)
             {
