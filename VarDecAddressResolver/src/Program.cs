@@ -650,7 +650,7 @@ namespace LorlaVex
                     {
                         foreach (Elf.DataModel.DimensionInfo dim in arrayModifier.Dimensions)
                         {
-                            ulong lowerBound = (ulong)(dim.LowerBoundSpecified ? dim.LowerBound : 0l);
+                            ulong lowerBound = dim.LowerBoundSpecified ? dim.LowerBound : 0;
                             if (dim.UpperBoundSpecified)
                             {
                                 // An upper bound of ulong.MaxValue with lower bound 0 is treated
